@@ -1,0 +1,6 @@
+namespace Lordatec.CloudDrive.Agent.Service.Lifecycle;
+
+/// <summary>
+/// Published from StopAsync during host shutdown.
+/// </summary>
+public sealed class ServiceStoppingNotification : INotification;

@@ -1,0 +1,6 @@
+namespace Lordatec.CloudDrive.Agent.Common.NativeLanguageSupport;
+
+public interface IProvideActiveCulture
+{
+    string ActiveLanguage { get; }
+}
