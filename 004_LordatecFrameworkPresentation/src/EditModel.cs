@@ -135,7 +135,7 @@ namespace Lordatec.Framework.Presentation
 
       public IEnumerable<ValidationError> GetValidationErrors()
       {
-         return this.GetValidationErrors( includeFromDependencies: true );
+         return this.GetValidationErrors( recursive: true );
       }
 
       #endregion

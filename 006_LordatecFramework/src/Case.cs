@@ -7,5 +7,11 @@ public enum Case
 {
     Mixed,
     Upper,
-    Lower
+    Lower,
+
+    /// <summary>Other names of the values above, as the serialization and mapping options use them.</summary>
+    Unchanged = Mixed,
+    None = Mixed,
+    Uppercase = Upper,
+    Lowercase = Lower
 }

@@ -2,6 +2,7 @@ namespace Lordatec.Framework
 {
     using System;
     using System.Collections.Generic;
+    using JetBrains.Annotations;
 
     /// <summary>
     /// Equality and hashing go by value over Country, PostalCode, City and Street, not by
@@ -96,7 +97,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("messageArgs:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void Argument([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, params object[] messageArgs)
+        public static void Argument([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, params object[] messageArgs)
         {
             if (!condition) { throw new System.ArgumentException(string.Format(message, messageArgs)); }
         }
@@ -108,7 +109,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("message:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void Argument([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, object messageArg)
+        public static void Argument([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, object messageArg)
         {
             if (!condition) { throw new System.ArgumentException(string.Format(message, messageArg)); }
         }
@@ -121,7 +122,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("condition:false => halt")]
         [ContractAnnotation("fmsg:null => halt")]
         [AssertionMethod]
-        public static void Argument([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, System.FormattableString fmsg)
+        public static void Argument([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, System.FormattableString fmsg)
         {
             if (!condition) { throw new System.ArgumentException(fmsg.ToString()); }
         }
@@ -134,7 +135,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("condition:false => halt")]
         [ContractAnnotation("fmsg:null => halt")]
         [AssertionMethod]
-        public static void ArgumentF([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, System.FormattableString fmsg)
+        public static void ArgumentF([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, System.FormattableString fmsg)
         {
             if (!condition) { throw new System.ArgumentException(fmsg.ToString()); }
         }
@@ -145,7 +146,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("condition:false => halt")]
         [ContractAnnotation("message:null => halt")]
         [AssertionMethod]
-        public static void Argument([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message)
+        public static void Argument([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message)
         {
             if (!condition) { throw new System.ArgumentException(message); }
         }
@@ -155,7 +156,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("messageArgs:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void ArgumentRange([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, params object[] messageArgs)
+        public static void ArgumentRange([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(condition))] string message = "", params object[] messageArgs)
         {
             if (!condition) { throw new System.ArgumentOutOfRangeException(string.Format(message, messageArgs)); }
         }
@@ -167,7 +168,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("argument:null => halt")]
         [ContractAnnotation("argumentName:null => halt")]
         [AssertionMethod]
-        public static void ArgumentNotNull<TArgument>([AssertionCondition(AssertionConditionType.IS_NOT_NULL), NoEnumeration][System.Diagnostics.CodeAnalysis.NotNull] TArgument argument, string argumentName) where TArgument : class
+        public static void ArgumentNotNull<TArgument>([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_NOT_NULL), NoEnumeration][System.Diagnostics.CodeAnalysis.NotNull] TArgument argument, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(argument))] string argumentName = "") where TArgument : class
         {
             if (argument is null) { throw new ArgumentNullException(argumentName); }
         }
@@ -178,7 +179,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("argument:null => halt")]
         [ContractAnnotation("argumentName:null => halt")]
         [AssertionMethod]
-        public static void ArgumentNotNull<TArgument>([AssertionCondition(AssertionConditionType.IS_NOT_NULL), NoEnumeration][System.Diagnostics.CodeAnalysis.NotNull] TArgument argument, string argumentName, string additionalMessage) where TArgument : class
+        public static void ArgumentNotNull<TArgument>([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_NOT_NULL), NoEnumeration][System.Diagnostics.CodeAnalysis.NotNull] TArgument argument, string argumentName, string additionalMessage) where TArgument : class
         {
             if (argument is null) { throw new ArgumentNullException(argumentName, additionalMessage); }
         }
@@ -190,7 +191,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("argument:null => halt")]
         [ContractAnnotation("argumentName:null => halt")]
         [AssertionMethod]
-        public static void ArgumentNotNullOrEmpty([AssertionCondition(AssertionConditionType.IS_NOT_NULL), System.Diagnostics.CodeAnalysis.NotNull] string argument, string argumentName)
+        public static void ArgumentNotNullOrEmpty([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_NOT_NULL), System.Diagnostics.CodeAnalysis.NotNull] string argument, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(argument))] string argumentName = "")
         {
             if (String.IsNullOrEmpty(argument)) { throw new ArgumentNullException(argumentName); }
         }
@@ -202,7 +203,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("argument:null => halt")]
         [ContractAnnotation("argumentName:null => halt")]
         [AssertionMethod]
-        public static void ArgumentNotNullOrEmpty<T>([AssertionCondition(AssertionConditionType.IS_NOT_NULL), NoEnumeration][System.Diagnostics.CodeAnalysis.NotNull] ICollection<T> argument, string argumentName)
+        public static void ArgumentNotNullOrEmpty<T>([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_NOT_NULL), NoEnumeration][System.Diagnostics.CodeAnalysis.NotNull] ICollection<T> argument, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(argument))] string argumentName = "")
         {
             ArgumentNotNull(argument, argumentName);
             if (argument.Count <= 0)
@@ -218,7 +219,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("argument:null => halt")]
         [ContractAnnotation("argumentName:null => halt")]
         [AssertionMethod]
-        public static void ArgumentNotNullOrWhitespace([AssertionCondition(AssertionConditionType.IS_NOT_NULL), System.Diagnostics.CodeAnalysis.NotNull] string argument, string argumentName)
+        public static void ArgumentNotNullOrWhitespace([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_NOT_NULL), System.Diagnostics.CodeAnalysis.NotNull] string argument, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(argument))] string argumentName = "")
         {
             if (string.IsNullOrWhiteSpace(argument)) { throw new ArgumentNullException(argumentName); }
         }
@@ -228,7 +229,7 @@ namespace Lordatec.Framework
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         [ContractAnnotation("argumentName:null => halt")]
         [AssertionMethod]
-        public static void ArgumentNotEmptyGuid([AssertionCondition(AssertionConditionType.IS_NOT_NULL)]Guid guid, string argumentName)
+        public static void ArgumentNotEmptyGuid([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_NOT_NULL)]Guid guid, string argumentName)
         {
             if (guid == Guid.Empty)
             {
@@ -244,7 +245,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("message:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void State([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message)
+        public static void State([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(condition))] string message = "")
         {
             if (!condition) { throw new System.InvalidOperationException(message); }
         }
@@ -258,7 +259,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("fmsg:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void State([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, System.FormattableString fmsg)
+        public static void State([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, System.FormattableString fmsg)
         {
             if (!condition) { throw new System.InvalidOperationException(fmsg.ToString()); }
         }
@@ -267,7 +268,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("fmsg:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void StateF([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, System.FormattableString fmsg)
+        public static void StateF([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, System.FormattableString fmsg)
         {
             if (!condition) { throw new System.InvalidOperationException(fmsg.ToString()); }
         }
@@ -279,7 +280,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("message:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void State([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, object messageArg)
+        public static void State([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, object messageArg)
         {
             if (!condition) { throw new System.InvalidOperationException(string.Format(message, messageArg)); }
         }
@@ -288,7 +289,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("message:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void State([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, object messageArg, object messageArg2)
+        public static void State([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, object messageArg, object messageArg2)
         {
             if (!condition) { throw new System.InvalidOperationException(string.Format(message, messageArg, messageArg2)); }
         }
@@ -298,7 +299,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("messageArgs:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void State([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, params object[] messageArgs)
+        public static void State([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, params object[] messageArgs)
         {
             if (!condition) { throw new System.InvalidOperationException(string.Format(message, messageArgs)); }
         }
@@ -308,7 +309,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("messageArgs:null => halt")]
         [StringFormatMethod("message")]
         [AssertionMethod]
-        public static void Format([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, params object[] messageArgs)
+        public static void Format([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool condition, string message, params object[] messageArgs)
         {
             if (!condition) { throw new System.FormatException(string.Format(message, messageArgs)); }
         }
@@ -321,7 +322,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("value:false => halt")]
         [ContractAnnotation("nameOfFieldOrProperty:null => halt")]
         [AssertionMethod]
-        public static void Property([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool value, string nameOfFieldOrProperty, string? callingMethod = null)
+        public static void Property([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool value, string nameOfFieldOrProperty, string? callingMethod = null)
         {
             State(value, "{1} can not be performed when property '{0}' is not true.", nameOfFieldOrProperty, callingMethod ?? "Operation");
         }
@@ -332,7 +333,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("value:false => halt")]
         [ContractAnnotation("nameOfFieldOrProperty:null => halt")]
         [AssertionMethod]
-        public static void Field([AssertionCondition(AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool value, string nameOfFieldOrProperty, string? callingMethod = null)
+        public static void Field([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_TRUE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(false)] bool value, string nameOfFieldOrProperty, string? callingMethod = null)
         {
             State(value, "{1} can not be performed when field '{0}' is not true.", nameOfFieldOrProperty, callingMethod ?? "Operation");
         }
@@ -344,7 +345,7 @@ namespace Lordatec.Framework
         [ContractAnnotation("disposed:true => halt")]
         [ContractAnnotation("self:null => halt")]
         [AssertionMethod]
-        public static void NotDisposed([AssertionCondition(AssertionConditionType.IS_FALSE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(true)] bool disposed, object self)
+        public static void NotDisposed([AssertionCondition(JetBrains.Annotations.AssertionConditionType.IS_FALSE)][System.Diagnostics.CodeAnalysis.DoesNotReturnIf(true)] bool disposed, object self)
         {
             if (disposed) { throw new System.ObjectDisposedException(self.ToString()); }
         }
@@ -395,7 +396,7 @@ namespace Lordatec.Framework
         public BaseTypeRequiredAttribute(Type baseType) { BaseType = baseType; }
         public Type BaseType { get; private set; }
     }
-    [MeansImplicitUse(ImplicitUseTargetFlags.WithMembers)]
+    [MeansImplicitUse(JetBrains.Annotations.ImplicitUseTargetFlags.WithMembers)]
     public sealed class PublicAPIAttribute : Attribute
     {
         /// <summary>

@@ -10,6 +10,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using Lordatec.Encryption.CodeContracts;
+using Microsoft.AspNetCore.DataProtection;
 
 namespace Lordatec.Encryption;
 
@@ -25,6 +26,13 @@ public sealed class KeyFile : IDisposable
     /// Can be <c>null</c> when the key file has no active certificate or it was ignored while reading
     /// </value>
     public X509Certificate2? ActiveCertificate { get; }
+
+    /// <summary>
+    /// Off Windows the data protection key ring kept on this machine (~/.aspnet/DataProtection-Keys)
+    /// does the work of DPAPI's LocalMachine scope for the active secret.
+    /// </summary>
+    private static readonly Lazy<IDataProtector> MachineSecretProtector =
+        new(() => DataProtectionProvider.Create("VistaSoft").CreateProtector("KeyFile.ActiveHash"));
 
     /// <summary>
     /// Cryptography keys belonging to older passwords
@@ -75,8 +83,7 @@ public sealed class KeyFile : IDisposable
     /// <param name="keyFileStream">The stream, containing the keyfile</param>
     /// <param name="ignoreActiveCert">Whether to ignore key for the active certificate</param>
     /// <returns>The read key file</returns>
-    /// <exception cref="InvalidOperationException">On windows: When the KeyFile does contain the active cert, but belongs to another windows machine.</exception>
-    /// <exception cref="PlatformNotSupportedException">on non-windows when <paramref name="ignoreActiveCert"/> is <c>false</c></exception>
+    /// <exception cref="InvalidOperationException">When the KeyFile does contain the active cert, but belongs to another machine.</exception>
     /// <remarks>
     /// This is used in the tool.
     /// </remarks>
@@ -84,9 +91,6 @@ public sealed class KeyFile : IDisposable
     {
         if (!ignoreActiveCert)
         {
-            if (!OperatingSystem.IsWindows())
-                throw new PlatformNotSupportedException("Cannot decrypt secret on non-windows platforms");
-
             if (!TryRead(keyFileStream, out var ret))
                 throw new InvalidOperationException("Cannot read key-file. Maybe it is from another machine?");
 
@@ -108,7 +112,6 @@ public sealed class KeyFile : IDisposable
     /// <remarks>
     /// This is used in the maintenance code of depending applications on windows.
     /// </remarks>
-    [SupportedOSPlatform("windows")]
     public static bool TryRead(Stream keyFileStream, [NotNullWhen(true)] out KeyFile? result)
     {
         result = null;
@@ -232,7 +235,6 @@ public sealed class KeyFile : IDisposable
     /// </exception>
     /// <exception cref="ArgumentException">All certificates must contain private key</exception>
     /// <exception cref="ArgumentException"><paramref name="dbKeys"/> has unknown (=not in <paramref name="oldCertificates"/> or <paramref name="activeCert"/>) certificate id</exception>
-    [SupportedOSPlatform("windows")]
     public static void WriteNew(
         Stream toWrite,
         SecureString? secret,
@@ -469,9 +471,6 @@ public sealed class KeyFile : IDisposable
         if (secret == null)
             return null;
 
-        if (!OperatingSystem.IsWindows())
-            throw new PlatformNotSupportedException("Encrypting the secret requires windows DPAPI");
-
         nint bstrPtr = IntPtr.Zero;
         byte[]? encrypted;
 
@@ -489,12 +488,12 @@ public sealed class KeyFile : IDisposable
             {
                 Marshal.Copy(bstrPtr, unicodeBytes, 0, length);
 
-                // Encrypt using DPAPI 
-                encrypted = ProtectedData.Protect(
+                // Encrypt using DPAPI (off Windows the machine's data protection key ring)
+                encrypted = OperatingSystem.IsWindows() ? ProtectedData.Protect(
                     unicodeBytes,
                     null,
                     DataProtectionScope.LocalMachine
-                );
+                ) : MachineSecretProtector.Value.Protect(unicodeBytes);
             }
             finally
             {
@@ -516,15 +515,12 @@ public sealed class KeyFile : IDisposable
 
     private static SecureString DecryptActiveHash(string encryptedBase64)
     {
-        if (!OperatingSystem.IsWindows())
-            throw new PlatformNotSupportedException("Decrypting the secret requires windows DPAPI");
-
         var encrypted = Convert.FromBase64String(encryptedBase64);
-        byte[] decrypted = ProtectedData.Unprotect(
+        byte[] decrypted = OperatingSystem.IsWindows() ? ProtectedData.Unprotect(
             encrypted,
             null,
             DataProtectionScope.LocalMachine
-        );
+        ) : MachineSecretProtector.Value.Unprotect(encrypted);
 
         try
         {

@@ -1,9 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
-using CryptoStream;
+using static Lordatec.Encryption.CryptoStream;
 using static Lordatec.Encryption.CodeContracts.Check;
 using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.DataProtection.AuthenticatedEncryption;
 using Microsoft.AspNetCore.DataProtection.AuthenticatedEncryption.ConfigurationModel;
 using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.AspNetCore.DataProtection.KeyManagement.Internal;
@@ -30,7 +31,6 @@ namespace Lordatec.Encryption
 		private readonly bool _supportsEncryption;
 		private AspNetCoreProvider? _aspNetCoreProvider;
 
-		[SupportedOSPlatform("windows")]
 		public ProtectionProvider(X509Certificate2 certificate, params X509Certificate2[] oldCertificates)
 		{
 			// Either argument may be missing, but not both. With only old certificates the
@@ -45,7 +45,6 @@ namespace Lordatec.Encryption
 
 		public const int CryptogramOverhead = 64;
 
-		[SupportedOSPlatform("windows")]
 		public (IProtectData Writer, byte[] KeyData) ForWriting()
 		{
 			// Writing needs the active certificate, because new keys are protected with it.
@@ -67,7 +66,6 @@ namespace Lordatec.Encryption
 			}
 		}
 
-		[SupportedOSPlatform("windows")]
 		public IProtectData ForReading(byte[] keyData)
 		{
 			lock (_lock)
@@ -86,7 +84,6 @@ namespace Lordatec.Encryption
 		}
 
 		[MemberNotNull(nameof(_aspNetCoreProvider))]
-		[SupportedOSPlatform("windows")]
 		private void RebuildProvider()
 		{
 			// Dispose only drops this holder's usage. The services stay alive until every adapter
@@ -123,14 +120,17 @@ namespace Lordatec.Encryption
 			/// </summary>
 			private volatile int _usages = 1;
 
-			[SupportedOSPlatform("windows")]
 			public AspNetCoreProvider(IXmlRepository repo, X509Certificate2 certificate, params X509Certificate2[] oldCertificates)
 			{
 				var sc = new ServiceCollection();
 				var builder = sc.AddDataProtection();
-				State(RuntimeInformation.IsOSPlatform(OSPlatform.Windows), "CNG GCM AES requires windows platform!");
-				builder.UseCustomCryptographicAlgorithms(new CngGcmAuthenticatedEncryptorConfiguration())
-					.SetApplicationName("VistaSoft")
+				// Off Windows the managed AES-256-GCM encryptor does the work of CNG GCM, with the same
+				// cryptogram layout and overhead.
+				if (OperatingSystem.IsWindows())
+					builder.UseCustomCryptographicAlgorithms(new CngGcmAuthenticatedEncryptorConfiguration());
+				else
+					builder.UseCryptographicAlgorithms(new AuthenticatedEncryptorConfiguration { EncryptionAlgorithm = EncryptionAlgorithm.AES_256_GCM });
+				builder.SetApplicationName("VistaSoft")
 					.ProtectKeysWithCertificate(certificate)
 					.UnprotectKeysWithAnyCertificate(oldCertificates);
 				// Points key storage at the in-memory repository, so keys live only in _repo and

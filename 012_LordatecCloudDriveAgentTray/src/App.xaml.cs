@@ -1,7 +1,7 @@
 using Lordatec.CloudDrive.Agent.Common.Logging;
 using Lordatec.CloudDrive.Agent.Common.NativeLanguageSupport;
 using Lordatec.CloudDrive.Agent.Common.VistaSoft;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using System;
@@ -80,6 +80,8 @@ public partial class App
 
             _notifyIcon = notifyIcon;
             _notifyIcon.DataContext = notifyViewModel;
+            // H.NotifyIcon creates an icon kept in resources only on request (Hardcodet did it on construction).
+            _notifyIcon.ForceCreate(enablesEfficiencyMode: false);
 
             // LongRunning gives the wait its own thread, because it can block for the whole
             // process lifetime.

@@ -113,21 +113,21 @@ public class NotifyIconViewModel : System.ComponentModel.INotifyPropertyChanged,
     public ICommand ShowCloudDriveAgentUi { get; }
 
     /// <summary>
-    /// Unknown states and Uninitialized fall to Red, along with VistaSoftOutdated.
+    /// Unknown states and Uninitialized fall to Red, along with Outdated.
     /// </summary>
     public string IconName => State.ServiceState switch
     {
-        AgentData.State.ReadyAndRunning => "Green",
-        AgentData.State.AgentNotSupported => "Yellow",
-        AgentData.State.NotLinked => "Yellow",
-        AgentData.State.NotSubscribed => "Yellow",
-        AgentData.State.SevereUploadErrors => "Yellow",
-        AgentData.State.SevereRestoreErrors => "Yellow",
-        AgentData.State.RunningIncompatibleVistaDataSet => "Yellow",
-        AgentData.State.RunningIncompatible => "Yellow",
-        AgentData.State.VistaSoftOutdated => "Red",
-        AgentData.State.StorageNearlyExhausted => "Yellow",
-        AgentData.State.VistaSoftWithProblem => "Yellow",
+        AgentData.State.Running => "Green",
+        AgentData.State.VistaSoftMissing => "Yellow",
+        AgentData.State.NotLinkedWithLordatecId => "Yellow",
+        AgentData.State.NoActiveSubscription => "Yellow",
+        AgentData.State.UploadFailure => "Yellow",
+        AgentData.State.RestoreFailure => "Yellow",
+        AgentData.State.VistaSoftDataMismatch => "Yellow",
+        AgentData.State.VistaSoftVersionMismatch => "Yellow",
+        AgentData.State.Outdated => "Red",
+        AgentData.State.LowStorageSpace => "Yellow",
+        AgentData.State.VistaSoftEncryptionDefect => "Yellow",
         _ => "Red"
     };
 
@@ -138,17 +138,17 @@ public class NotifyIconViewModel : System.ComponentModel.INotifyPropertyChanged,
             // Fills {0} with "4.0.11".
             return CheckTooltipLength(State.ServiceState switch
             {
-                AgentData.State.ReadyAndRunning => Nls["VistaSoft Cloud Drive Agent is running"],
-                AgentData.State.AgentNotSupported => Nls["VistaSoft Cloud Drive Agent is running, but VistaSoft version {0} or higher is missing", "4.0.11"],
-                AgentData.State.NotLinked => Nls["VistaSoft Cloud Drive Agent is not linked with Lordatec-ID"],
-                AgentData.State.NotSubscribed => Nls["VistaSoft Cloud Drive Agent has no active subscription within Lordatec-ID"],
-                AgentData.State.SevereUploadErrors => Nls["VistaSoft Cloud Drive Agent has severe upload errors, possibly due to missing paths."],
-                AgentData.State.SevereRestoreErrors => Nls["VistaSoft Cloud Drive Agent has severe restore errors. Open the app for details."],
-                AgentData.State.RunningIncompatibleVistaDataSet => Nls["No files are synchronized with the cloud because of VistaSoft data set mismatch!"],
-                AgentData.State.RunningIncompatible => Nls["No files are being synchronized because of VistaSoft version mismatch!"],
-                AgentData.State.VistaSoftWithProblem => Nls["VistaSoft Cloud Drive Agent is running, but the VistaSoft encryption is defect."],
-                AgentData.State.VistaSoftOutdated => Nls["VistaSoft Cloud Drive Agent is outdated"],
-                AgentData.State.StorageNearlyExhausted => Nls["The storage of your subscription is running out. Please perform an upgrade in good time."],
+                AgentData.State.Running => Nls["VistaSoft Cloud Drive Agent is running"],
+                AgentData.State.VistaSoftMissing => Nls["VistaSoft Cloud Drive Agent is running, but VistaSoft version {0} or higher is missing", "4.0.11"],
+                AgentData.State.NotLinkedWithLordatecId => Nls["VistaSoft Cloud Drive Agent is not linked with Lordatec-ID"],
+                AgentData.State.NoActiveSubscription => Nls["VistaSoft Cloud Drive Agent has no active subscription within Lordatec-ID"],
+                AgentData.State.UploadFailure => Nls["VistaSoft Cloud Drive Agent has severe upload errors, possibly due to missing paths."],
+                AgentData.State.RestoreFailure => Nls["VistaSoft Cloud Drive Agent has severe restore errors. Open the app for details."],
+                AgentData.State.VistaSoftDataMismatch => Nls["No files are synchronized with the cloud because of VistaSoft data set mismatch!"],
+                AgentData.State.VistaSoftVersionMismatch => Nls["No files are being synchronized because of VistaSoft version mismatch!"],
+                AgentData.State.VistaSoftEncryptionDefect => Nls["VistaSoft Cloud Drive Agent is running, but the VistaSoft encryption is defect."],
+                AgentData.State.Outdated => Nls["VistaSoft Cloud Drive Agent is outdated"],
+                AgentData.State.LowStorageSpace => Nls["The storage of your subscription is running out. Please perform an upgrade in good time."],
                 _ => Nls["VistaSoft Cloud Drive Agent is not running"]
             });
         }
@@ -184,7 +184,7 @@ public class NotifyIconViewModel : System.ComponentModel.INotifyPropertyChanged,
         State = Read();
         switch (State.ServiceState)
         {
-            case AgentData.State.ReadyAndRunning:
+            case AgentData.State.Running:
             case AgentData.State.Uninitialized:
                 // Warnings open the view only once per episode. Another warning state following
                 // the first does not reopen it; it reopens only after Ready or Uninitialized.

@@ -42,5 +42,5 @@ public interface IRepository<TDocument> where TDocument : class, IDocument
     /// <summary>
     /// Asynchronously deletes all documents.
     /// </summary>
-    Task DeleteAllAsync(CancellationToken ct) => DeleteAllAsync(null, ct);
+    Task DeleteAllAsync(CancellationToken cancellationToken) => DeleteAllAsync(null, cancellationToken);
 }

@@ -32,5 +32,12 @@ public enum CommitRisk
     /// <summary>
     /// No special commit handling required.
     /// </summary>
-    None
+    None,
+
+
+    /// <summary>
+    /// Commit the <see cref="ResourceManager"/> *after* all other resources, for effects that cannot
+    /// be taken back, such as notifying screens.
+    /// </summary>
+    Capricious
 }

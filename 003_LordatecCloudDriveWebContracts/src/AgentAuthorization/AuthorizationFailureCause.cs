@@ -13,4 +13,9 @@ public enum AuthorizationFailureCause : int
     NotProvisionedForAccount            = 0b_0000_1000,
     SubscriptionIsInactive              = 0b_0001_0000,
     AgentVersionIncompatible            = 0b_0010_0000,
+    AccessTokenInvalid                  = 0b_0100_0000,
+    AccountInvalid                      = 0b_1000_0000,
+    TrialPeriodExpired                  = 0b_0001_0000_0000,
+    AgentQuotaExceeded                  = 0b_0010_0000_0000,
+    CloudAgentSubscriptionInvalid       = 0b_0100_0000_0000,
 }

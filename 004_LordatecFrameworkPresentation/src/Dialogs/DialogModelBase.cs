@@ -17,7 +17,7 @@ namespace Lordatec.Framework.Presentation.Dialogs
     /// <summary>
     /// Dialog styling and layout.
     /// </summary>
-    public CustomDialogSize? DialogSize { get; init; }
+    public CustomDialogSize DialogSize { get; init; }
 
     /// <inheritdoc />
     public Action<TResult>? Close { get; set; }

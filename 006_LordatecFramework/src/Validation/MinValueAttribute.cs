@@ -1,3 +1,6 @@
+using System.ComponentModel.DataAnnotations;
+using Lordatec.Framework.Attributes;
+
 namespace Lordatec.Framework.Validation;
 
 [AttributeUsage(AttributeTargets.Property)]

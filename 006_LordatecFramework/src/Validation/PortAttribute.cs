@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Lordatec.Framework.Validation;
 
 [AttributeUsage(AttributeTargets.Property)]

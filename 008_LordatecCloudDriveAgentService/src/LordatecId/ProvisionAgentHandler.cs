@@ -63,7 +63,7 @@ public sealed class ProvisionAgentHandler : IRequestHandler<ProvisionAgentReques
         {
             // The id token is read before Unlink, which may clear it, because logout needs it.
             var idToken = linkStatus.IdentityToken;
-            linkStatus.Unlink(forceUnlink: true);
+            linkStatus.Unlink(logout: true);
             this._tokenHolder.ClearTokens();
             await this._linkStatus.UpsertAsync(linkStatus);
 

@@ -53,7 +53,7 @@ public sealed class UnlinkFromLordatecIdHandler : IRequestHandler<UnlinkFromLord
                 "Could not deprovision agent. This may happen if another agent has been provisioned already");
         }
 
-        status.Unlink(forceUnlink: true);
+        status.Unlink(logout: true);
         await this._linkStatus.UpsertAsync(status);
 
         await this._publisher.Publish(

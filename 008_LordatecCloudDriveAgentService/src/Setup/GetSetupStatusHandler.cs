@@ -74,6 +74,6 @@ public sealed class GetSetupStatusHandler : IRequestHandler<GetSetupStatusReques
             status.VistaSoftDataUidMatch(vistaSoft.LocalDataUid),
             status.HasCloudData,
             error,
-            vistaSoft.EncryptionActive ? SetupHint.Empty : SetupHint.NotConfigured);
+            vistaSoft.EncryptionActive ? SetupHint.None : SetupHint.ShouldEncryptVistaSoft);
     }
 }

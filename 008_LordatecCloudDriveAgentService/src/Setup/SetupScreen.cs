@@ -81,8 +81,8 @@ public sealed class SetupScreen : Screen
       // be reached.
       await ShowDialogs.Warning(
           title: Nls["Failure during user authentication"],
-          body: Nls["Failed to connect to the Dürr Dental authentication service. Please try to link to Dürr Dental ID later."],
-          primaryButtonCaption: Nls["OK"]);
+          message: Nls["Failed to connect to the Dürr Dental authentication service. Please try to link to Dürr Dental ID later."],
+          buttonCaption: Nls["OK"]);
     }
     finally
     {
@@ -208,8 +208,8 @@ public sealed class SetupScreen : Screen
 
     await ShowDialogs.Warning(
         title: Nls["Failed to link to Dürr Dental ID"],
-        body: Nls["Login successful, but linking to cloud failed."],
-        primaryButtonCaption: Nls["Continue"],
+        message: Nls["Login successful, but linking to cloud failed."],
+        buttonCaption: Nls["Continue"],
         technicalDetails: technicalDetails);
 
     // After a linking failure the browser goes to the logout URL, so the session is ended before

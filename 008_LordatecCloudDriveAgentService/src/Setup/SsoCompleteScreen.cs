@@ -104,8 +104,8 @@ public sealed class SsoCompleteScreen : Screen
 
     await ShowDialogs.Warning(
         title: Nls["Failed to link to Dürr Dental ID"],
-        body: message ?? string.Empty,
-        primaryButtonCaption: Nls["Continue"],
+        message: message ?? string.Empty,
+        buttonCaption: Nls["Continue"],
         technicalDetails: technicalDetails);
 
     // The UI must set NavigateTo before a failure can happen; otherwise this check throws after

@@ -123,9 +123,9 @@ public sealed class ProvisioningClient : IProvisioningApi, PrepareAllDataDeletio
                 // throws below.
                 switch (error?.Kind)
                 {
-                    case SubscriptionErrorKind.None:
+                    case SubscriptionErrorKind.SubscriptionInfoMissing:
                         return ProvisionAgentResult.SubscriptionFailure(AgentSubscriptionStatus.None);
-                    case SubscriptionErrorKind.Unknown:
+                    case SubscriptionErrorKind.SubscriptionIsInactive:
                         return ProvisionAgentResult.SubscriptionFailure(AgentSubscriptionStatus.Unknown);
                 }
 

@@ -60,7 +60,7 @@ public static class DataDictionaryExtension
 	/// MyDictionary.GetProperty(dict => dict.Value1);
 	/// </example>
 	public static TValue? GetProperty<TDataDictionary, TValue>(this TDataDictionary dict, Expression<Func<TDataDictionary, TValue>> propertyExpression)
-		where TDataDictionary : IDataDictionary =>
+		where TDataDictionary : class, IDataDictionary =>
 		dict.GetProperty(propertyExpression, (TValue?)typeof(TValue).GetDefaultValue());
 
 	/// <summary>
@@ -75,7 +75,7 @@ public static class DataDictionaryExtension
 	/// True if the property is set within the dictionary, otherwise false.
 	/// </returns>
 	public static bool TryGetProperty<TDataDictionary, TValue>(this TDataDictionary dict, Expression<Func<TDataDictionary, TValue>> propertyExpression, out TValue? value)
-		where TDataDictionary : IDataDictionary
+		where TDataDictionary : class, IDataDictionary
 	{
 		Check.ArgumentNotNull(dict, nameof(dict));
 		Check.ArgumentNotNull(propertyExpression, nameof(propertyExpression));
@@ -114,7 +114,7 @@ public static class DataDictionaryExtension
 	/// MyDictionary.GetProperty(dict => dict.Value1, 15.3);
 	/// </example>
 	public static TValue? GetProperty<TDataDictionary, TValue>(this TDataDictionary dict, Expression<Func<TDataDictionary, TValue>> propertyExpression, TValue? defaultValue)
-		where TDataDictionary : IDataDictionary =>
+		where TDataDictionary : class, IDataDictionary =>
 		dict.TryGetProperty(propertyExpression, out TValue? value) ? value : defaultValue;
 
 	/// <summary>
@@ -134,7 +134,7 @@ public static class DataDictionaryExtension
 	/// MyDictionary.GetOrAddProperty(dict => dict.Value1, () => 15.3);
 	/// </example>
 	public static TValue? GetOrAddProperty<TDataDictionary, TValue>(this TDataDictionary dict, Expression<Func<TDataDictionary, TValue>> propertyExpression, Func<TValue?> addValueFunc)
-		where TDataDictionary : IDataDictionary
+		where TDataDictionary : class, IDataDictionary
 	{
 		Check.ArgumentNotNull(dict, nameof(dict));
 		Check.ArgumentNotNull(addValueFunc, nameof(addValueFunc));
@@ -168,7 +168,7 @@ public static class DataDictionaryExtension
 	/// MyDictionary.GetOrAddProperty(dict => dict.Value1, 15.3);
 	/// </example>
 	public static TValue? GetOrAddProperty<TDataDictionary, TValue>(this TDataDictionary dict, Expression<Func<TDataDictionary, TValue>> propertyExpression, TValue? addValue)
-			where TDataDictionary : IDataDictionary =>
+			where TDataDictionary : class, IDataDictionary =>
 			dict.GetOrAddProperty(propertyExpression, () => addValue);
 
 	/// <summary>
@@ -183,7 +183,7 @@ public static class DataDictionaryExtension
 	/// MyDictionary.SetProperty(dict => dict.Value1, 15.3);
 	/// </example>
 	public static void SetProperty<TDataDictionary, TValue>(this TDataDictionary dict, Expression<Func<TDataDictionary, TValue>> propertyExpression, TValue? value)
-		where TDataDictionary : IDataDictionary
+		where TDataDictionary : class, IDataDictionary
 	{
 		Check.ArgumentNotNull(dict, nameof(dict));
 

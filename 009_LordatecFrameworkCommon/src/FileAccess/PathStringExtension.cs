@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using Lordatec.Framework.Validation;
 
 namespace Lordatec.Framework.Common.FileAccess;
 

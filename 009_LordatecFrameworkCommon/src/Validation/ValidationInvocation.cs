@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using Lordatec.Framework.Common.Collections;
 using Lordatec.Framework.Validation;
 
 namespace Lordatec.Framework.Common.Validation

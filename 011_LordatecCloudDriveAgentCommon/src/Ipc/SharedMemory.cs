@@ -55,6 +55,8 @@ public sealed class SharedMemory: IDisposable
     /// </summary>
     public static bool CheckGlobalAccess()
     {
+        if (!OperatingSystem.IsWindows())
+            return Environment.IsPrivilegedProcess;
         using var windowsIdentity = WindowsIdentity.GetCurrent();
         var principal = new WindowsPrincipal(windowsIdentity);
         return principal.IsInRole(WindowsBuiltInRole.Administrator);
@@ -62,16 +64,26 @@ public sealed class SharedMemory: IDisposable
 
     public static unsafe SharedMemoryLock CreateOrOpen(string name, int size, bool globallyShared, out SharedMemory sharedMemory)
     {
-        var mutexSecurity = new MutexSecurity();
-        mutexSecurity.AddAccessRule(
-            new MutexAccessRule(
-                new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-                MutexRights.FullControl,
-                AccessControlType.Allow));
-        var mutex = MutexAcl.Create(false, "Global\\SharedMemoryMutex_" + name, out _, mutexSecurity);
+        Mutex mutex;
+        if (OperatingSystem.IsWindows())
+        {
+            var mutexSecurity = new MutexSecurity();
+            mutexSecurity.AddAccessRule(
+                new MutexAccessRule(
+                    new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                    MutexRights.FullControl,
+                    AccessControlType.Allow));
+            mutex = MutexAcl.Create(false, "Global\\SharedMemoryMutex_" + name, out _, mutexSecurity);
+        }
+        else
+            mutex = new Mutex(false, "Global\\SharedMemoryMutex_" + name);
         mutex.WaitOne();
         MemoryMappedFile file;
-        if (globallyShared)
+        if (!OperatingSystem.IsWindows())
+        {
+            file = OpenFileBacked(globallyShared ? "Global\\" + name : name, FileMode.OpenOrCreate, size);
+        }
+        else if (globallyShared)
         {
             file = MemoryMappedFile.CreateOrOpen("Global\\" + name, size, MemoryMappedFileAccess.ReadWrite);
             const uint GRANT_SECURITY_INFORMATION_DACL       = 0x4;
@@ -94,10 +106,18 @@ public sealed class SharedMemory: IDisposable
 
     public static SharedMemory OpenExisting(string name, bool globallyShared)
     {
+        var mapName = globallyShared ? "Global\\" + name : name;
         return new SharedMemory(
-            MemoryMappedFile.OpenExisting(globallyShared ? "Global\\" + name : name, MemoryMappedFileRights.ReadWrite),
+            OperatingSystem.IsWindows() ? MemoryMappedFile.OpenExisting(mapName, MemoryMappedFileRights.ReadWrite) : OpenFileBacked(mapName, FileMode.Open, 0),
             Mutex.OpenExisting("Global\\SharedMemoryMutex_" + name), name);
     }
+
+    /// <summary>
+    /// Named memory maps exist on Windows only; elsewhere the same section is a file in the temp
+    /// folder that every process maps (FileMode.Open throws FileNotFoundException when it is missing).
+    /// </summary>
+    private static MemoryMappedFile OpenFileBacked(string mapName, FileMode mode, int size) =>
+        MemoryMappedFile.CreateFromFile(Path.Combine(Path.GetTempPath(), mapName.Replace('\\', '_')), mode, null, size, MemoryMappedFileAccess.ReadWrite);
 
     public static SharedMemory OpenExistingWithRetry(string key)
     {

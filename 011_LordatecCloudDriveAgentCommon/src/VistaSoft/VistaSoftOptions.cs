@@ -102,7 +102,9 @@ public sealed class VistaSoftOptions
 	}
 	
 	/// <summary>
-	/// Static and settable, so replacing it changes the lookup for every instance.
+	/// Static and settable, so replacing it changes the lookup for every instance. Without a
+	/// registry (not Windows) no key exists, so the lookup gives null as Registry.GetValue does for a
+	/// missing key.
 	/// </summary>
-	public static Func<string, string, object?, object?> RegistryGetValue { get; set; } = Registry.GetValue;
+	public static Func<string, string, object?, object?> RegistryGetValue { get; set; } = OperatingSystem.IsWindows() ? Registry.GetValue : (_, _, _) => null;
 }

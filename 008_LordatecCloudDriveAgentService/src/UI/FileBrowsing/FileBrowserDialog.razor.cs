@@ -142,7 +142,7 @@ public partial class FileBrowserDialog : RazorComponent
         }
         catch (Exception ex)
         {
-            await ((IShowDialogs)ShowDialogs).Error(Nls["Folder creation failed"], Nls["An error occurred while creating the folder. You may not have write authorization. Try creating the folder using Windows Explorer."], Nls["Ok"], detail: ex.Message);
+            await ((IShowDialogs)ShowDialogs).Error(Nls["Folder creation failed"], Nls["An error occurred while creating the folder. You may not have write authorization. Try creating the folder using Windows Explorer."], Nls["Ok"], technicalDetails: ex.Message);
         }
     }
 

@@ -14,7 +14,7 @@ namespace Lordatec.Framework.Common.Json.Converters
         private const string VALUETYPE_KEY = "$type";
         private const string DATAVALUE_KEY = "$value";
 
-        private static readonly SerializationOptions DefaultOptions = new SerializationOptions(ignoreMalformedValues: false, Case.None);
+        private static readonly SerializationOptions DefaultOptions = new SerializationOptions(indented: false, Case.None);
 
         private readonly bool                        _ignoreMalformedValues;
         private ILogger                              _logger;
@@ -141,7 +141,7 @@ namespace Lordatec.Framework.Common.Json.Converters
             if (schema == null)
                 return DefaultOptions;
 
-            return new SerializationOptions(ignoreMalformedValues: false, schema.Case, schema.FormatProvider);
+            return new SerializationOptions(indented: false, schema.Case, schema.FormatProvider);
         }
 
         private static void WriteDataValue(IDataValue dataValue, IDataValueSchema schema, JsonWriter writer, JsonSerializer serializer)

@@ -8,7 +8,7 @@ namespace Lordatec.Framework.Common.Validation.Internal
   /// Registration handle for one rule type; a later UsingFunc or UsingValidator call replaces the
   /// earlier one.
   /// </summary>
-  public class RuleValidator<TValidationRule> : IValidationRuleConfiguration<TValidationRule> where TValidationRule : IValidationRule
+  public class RuleValidator<TValidationRule> : IValidationRuleConfiguration<TValidationRule>, IValidateRules where TValidationRule : IValidationRule
   {
     private ValidationFunc<TValidationRule> _validationFunc;
 

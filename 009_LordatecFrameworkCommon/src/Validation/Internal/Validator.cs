@@ -5,7 +5,7 @@ using System.Reflection;
 using Lordatec.Framework.Common.Data;
 using Lordatec.Framework.DataSchema;
 using Lordatec.Framework.Validation;
-using IValidate = Lordatec.Framework.Validation.IValidate;
+using IValidate = Lordatec.Framework.Common.Validation.IValidate;
 
 namespace Lordatec.Framework.Common.Validation.Internal;
 

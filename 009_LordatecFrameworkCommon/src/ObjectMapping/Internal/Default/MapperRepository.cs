@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lordatec.Framework.Common;
 using Lordatec.Framework.Common.Collections;
-using Lordatec.Framework.Common.ComponentModel;
-using Lordatec.Framework.Common.Diagnostics;
 using Lordatec.Framework.Common.ObjectMapping.Internal.Extensions;
 
 namespace Lordatec.Framework.Common.ObjectMapping.Internal.Default;

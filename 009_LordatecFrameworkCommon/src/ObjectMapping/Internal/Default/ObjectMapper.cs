@@ -1,6 +1,5 @@
 using System;
 using Lordatec.Framework.Common;
-using Lordatec.Framework.Common.ComponentModel;
 using Lordatec.Framework.Common.ObjectMapping.Internal.Extensions;
 
 namespace Lordatec.Framework.Common.ObjectMapping.Internal.Default;

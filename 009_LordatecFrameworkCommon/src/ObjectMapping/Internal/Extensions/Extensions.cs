@@ -1,7 +1,5 @@
 using System.Linq.Expressions;
 using Lordatec.Framework.Common.Collections;
-using Lordatec.Framework.Common.ComponentModel;
-using Lordatec.Framework.Common.Exceptions;
 
 namespace Lordatec.Framework.Common.ObjectMapping.Internal.Extensions;
 

@@ -463,6 +463,11 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         };
     }
 
+    /// <summary>
+    /// A boxed Nullable&lt;T&gt; is the boxed T itself, so the value passes unchanged.
+    /// </summary>
+    private static object ConvertFromNullable(object source) => source;
+
     private static object? ConvertToNullable(object source, System.Type targetType)
     {
         var underlyingType = System.Nullable.GetUnderlyingType(targetType);

@@ -1,4 +1,5 @@
 using System.Collections;
+using Lordatec.Framework.DataSchema;
 using Lordatec.Framework.Common.ObjectMapping.Internal.Extensions;
 
 namespace Lordatec.Framework.Common.ObjectMapping.Internal.Default.Selectors;
@@ -6,7 +7,32 @@ namespace Lordatec.Framework.Common.ObjectMapping.Internal.Default.Selectors;
 /// <summary>
 /// Provides mapping functionality between objects and <see cref="IData"/> objects.
 /// </summary>
-public class DataMapper : ISelectConvertOperation, ISelectMappingOperation, ISelectPopulateOperation {
+public class DataMapper : ISelectConvertOperation, ISelectMappingOperation, ISelectPopulateOperation, ISelectProxyOperation {
+  readonly Func<IData, bool, Type, object> _createProxy;
+
+  /// <summary>
+  /// Creates the data mapper.
+  /// </summary>
+  /// <param name="resolveDataType">Resolves the data type names of value schemas ("DataType/..."); handed on to
+  /// <see cref="DataValueSchemaExtension.ResolveDataType"/>.</param>
+  /// <param name="createProxy">Creates the interface proxy over data: the data, whether it is DICOM data, and the
+  /// interface type.</param>
+  public DataMapper(Func<string, IDataType?> resolveDataType, Func<IData, bool, Type, object> createProxy) {
+    Check.ArgumentNotNull(resolveDataType, nameof(resolveDataType));
+    Check.ArgumentNotNull(createProxy, nameof(createProxy));
+
+    DataValueSchemaExtension.ResolveDataType = resolveDataType;
+    _createProxy = createProxy;
+  }
+
+  /// <summary>
+  /// Data gets a proxy for an interface type; this framework holds no DICOM data.
+  /// </summary>
+  ProxyOperation ISelectProxyOperation.Select(Type sourceType, Type proxyType) {
+    if (!typeof(IData).IsAssignableFrom(sourceType) || !proxyType.IsInterface) return null;
+    return source => _createProxy((IData)source, false, proxyType);
+  }
+
   /// <summary>
   /// Determines if the types used to match source and destination have to be exactly the same
   /// (i.e. implements <see cref="AbstractData"/>) or if they might be derived classes or interface implementations.

@@ -1,0 +1,8 @@
+namespace Lordatec.Framework;
+
+/// <summary>
+/// Marks settings classes whose default values a product or installation may customize.
+/// </summary>
+public interface ICustomizableDefaults
+{
+}
