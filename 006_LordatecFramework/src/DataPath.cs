@@ -276,7 +276,7 @@ public class DataPath
 
             // A name runs to the next dot, bracket, whitespace or control character, so inner
             // spaces make the path malformed.
-            if (IsNameStartChar(this._path[this._curPos]) )
+            if ((this._curPos < this._path.Length) && IsNameStartChar(this._path[this._curPos]))
             {
                 var start = this._curPos;
 

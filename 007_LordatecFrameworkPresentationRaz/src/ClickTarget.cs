@@ -18,7 +18,7 @@ public abstract class ClickTarget : FocusTarget, IClickTarget
     /// Gets or sets a value indicating whether the <see cref="Click" /> event can be triggered.
     /// </summary>
     [Parameter]
-    public bool IsEnabled { get; set; }
+    public bool IsEnabled { get; set; } = true;
 
     /// <summary>
     /// Callback for the Element.click event.
@@ -31,5 +31,14 @@ public abstract class ClickTarget : FocusTarget, IClickTarget
         return args.Detail <= 1 ? ((IClickTarget)this).ClickHandler.InvokeAsync(Click) : Task.CompletedTask;
     }
 
-    ClickHandler IClickTarget.ClickHandler { get; }
+    /// <summary>
+    /// The handler cascaded by an enclosing component that observes the clicks below it; without
+    /// one the target's own handler runs the click.
+    /// </summary>
+    [CascadingParameter]
+    private ClickHandler? CascadedClickHandler { get; set; }
+
+    private readonly ClickHandler _ownClickHandler = new();
+
+    ClickHandler IClickTarget.ClickHandler => CascadedClickHandler ?? _ownClickHandler;
 }

@@ -91,7 +91,7 @@ namespace Lordatec.Framework.Presentation.Razor
       builder.AddAttribute(25, "custom-value", CustomValue);
       builder.AddAttribute(26, "auto-open-disabled", !IsAutoOpenEnabled);
       // A null mode leaves the attribute off and lets the element use its own default.
-      builder.AddAttribute(27, "text-search-mode", TextSearchMode.HasValue ? EnumEx.ToAttribute(TextSearchMode.Value) : null);
+      builder.AddAttribute(27, "text-search-mode", TextSearchMode.HasValue ? TextSearchModeEx.ToAttribute(TextSearchMode.Value) : null);
       builder.AddAttribute(28, "auto-completion-mode", AutoCompletionMode.HasValue ? AutoCompletionModeEx.ToAttribute(AutoCompletionMode.Value) : null);
       builder.AddAttribute(29, "hide-toggle-button", HideToggleButton);
       builder.AddAttribute(30, "modified", IsModified);

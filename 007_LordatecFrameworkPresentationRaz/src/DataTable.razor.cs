@@ -1,4 +1,3 @@
-using Lordatec.Framework.Presentation.Razor.Internal;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using System;

@@ -14,7 +14,7 @@ public static class DialogSizeExtensions
     {
       CustomDialogSize.Standard => DialogSize.Standard,
       CustomDialogSize.Large => DialogSize.Large,
-      CustomDialogSize.Fit => DialogSize.Fit,
+      CustomDialogSize.FitContent => DialogSize.Fit,
       _ => throw new ArgumentOutOfRangeException(nameof(size), size, null),
     };
   }

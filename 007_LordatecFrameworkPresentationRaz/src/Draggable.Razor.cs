@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Lordatec.Framework.Drawing;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;

@@ -10,7 +10,7 @@ internal static class EnumerableHelper
   /// <summary>
   ///   Es wird sichergestellt, dass das als Parameter angegebene Objekt ein <see cref="IReadOnlyCollection{T}" /> ist.
   /// </summary>
-  internal static IReadOnlyCollection<T> ReadOnlyCollectionFrom<T>(IEnumerable<T> source)
+  internal static IReadOnlyCollection<T> ReadOnlyCollectionFrom<T>(this IEnumerable<T> source)
   {
     // An existing read-only collection is returned without copying, a null source gives the shared
     // empty collection, and anything else is materialized once into a list.

@@ -1,5 +1,3 @@
-using Lordatec.Framework.Presentation.Extensions;
-
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,5 +1,3 @@
-using Lordatec.Framework.Data.Wrappers;
-
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;

@@ -6,7 +6,7 @@ namespace Lordatec.Framework.Presentation.Razor;
 /// <summary>
 /// A view over HintDialogModel, shown modal by default.
 /// </summary>
-public class HintDialog : View<HintDialogModel>
+public partial class HintDialog : View<HintDialogModel>
 {
 
    #region Properties

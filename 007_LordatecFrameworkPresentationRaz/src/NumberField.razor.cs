@@ -1,6 +1,4 @@
-using Lordatec.Framework.Presentation.Inputs;
 using System.Globalization;
-using Lordatec.Framework.Common.Extensions;
 
 namespace Lordatec.Framework.Presentation.Razor;
 

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Lordatec.Framework.Presentation.DataModels;
 
 namespace Lordatec.Framework.Presentation.Razor;
@@ -69,12 +70,12 @@ public sealed class SetEditContext : ComponentBase, IDisposable
     {
         switch (type)
         {
-            case ModelChangeType.Added:
-            case ModelChangeType.Modified:
+            case ModelChangeType.NestedModelAdded:
+            case ModelChangeType.PropertyChanged:
                 NotifyValidationMessages(model);
                 break;
 
-            case ModelChangeType.Removed:
+            case ModelChangeType.NestedModelRemoved:
                 // Clear and remove message store for model if model has been changed and no longer is part of nested model.
                 if (_messageStores.TryGetValue(model, out var messageStore) && _observer.GetAllNestedModels().All(m => m != model))
                 {

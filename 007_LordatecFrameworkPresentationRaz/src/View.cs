@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Lordatec.Framework.Common.NativeLanguageSupport;
 
 namespace Lordatec.Framework.Presentation.Razor;

@@ -24,6 +24,10 @@ namespace Lordatec.Installer.Bootstrapper
 		/// <summary>
 		/// Update the installation.
 		/// </summary>
-		Update
+		Update,
+		/// <summary>
+		/// Copy the bundle and its packages to a folder, installing nothing.
+		/// </summary>
+		Layout
 	}
 }

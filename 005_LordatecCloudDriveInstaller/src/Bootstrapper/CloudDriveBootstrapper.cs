@@ -256,8 +256,8 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
 
             var uninstaller = Path.Combine(uninstallerPath, uninstallerExe);
 
-            SetStringVariable("UNINSTALLER_PATH", Path.GetDirectoryName(uninstaller), isFormatted: false);
-            SetStringVariable("UNINSTALLER_EXE", uninstaller, isFormatted: false);
+            SetStringVariable("UNINSTALLER_PATH", Path.GetDirectoryName(uninstaller), formatted: false);
+            SetStringVariable("UNINSTALLER_EXE", uninstaller, formatted: false);
         }
 
         private static string InstallerExecutableName()
@@ -296,7 +296,7 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
                     Engine.Plan(LaunchAction.Repair);
                     break;
 
-                case InstallOperation.UnInstall:
+                case InstallOperation.Uninstall:
                     _plannedAction = LaunchAction.Uninstall;
                     Engine.Plan(LaunchAction.Uninstall);
                     break;
@@ -306,7 +306,7 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
                     Engine.Plan(LaunchAction.Modify);
                     break;
 
-                case InstallOperation.UpdateToThisVersion:
+                case InstallOperation.Update:
                     _plannedAction = LaunchAction.Install;
                     Engine.Plan(LaunchAction.Install);
                     break;
@@ -439,10 +439,10 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
                     switch (e.Message)
                     {
                         case "DeploymentStarted":
-                            _app.OnDeploymentMessage(started: true);
+                            _app.OnDeploymentMessage(running: true);
                             break;
                         case "DeploymentCompleted":
-                            _app.OnDeploymentMessage(started: false);
+                            _app.OnDeploymentMessage(running: false);
                             break;
                     }
 
@@ -710,7 +710,7 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
 
         /// <summary>
         /// Maps the command line action to a UI operation. An install over an existing product
-        /// becomes Modify, or UpdateToThisVersion when the caller says it is an update.
+        /// becomes Modify, or Update when the caller says it is an update.
         /// </summary>
         private InstallOperation GetOperation(bool alreadyInstalled, bool isUpdateFromPreviousVersion = false)
         {
@@ -725,11 +725,11 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
                     }
                     else if (alreadyInstalled)
                     {
-                        operation = InstallOperation.UpdateToThisVersion;
+                        operation = InstallOperation.Update;
                     }
                     return operation;
                 case LaunchAction.Uninstall:
-                    return InstallOperation.UnInstall;
+                    return InstallOperation.Uninstall;
                 case LaunchAction.Modify:
                     return InstallOperation.Modify;
                 case LaunchAction.Repair:
@@ -759,7 +759,7 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
             }
             else
             {
-                _app.ShowInstallerUi(installOperationStarted: started, operation, formattedVersion, uiLevel);
+                _app.ShowInstallerUi(installStarted: started, operation, formattedVersion, uiLevel);
             }
         }
 

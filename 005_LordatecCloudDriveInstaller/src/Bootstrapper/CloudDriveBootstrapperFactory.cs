@@ -2,6 +2,8 @@ using System;
 using System.Windows;
 using WixToolset.Mba.Core;
 
+[assembly: BootstrapperApplicationFactory(typeof(Lordatec.CloudDrive.Installer.Bootstrapper.CloudDriveBootstrapperFactory))]
+
 namespace Lordatec.CloudDrive.Installer.Bootstrapper
 {
     /// <summary>

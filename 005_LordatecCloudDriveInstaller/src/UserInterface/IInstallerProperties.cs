@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using Lordatec.Installer.Bootstrapper;
+using Lordatec.Installer.UserInterface;
 
 namespace Lordatec.CloudDrive.Installer.UserInterface
 {

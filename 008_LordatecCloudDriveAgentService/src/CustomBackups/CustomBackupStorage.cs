@@ -44,7 +44,7 @@ public sealed class CustomBackupStorage
 
     /// <summary>
     /// Returns the byte count reported by the repository. With dryRun the reported stage is
-    /// Comparing instead of Synchronizing.
+    /// Preparing instead of Synchronizing.
     /// </summary>
     public async Task<long> SynchronizeAsync(
         CustomBackupInfo backup,
@@ -66,7 +66,7 @@ public sealed class CustomBackupStorage
             _passwordEncryption.DecryptPassword(backup.Password, backup.Uid, password);
             Location location = ParseSasUri(sasUri);
 
-            lastStage = dryRun ? SynchronizationStage.Comparing : SynchronizationStage.Synchronizing;
+            lastStage = dryRun ? SynchronizationStage.Preparing : SynchronizationStage.Synchronizing;
             lastReport = 0D;
             lastReportedAt = SystemTime.Now();
             // Always report 0 first so the caller shows the stage before the repository sends its

@@ -1,7 +1,7 @@
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Integrity;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Restore;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization;
-using Lordatec.CloudDrive.Agent.Service.Integrity.RunIntegrityCheck;
+using static Lordatec.CloudDrive.Agent.Service.Integrity.RunIntegrityCheck;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Lordatec.CloudDrive.Agent.Service.CustomBackups;

@@ -4,22 +4,15 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Configuration;
-using Lordatec.CloudDrive.Agent.Service.CustomBackups.DataPathValidation;
+using static Lordatec.CloudDrive.Agent.Service.CustomBackups.DataPathValidation;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Initialization;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Restore;
-using Lordatec.CloudDrive.Agent.Service.CustomBackups.Restore.CancelRestore;
-using Lordatec.CloudDrive.Agent.Service.CustomBackups.Restore.CheckAndCancel;
-using Lordatec.CloudDrive.Agent.Service.CustomBackups.Scheduling;
+using static Lordatec.CloudDrive.Agent.Service.CustomBackups.Restore.CancelRestore;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization;
-using Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization.CheckSourcePath;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization.Errors;
-using Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization.InitialSync;
 using Lordatec.CloudDrive.Common;
-using Lordatec.CloudDrive.Common.Broadcast;
 using Lordatec.CloudDrive.Common.UnitOfWork;
-using Lordatec.CloudDrive.WebContracts.Common.Statistics;
 using Lordatec.Framework;
-using Lordatec.Framework.Common.Language;
 using Lordatec.Framework.Presentation;
 using Lordatec.Framework.Presentation.Dialogs;
 using MediatR;
@@ -85,8 +78,12 @@ public sealed class CustomBackupModel : DataModel
         StartChangeTracking();
     }
 
-    public CustomBackupModel(CustomBackupInfo info, IValidateSourcePath sourcePathValidator, ISendRequest sender, IShowDialogs showDialogs)
+    public CustomBackupModel(CustomBackupInfo info, IValidateSourcePath sourcePathValidator, ISendRequest sender, IShowDialogs showDialogs = null!)
         : this(info, null, null, null, null, sourcePathValidator, sender, showDialogs) { }
+
+    public CustomBackupModel(CustomBackupState state, IValidateSourcePath sourcePathValidator, ISendRequest sender, IShowDialogs showDialogs)
+        : this(state.Info, state.SynchronizationFailure is null ? null : new FailureStatus(state.SynchronizationFailure),
+               state.SynchronizationProgress?.Stage, state.SynchronizationProgress?.Progress, null, sourcePathValidator, sender, showDialogs) { }
 
 
     /// <summary>
@@ -123,7 +120,7 @@ public sealed class CustomBackupModel : DataModel
     public bool IsSynchronizing => SynchronizationStage.HasValue;
 
     public bool CanSynchronize => IsInitialized && !IsSynchronizing && !IsRestoring && !CheckIsRunning;
-    public bool ShowSynchronizationProgress => SynchronizationStage is SynchronizationStage.Scanning or SynchronizationStage.Checking or SynchronizationStage.InitialSyncing;
+    public bool ShowSynchronizationProgress => SynchronizationStage is CustomBackups.Synchronization.SynchronizationStage.Preparing or CustomBackups.Synchronization.SynchronizationStage.Synchronizing or CustomBackups.Synchronization.SynchronizationStage.Cleanup;
     /// <summary>
     /// Restore needs data in the backup, so a job with a TotalSize of zero cannot be restored.
     /// </summary>
@@ -144,10 +141,10 @@ public sealed class CustomBackupModel : DataModel
 
     public void UpdateSynchronizationProgress(SynchronizationProgress? state)
     {
-        // A late Completed or Failed update after cancellation, or when no sync is tracked, is
-        // dropped so the model stays idle or Canceled instead of briefly showing a finished run.
-        if (SynchronizationStage is null or Synchronization.SynchronizationStage.Canceled
-            && state?.Stage is Synchronization.SynchronizationStage.Completed or Synchronization.SynchronizationStage.Failed) return;
+        // A late progress update after cancellation, or when no sync is tracked, is dropped so the
+        // model stays idle or Canceled instead of briefly showing a running stage.
+        if (SynchronizationStage is null or CustomBackups.Synchronization.SynchronizationStage.Canceled
+            && state?.Stage is CustomBackups.Synchronization.SynchronizationStage.Preparing or CustomBackups.Synchronization.SynchronizationStage.Synchronizing or CustomBackups.Synchronization.SynchronizationStage.Cleanup) return;
 
         // A null state clears both stage and progress, which makes IsSynchronizing false again.
         SynchronizationStage = state?.Stage;

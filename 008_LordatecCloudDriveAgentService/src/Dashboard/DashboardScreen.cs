@@ -16,7 +16,6 @@ using Lordatec.CloudDrive.Agent.Service.Upload;
 using Lordatec.CloudDrive.Agent.Service.UI;
 using Lordatec.CloudDrive.Common;
 using Lordatec.CloudDrive.Common.UnitOfWork;
-using Lordatec.CloudDrive.WebContracts.Handshake;
 using Lordatec.Framework;
 using Lordatec.Framework.Common;
 using Microsoft.Extensions.Options;

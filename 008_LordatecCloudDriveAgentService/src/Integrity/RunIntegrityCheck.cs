@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Lordatec.CloudDrive.Agent.Common.Logging;
 using Lordatec.CloudDrive.Agent.Service.Stats;
 using Lordatec.CloudDrive.Agent.Service.Upload;
-using Lordatec.CloudDrive.Agent.Service.Upload.Agent;
 using Lordatec.CloudDrive.Common.UnitOfWork;
 using Lordatec.Framework;
 using System.IO;

@@ -1,6 +1,6 @@
 namespace Lordatec.CloudDrive.Agent.Service.LiteDb;
 
-using Common.Documents;
+using Lordatec.CloudDrive.Common.Documents;
 using System.Linq.Expressions;
 
 public class Repository<TDocument>(LiteDbSession session) : IRepository<TDocument>

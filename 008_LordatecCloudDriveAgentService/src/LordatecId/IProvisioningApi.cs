@@ -10,7 +10,7 @@ public interface IProvisioningApi
 	/// <summary>
 	/// The public key may be null; it is returned alongside the subscription status.
 	/// </summary>
-	Task<(AgentSubscriptionStatus AccountState, byte[]? PublicKey)> GetAccountStateAsync(CancellationToken cancellationToken);
+	Task<(AgentSubscriptionStatus subscriptionStatus, byte[]? encryptionKey)> GetAccountStateAsync(CancellationToken cancellationToken);
 
 	/// <summary>
 	/// Provisions the agent for the local VistaSoft data and version.

@@ -1,5 +1,3 @@
-using Lordatec.CloudDrive.Agent.Service.Configuration;
-
 namespace Lordatec.CloudDrive.Agent.Service.LordatecId;
 
 public interface IUpdateProvisionData

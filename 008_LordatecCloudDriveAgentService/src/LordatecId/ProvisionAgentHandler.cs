@@ -1,4 +1,5 @@
 using MediatR;
+using Lordatec.CloudDrive.Agent.Service.Cryptography;
 
 namespace Lordatec.CloudDrive.Agent.Service.LordatecId;
 

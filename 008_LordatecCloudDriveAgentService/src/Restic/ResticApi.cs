@@ -199,7 +199,7 @@ public static class ResticApi
             bool isUnc = BackupPath.Length > 2 && BackupPath.StartsWith(@"\\");
             var backupPath = isUnc
                 ? Path.AltDirectorySeparatorChar + BackupPath + Path.AltDirectorySeparatorChar
-                : (Path.AltDirectorySeparatorChar + BackupPath.Replace(Path.VolumeSeparatorChar.ToString(), string.Empty).Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+                : (Path.AltDirectorySeparatorChar + BackupPath.Replace(":", string.Empty).Replace('\\', Path.AltDirectorySeparatorChar));
             // Always restores from the latest snapshot; the part after the colon selects a
             // subfolder inside it.
             var arguments = $@"restore ""latest:{backupPath}"" --target ""{TargetPath}""";

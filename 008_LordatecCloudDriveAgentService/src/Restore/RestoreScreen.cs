@@ -98,7 +98,7 @@ public sealed class RestoreScreen : Screen,
 	/// With an empty stage list this is true, and IsCanceled is false, so the screen counts as
 	/// completed and successful until the first status arrives.
 	/// </summary>
-	public bool IsCompleted => Stages.All(ss => ss.State != RestoreStageState.Running);
+	public bool IsCompleted => Stages.All(ss => ss.State != RestoreStageState.NotCompleted);
 
 	public bool IsCanceled => Stages.Any(ss => ss.State == RestoreStageState.Canceled);
 	public string TargetPath { get; private set; } = null!;

@@ -6,7 +6,6 @@ using System.Threading;
 using Lordatec.CloudDrive.Agent.Service.Cryptography;
 using Lordatec.Framework;
 using Lordatec.Framework.Common;
-using Lordatec.Framework.Common.Cryptography;
 using MediatR;
 using static Lordatec.CloudDrive.Agent.Service.Upload.UploadHelpers;
 using static Lordatec.CloudDrive.Common.PathName;

@@ -129,6 +129,10 @@ public sealed class DeploymentMonitor : INotificationHandler<ServiceStartedNotif
 
     private EventWaitHandle CreateEventWaitHandle(string eventName)
     {
+        // Named events exist on Windows only; elsewhere no other process can signal this one.
+        if (!OperatingSystem.IsWindows())
+            return new EventWaitHandle(false, EventResetMode.AutoReset);
+
         var eventWaitHandleSecurity = new EventWaitHandleSecurity();
         eventWaitHandleSecurity.AddAccessRule(new EventWaitHandleAccessRule(
             new SecurityIdentifier(WellKnownSidType.WorldSid, null), EventWaitHandleRights.FullControl,
@@ -142,6 +146,11 @@ public sealed class DeploymentMonitor : INotificationHandler<ServiceStartedNotif
 
     private Mutex CreateMutex()
     {
+        // The deployment runs on Windows only, and elsewhere a named mutex cannot be waited on
+        // together with other handles.
+        if (!OperatingSystem.IsWindows())
+            return new Mutex(false);
+
         var mutexSecurity = new MutexSecurity();
         mutexSecurity.AddAccessRule(new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow));
 

@@ -2,7 +2,6 @@ using System.Security.Cryptography.X509Certificates;
 using Lordatec.CloudDrive.Agent.Service.Cryptography;
 using Lordatec.CloudDrive.Agent.Service.Restore.Processor;
 using Lordatec.Encryption;
-using Lordatec.Encryption.CryptoStream;
 using Lordatec.Framework;
 using Lordatec.Framework.Common;
 using Lordatec.Framework.Common.FileAccess;

@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Lordatec.CloudDrive.Agent.Common.VistaSoft;
-using Lordatec.CloudDrive.WebContracts.Api;
 using Lordatec.Framework;
 using Lordatec.Framework.Common;
 using Lordatec.Framework.Common.FileAccess;
@@ -289,7 +288,10 @@ public sealed class VistaSoftInstallation
          fileStream.Position = 0;
       using var memoryStream = new MemoryStream();
       fileStream.CopyTo(memoryStream);
-      var unprotectedData = ProtectedData.Unprotect(memoryStream.ToArray(), null, DataProtectionScope.LocalMachine);
+      // DPAPI exists on Windows only; elsewhere the status file is read as VistaSoft wrote it.
+      var unprotectedData = OperatingSystem.IsWindows()
+         ? ProtectedData.Unprotect(memoryStream.ToArray(), null, DataProtectionScope.LocalMachine)
+         : memoryStream.ToArray();
 
       using var unprotectedStream = new MemoryStream(unprotectedData);
       // The decrypted payload is a JSON string such as "Active", not an object, and must match an

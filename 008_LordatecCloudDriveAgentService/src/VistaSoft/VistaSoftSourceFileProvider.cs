@@ -217,8 +217,7 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 
 		lock (_sync) {
 			_shouldBeEncrypted = encryptionStatus is
-				VistaSoftInstallation.EncryptionStatus.Encrypted or
-				VistaSoftInstallation.EncryptionStatus.EncryptedWithErrors;
+				VistaSoftInstallation.EncryptionStatus.Active;
 
 			if (keyFile == null) {
 				// With no key file, a missing key only counts as an error when encryption is not
@@ -237,13 +236,9 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 
 			_keyFile = KeyFile.Read(keyFileStream, false);
 
-			// Unless encryption is Encrypted or EncryptedWithErrors, a key file without an active
-			// certificate is accepted.
+			// Unless encryption is Active, a key file without an active certificate is accepted.
 			Check.State(
-				encryptionStatus is not (
-				    VistaSoftInstallation.EncryptionStatus.Encrypted or
-				    VistaSoftInstallation.EncryptionStatus.EncryptedWithErrors
-				    )
+				encryptionStatus is not VistaSoftInstallation.EncryptionStatus.Active
 				|| _keyFile.ActiveCertificate != null,
 				"No active certificate in key file but encryption is active"
 			);
@@ -641,8 +636,8 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 		onConfigFileChanged(
 			watcher.FullPath,
 			Framework.Common.FileAccess.SystemFile.Exists(watcher.FullPath)
-				? SourceFileUpdateType.CreatedOrModified
-				: SourceFileUpdateType.Deleted
+				? SourceFileUpdateType.Changed
+				: SourceFileUpdateType.Removed
 		);
 
 		watcher.IsEnabled = true;	// Retry restarting file watching...
@@ -790,13 +785,13 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 			var paths = _sources.OfType<MonitoredDirectory>().Select(md => md.FullPath).WhereNotNull().Concat([_installation.InstallPath, _installation.ProgramDataPath]).ToList();
 
 			return new VistaSoftInfo(
-				DataPath: _dataRootPath,
-				Paths: paths,
+				BaseDataPath: _dataRootPath,
+				VistaSoftDirectories: paths,
 				InvalidPaths: _invalidPaths.Select(e => e.Path).ToList(),
-				DatabaseUid: _serverConfig?.DatabaseUid,
-				VisaVersion: _installation.ReadVersion(),
-				Encrypted: _installation.HasActiveEncryptionKey(),
-				KeyFileMissingOrCorrupt: _keyFileMissingOrCorrupt
+				LocalDataUid: _serverConfig?.DatabaseUid,
+				LocalVersion: _installation.ReadVersion(),
+				EncryptionActive: _installation.HasActiveEncryptionKey(),
+				EncryptionFileMissingOrCorrupt: _keyFileMissingOrCorrupt
 			);
 		}
 	}

@@ -16,6 +16,8 @@ namespace WixToolset.Mba.Core
             this.engine = engine;
         }
 
+        // Burn raises all of these; the example engine raises those of detect, plan and apply.
+#pragma warning disable CS0067
         public event EventHandler<DetectRelatedBundleEventArgs> DetectRelatedBundle;
         public event EventHandler<DetectPackageCompleteEventArgs> DetectPackageComplete;
         public event EventHandler<DetectRelatedMsiPackageEventArgs> DetectRelatedMsiPackage;
@@ -30,6 +32,7 @@ namespace WixToolset.Mba.Core
         public event EventHandler<ApplyCompleteEventArgs> ApplyComplete;
         public event EventHandler<ShutdownEventArgs> Shutdown;
         public event EventHandler<ErrorEventArgs> Error;
+#pragma warning restore CS0067
 
         /// <summary>The application's main loop; the engine calls it once, on its own thread.</summary>
         protected abstract void Run();

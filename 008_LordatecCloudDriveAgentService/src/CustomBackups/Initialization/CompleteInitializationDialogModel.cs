@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Lordatec.CloudDrive.Agent.Presentation;
-using DataPathValidation = Lordatec.CloudDrive.Agent.Presentation.DataPathValidation;
+using DataPathValidation = Lordatec.CloudDrive.Agent.Service.CustomBackups.DataPathValidation;
 using Lordatec.Framework;
 using Lordatec.Framework.Common.Validation;
 using Lordatec.Framework.Presentation;

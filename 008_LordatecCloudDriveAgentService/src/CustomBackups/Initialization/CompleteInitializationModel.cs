@@ -1,7 +1,6 @@
 using System.ComponentModel;
-using Lordatec.CloudDrive.Agent.Presentation;
 using Lordatec.Framework.Presentation.Dialogs;
-using DataPathValidation = Lordatec.CloudDrive.Agent.Presentation.DataPathValidation;
+using DataPathValidation = Lordatec.CloudDrive.Agent.Service.CustomBackups.DataPathValidation;
 
 
 namespace Lordatec.CloudDrive.Agent.Service.CustomBackups.Initialization;

@@ -1,4 +1,3 @@
-using Lordatec.CloudDrive.Agent.Presentation;
 using Lordatec.Framework;
 using Lordatec.Framework.Presentation;
 using Lordatec.Framework.Presentation.Dialogs;

@@ -1,4 +1,4 @@
-using Lordatec.CloudDrive.Agent.Service.Integrity.RunIntegrityCheck;
+using static Lordatec.CloudDrive.Agent.Service.Integrity.RunIntegrityCheck;
 using Lordatec.CloudDrive.Common.UnitOfWork;
 using Microsoft.Extensions.DependencyInjection;
 

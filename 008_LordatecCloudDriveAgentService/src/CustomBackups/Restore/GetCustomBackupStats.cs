@@ -30,7 +30,7 @@ public sealed class GetCustomBackupStats
             try
             {
                 // Needs a SAS URI scoped for statistics; without it the storage cannot be queried.
-                var sasUri = await _getSas.GetRestoreSasUri(backup.Uid, IGetRestoreSasUri.Purpose.GetStatistics, ct);
+                var sasUri = await _getSas.GetRestoreSasUri(backup.Uid, IGetRestoreSasUri.Purpose.StatisticsDatabase, ct);
                 if (sasUri is null)
                 {
                     // this should never happen because we are called from RESTORE page...

@@ -9,7 +9,7 @@ public interface IGetRestoreSasUri
 	/// </summary>
 	public enum Purpose
 	{
-		GetStatistics,
+		StatisticsDatabase,
 		Restore,
 	}
 }

@@ -145,7 +145,7 @@ public static class RestoreBackup
 			{
 				await writer.WriteLineAsync($@"failed with error message ""{restoreResult.ErrorMessage}""");
 				// A null error list writes no item lines.
-				foreach ((string technicalDetail, string filePath) in restoreResult.ErrorItems ?? [])
+				foreach ((string filePath, string technicalDetail) in restoreResult.ErrorItems ?? [])
 				{
 					await writer.WriteLineAsync($@"  Could not restore file or directory ""{filePath}"". Technical details: {technicalDetail}");
 				}

@@ -38,11 +38,11 @@ public static class ScheduleSynchronizations
                     break;
                 }
                 case IntegrityCheckStateChange.Ok: {
-                    _scheduler.Schedule(new Request(), SystemTime.Now(), userId: null);
+                    _scheduler.Schedule(new Request(), SystemTime.Now(), uid: null);
                     break;
                 }
                 case IntegrityCheckStateChange.Updated: {
-                    _scheduler.Schedule(new Request(), SystemTime.Now(), userId: null);
+                    _scheduler.Schedule(new Request(), SystemTime.Now(), uid: null);
                     break;
                 }
             }
@@ -146,7 +146,7 @@ public static class ScheduleSynchronizations
                     return;
                 }
                 _logger.Warn("Failed to get third-party backup settings, will retry later.", ex);
-                _scheduler.Schedule(new Request(), SystemTime.Now().AddMinutes(15), userId: null);
+                _scheduler.Schedule(new Request(), SystemTime.Now().AddMinutes(15), uid: null);
                 return;
             }
 
@@ -163,7 +163,7 @@ public static class ScheduleSynchronizations
                     // A one-minute window absorbs a late wake-up: waking at 02:30:40 for 02:30
                     // still starts the run, and the next check is set for tomorrow 02:30.
                     if ( now >= exactSynchronizationTime && now < exactSynchronizationTime.AddMinutes(1) ) {
-                        _scheduler.Schedule(new StartSynchronization.Request(backup), now, userId: null);
+                        _scheduler.Schedule(new StartSynchronization.Request(backup), now, uid: null);
                         nextSynchroTime = ( exactSynchronizationTime.AddDays(1) < nextSynchroTime ) ? exactSynchronizationTime.AddDays(1) : nextSynchroTime;
                     }
                     else {
@@ -177,7 +177,7 @@ public static class ScheduleSynchronizations
 
             // MaxValue means no initialized backup exists, so no wake-up is queued.
             if ( nextSynchroTime < DateTime.MaxValue ) {
-                _scheduler.Schedule(new Request(), nextSynchroTime, userId: null);
+                _scheduler.Schedule(new Request(), nextSynchroTime, uid: null);
             }
         }
 

@@ -1,5 +1,4 @@
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Configuration;
-using Lordatec.CloudDrive.WebSockets.Contracts.BackupProcesses;
 
 namespace Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization;
 

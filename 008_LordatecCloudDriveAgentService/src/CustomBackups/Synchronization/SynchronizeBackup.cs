@@ -87,7 +87,7 @@ public static class SynchronizeBackup
                         sasUri!,
                         progress => _control.NotifyProgress(latestBackupInfo.Uid, progress),
                         ct,
-                        simulation: true
+                        dryRun: true
                     );
 
                     ct.ThrowIfCancellationRequested();

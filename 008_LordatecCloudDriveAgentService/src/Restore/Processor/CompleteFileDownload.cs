@@ -1,7 +1,6 @@
 using MediatR;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.Options;
-using Lordatec.CloudDrive.Agent.Common.Config;
 using Lordatec.CloudDrive.Agent.Service.Integrity;
 using Lordatec.CloudDrive.Common.Documents;
 using Lordatec.Framework;

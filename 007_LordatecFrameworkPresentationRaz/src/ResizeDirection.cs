@@ -1,0 +1,13 @@
+namespace Lordatec.Framework.Presentation.Razor;
+
+public enum ResizeDirection
+{
+  North,
+  NorthEast,
+  East,
+  SouthEast,
+  South,
+  SouthWest,
+  West,
+  NorthWest
+}

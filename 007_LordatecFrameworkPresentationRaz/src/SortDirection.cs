@@ -1,0 +1,8 @@
+namespace Lordatec.Framework.Presentation.Razor;
+
+public enum SortDirection
+{
+  None,
+  Ascending,
+  Descending
+}

@@ -1,0 +1,19 @@
+using Lordatec.CloudDrive.Agent.Service.CustomBackups;
+using Lordatec.CloudDrive.Agent.Service.CustomBackups.Destinations;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Lordatec.CloudDrive.Agent.Service.Restic;
+
+public static class ResticExtensions
+{
+    /// <summary>
+    /// Keeps the custom backups with restic: the executable is "Restic:ExecutablePath" of the
+    /// settings (default "restic", found on the PATH); <paramref name="dataPath"/> holds its cache.
+    /// </summary>
+    public static IServiceCollection AddRestic(this IServiceCollection services, string dataPath)
+    {
+        return services.AddSingleton<CustomBackupStorage.IBackupRepository>(sp => new CustomBackupAdapter(
+            sp.GetRequiredService<IConfiguration>()["Restic:ExecutablePath"] ?? "restic", dataPath));
+    }
+}
