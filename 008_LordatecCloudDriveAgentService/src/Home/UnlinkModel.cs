@@ -27,7 +27,7 @@ public sealed class UnlinkModel : DataModel
 
    public async Task Unlink(string redirectUri, Action<string> onUnlinked)
    {
-      const QuestionDialogResult defaultButton = QuestionDialogResult.Yes;
+      QuestionDialogResult defaultButton = QuestionDialogResult.Yes;
       const DialogSeverity severity = DialogSeverity.Warning;
       // The result is stored as "cancel", so the Yes button is the one labelled Cancel and No is
       // Unlink.

@@ -80,7 +80,8 @@ public sealed class AsyncLiteDatabase : IDisposable
                          Name         = name,
                          IsBackground = true
                      };
-            Thread.SetApartmentState(ApartmentState.STA);
+            if (OperatingSystem.IsWindows())
+                Thread.SetApartmentState(ApartmentState.STA);
             Thread.Start();
         }
 

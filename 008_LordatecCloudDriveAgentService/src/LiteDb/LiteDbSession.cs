@@ -3,6 +3,7 @@ using Lordatec.CloudDrive.Common.UnitOfWork;
 using Lordatec.Framework;
 using LiteDB;
 using System.Linq.Expressions;
+using Unit = Lordatec.Framework.Unit;
 
 namespace Lordatec.CloudDrive.Agent.Service.LiteDb;
 

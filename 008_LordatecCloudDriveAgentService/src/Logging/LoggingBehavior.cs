@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lordatec.CloudDrive.Agent.Common.Logging;
 using MediatR;
+using Unit = MediatR.Unit;
 using ILogger = Lordatec.Framework.Common.Logging.ILogger;
 using ILoggerFactory = Lordatec.Framework.Common.Logging.ILoggerFactory;
 

@@ -22,7 +22,7 @@ public static class ObjectDetails
         if (type.Namespace?.StartsWith("Lordatec.CloudDrive.Agent.") is true)
         {
             var properties = PropertyCache.GetReadablePropertiesFor(type);
-            if (properties.Count > 0)
+            if (properties.Count() > 0)
             {
                 var details = string.Join(',', properties.Select(p => DetailValue(p, obj)));
                 return Wrap(details, suffix);

@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
 using Duende.IdentityModel.OidcClient.Results;
+using Lordatec.CloudDrive.Common.UnitOfWork;
+using Lordatec.Framework.Common;
 
 namespace Lordatec.CloudDrive.Agent.Service.LordatecId;
 

@@ -100,7 +100,7 @@ public sealed class SelectKeyModel : DataModel
   /// Returns false with a null key when the PEM cannot be read, the password is wrong, or the key
   /// belongs to a different account.
   /// </summary>
-  private bool TryParseKey([NotNullWhen(true)] out ECDiffieHellmanCng? key)
+  private bool TryParseKey([NotNullWhen(true)] out ECDiffieHellman? key)
   {
     Check.State(_memoryStream != null);
 

@@ -138,9 +138,9 @@ public class DialogErrorBoundary : ComponentBase
          TechnicalDetails = GetTechnicalDetails(e),
          ButtonCaption = Nls["Ok"],
          Severity = DialogSeverity.Error,
-
-         Close = _ => Nav.NavigateTo("", true, true)
       };
+      // Close is hidden by OkDialogModelBase.Close(), which calls this delegate.
+      ((DialogModelBase<Lordatec.Framework.Unit>)result).Close = _ => Nav.NavigateTo("", true, true);
       return result;
    }
 }

@@ -1,4 +1,5 @@
 using Lordatec.CloudDrive.Agent.Common.Logging;
+using Lordatec.Framework.Common.Logging;
 using Lordatec.Framework;
 using Lordatec.Framework.Presentation;
 

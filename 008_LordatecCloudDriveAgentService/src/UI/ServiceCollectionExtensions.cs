@@ -62,7 +62,7 @@ public static class ServiceCollectionExtensions
     availableViewTypes.AddRange(GetAllViews(typeof(ServiceCollectionExtensions).Assembly));
     availableViewTypes.AddRange(GetAllViews(typeof(View).Assembly));
 
-    services.AddSingleton<ViewLocator>(serviceProvider => new(serviceProvider.GetRequiredService<ILogger<ViewLocator>>(), availableViewTypes));
+    services.AddSingleton<ViewLocator>(serviceProvider => new(serviceProvider.GetRequiredService<Microsoft.Extensions.Logging.ILogger<ViewLocator>>(), availableViewTypes));
   }
 
   private static IEnumerable<(Type ViewType, Type ScreenType)> GetAllViews(Assembly inAssembly)

@@ -168,14 +168,14 @@ public partial class FolderNavigationBar : RazorComponent
 
       public FolderItem SelectPrevious()
       {
-         Check.Property(CanSelectPrevious);
+         Check.Property(CanSelectPrevious, nameof(CanSelectPrevious));
 
          return _folders[--SelectedIndex];
       }
 
       public FolderItem SelectNext()
       {
-         Check.Property(CanSelectNext);
+         Check.Property(CanSelectNext, nameof(CanSelectNext));
 
          return _folders[++SelectedIndex];
       }

@@ -1,5 +1,4 @@
 using Lordatec.Framework;
-using Lordatec.Framework.Common.Journal;
 using Lordatec.Framework.Presentation.Razor;
 using Microsoft.AspNetCore.Components;
 

@@ -1,0 +1,5 @@
+namespace Lordatec.Framework.Presentation.Razor;
+
+public class LongIntegerField : IntegerFieldBase<long>
+{
+}
