@@ -70,10 +70,7 @@ app.Run(async ctx =>
         var typeDir = Path.Combine(dir, segments[1]);
         var files = Directory.Exists(typeDir) ? new DirectoryInfo(typeDir).GetFiles().Where(f => f.Extension != ".part").ToArray() : [];
         if (req.Headers.Accept.ToString().Contains(v2))
-        {
-            res.ContentType = v2;
-            await res.WriteAsJsonAsync(files.Select(f => new { name = f.Name, size = f.Length }), ctx.RequestAborted);
-        }
+            await res.WriteAsJsonAsync(files.Select(f => new { name = f.Name, size = f.Length }), options: null, v2, ctx.RequestAborted);
         else
             await res.WriteAsJsonAsync(files.Select(f => f.Name), ctx.RequestAborted);
         return;

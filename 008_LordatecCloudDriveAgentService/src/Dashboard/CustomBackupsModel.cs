@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Configuration;
-using Lordatec.CloudDrive.Agent.Service.CustomBackups.DataPathValidation;
+using static Lordatec.CloudDrive.Agent.Service.CustomBackups.DataPathValidation;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Restore;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization;
 using Lordatec.CloudDrive.Common.UnitOfWork;

@@ -250,7 +250,7 @@ public static class RunIntegrityCheck
         /// Contains potential missed entries from the previous check.
         /// Returns true for the 2nd tuple entry if the check is complete.  
         /// </returns>
-        Task<(Dictionary<string, UploadInfo?> missingFiles, bool isComplete)> TryFinalizeCheckAsync(Guid checkUid, 
+        Task<(Dictionary<string, UploadInfo?> files, bool isComplete)> TryFinalizeCheckAsync(Guid checkUid, 
             int findings, CancellationToken ct);
     }
     

@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 using ILogger = Lordatec.Framework.Common.Logging.ILogger;
+using ILoggerFactory = Microsoft.Extensions.Logging.ILoggerFactory;
 
 
 namespace Lordatec.CloudDrive.Agent.Service.LordatecId

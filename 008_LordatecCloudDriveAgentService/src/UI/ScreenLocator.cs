@@ -1,5 +1,4 @@
 using Lordatec.CloudDrive.Agent.Common.Logging;
-using Lordatec.Framework.Common.Logging;
 using Lordatec.Framework;
 using Lordatec.Framework.Presentation;
 

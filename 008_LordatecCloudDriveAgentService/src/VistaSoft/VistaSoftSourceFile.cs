@@ -146,7 +146,7 @@ public abstract class VistaSoftSourceFile : SourceFile
          return base.TryOpenReadWithHash(out stream, out hash);
       }
 
-      public override (string Hash, long? Size, bool IsDir) GetInfo()
+      public override (string Hash, long? Size, bool CloudNeedsRefresh) GetInfo()
       {
          var tombstoneHash = ReadTombstoneHash();
          if (tombstoneHash == null)
@@ -224,7 +224,7 @@ public abstract class VistaSoftSourceFile : SourceFile
          return base.TryOpenReadWithHash(out stream, out hash);
       }
 
-      public override (string Hash, long? Size, bool IsDir) GetInfo()
+      public override (string Hash, long? Size, bool CloudNeedsRefresh) GetInfo()
       {
          var tombstoneHash = ReadTombstoneHash();
          if (tombstoneHash == null)

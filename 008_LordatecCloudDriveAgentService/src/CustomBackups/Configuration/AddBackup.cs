@@ -81,6 +81,6 @@ public static class AddBackup
 
 	public interface IAddCustomBackup
 	{
-		Task<(CustomBackupInfo Backup, Uri StorageUri)> AddBackupAsync(Guid backupUid, string backupName, string sourcePath, string excludeFilters, TimeOnly scheduledTime, Cryptography.EncryptedPassword password, CancellationToken ct);
+		Task<(CustomBackupInfo Backup, Uri BlobContainerSasUri)> AddBackupAsync(Guid backupUid, string backupName, string sourcePath, string excludeFilters, TimeOnly scheduledTime, Cryptography.EncryptedPassword password, CancellationToken ct);
 	}
 }

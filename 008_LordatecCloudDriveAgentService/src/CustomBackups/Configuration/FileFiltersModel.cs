@@ -483,13 +483,19 @@ public sealed class FileFiltersModel:EditModel,ConfigureBackupModel.IPage,IInter
 
 		public string? Warning{get;private set;}
 
+		public TestResult AddFile(bool included,long fileSize)
+		{
+			(included?Included:Excluded).AddFile(fileSize);
+			return this;
+		}
+
 		[MemberNotNullWhen(true,nameof(Warning))]
 		public bool HasWarning=>Warning!=null;
 
 		public string GetSummary()
 		{
 			string GetCombinedSize(ByteSizeDisplay dataSize)
-				=>dataSize.Unit==ByteSizeDisplay.ByteUnit.Byte
+				=>dataSize.Unit==ByteSizeDisplay.Units.Bytes
 					? dataSize.Display
 					: Nls["{0} ({1:N0} Bytes)",dataSize.Display,dataSize.Value];
 

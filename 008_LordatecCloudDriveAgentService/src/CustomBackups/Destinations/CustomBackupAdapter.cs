@@ -103,13 +103,13 @@ public sealed class CustomBackupAdapter : IBackupRepository
         });
     }
 
-    public async Task<Stats> GetStatsForRestoreAsync(SecureString password, Location location, CancellationToken ct)
+    public async Task<CustomBackupStorage.Stats> GetStatsForRestoreAsync(SecureString password, Location location, CancellationToken ct)
     {
         var (repository, environment) = GetRepository(location);
         var snapshot = await GetLatestSnapshot(repository, password, environment, ct)
                        ?? throw new CustomBackupException(backup => [new UnknownError(backup, "The backup holds no data")], "The backup holds no data");
 
-        return new Stats
+        return new CustomBackupStorage.Stats
         {
             Path = snapshot.Paths.First(),
             TotalFileCount = (long)(snapshot.Summary?.TotalFilesProcessed ?? 0),

@@ -26,7 +26,7 @@ public sealed class CheckBackups : ICheckCustomBackups
       var backups = await _client.PrepareIntegrityCheck(ct);
       await Task.WhenAll(backups
          .Where(c => c.Backup.LastSynchronizedAt != null)
-         .Select(c => PerformCheck(c.Backup, c.sasUri, ct)));
+         .Select(c => PerformCheck(c.Backup, c.BlobContainerSasUri, ct)));
    }
 
    private async Task PerformCheck(CustomBackupInfo backup, Uri sasUri, CancellationToken ct)
@@ -54,6 +54,6 @@ public sealed class CheckBackups : ICheckCustomBackups
 
    public interface IPrepareIntegrityCheck
    {
-      Task<(CustomBackupInfo Backup, Uri sasUri)[]> PrepareIntegrityCheck(CancellationToken ct);
+      Task<(CustomBackupInfo Backup, Uri BlobContainerSasUri)[]> PrepareIntegrityCheck(CancellationToken ct);
    }
 }

@@ -60,7 +60,7 @@ public sealed class ReinitializeBackup
 			await _storage.InitializeAsync(newBackupUid, newPassword, storageUrl, ct);
 
 			await _scopes.PublishAsync(
-				new CustomBackupReinitializedNotification(newBackup, OldBackupUid: oldBackupUid), 
+				new CustomBackupReinitializedNotification(newBackup, oldBackupUId: oldBackupUid), 
 				ct);
 		}
 		finally
@@ -82,6 +82,6 @@ public sealed class ReinitializeBackup
 		/// <summary>
 		/// Resets the backup on cloud site.
 		/// </summary>
-		Task<(CustomBackupInfo Backup, Uri StorageUrl)> ResetBackup(Guid backupUid, Guid newBackupUid, EncryptedPassword newPassword, CancellationToken ct);
+		Task<(CustomBackupInfo Backup, Uri BlobContainerSasUri)> ResetBackup(Guid backupUid, Guid newBackupUid, EncryptedPassword newPassword, CancellationToken ct);
 	}
 }

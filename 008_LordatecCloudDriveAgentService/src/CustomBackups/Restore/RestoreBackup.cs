@@ -55,7 +55,7 @@ public static class RestoreBackup
 					tempPath ?? request.TargetPath,
 					request.BackupPath,
 					storageUri,
-					progress: progress =>
+					onProgress: progress =>
 					{
 						// With a temporary folder the download covers only the first half of the
 						// progress range, e.g. download progress 0.6 reports 0.3.

@@ -31,17 +31,13 @@ public static class ScheduleSynchronizations
         public Task Handle(IntegrityCheckStateChangedNotification notification, CancellationToken ct)
         {
             switch ( notification.StateChange ) {
-                case IntegrityCheckStateChange.Failed: {
-                    // A failed integrity check stops scheduled runs until an Ok or Updated state
+                case IntegrityCheckStateChange.Cancelled: {
+                    // A failed integrity check stops scheduled runs until a finished check
                     // schedules them again.
                     _scheduler.CancelAll<Request>();
                     break;
                 }
-                case IntegrityCheckStateChange.Ok: {
-                    _scheduler.Schedule(new Request(), SystemTime.Now(), uid: null);
-                    break;
-                }
-                case IntegrityCheckStateChange.Updated: {
+                case IntegrityCheckStateChange.Finished: {
                     _scheduler.Schedule(new Request(), SystemTime.Now(), uid: null);
                     break;
                 }

@@ -5,6 +5,7 @@ using System.Threading;
 using Lordatec.CloudDrive.Agent.Service.Upload;
 using Lordatec.CloudDrive.Agent.Common.OS;
 using Lordatec.Framework;
+using JetBrains.Annotations;
 
 namespace Lordatec.CloudDrive.Agent.Service.VistaSoft.FileMonitoring
 {

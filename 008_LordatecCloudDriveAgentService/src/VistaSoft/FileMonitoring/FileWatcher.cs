@@ -4,6 +4,7 @@ using System.IO;
 using Lordatec.Framework.Common.Logging;
 using Path = System.IO.Path;
 using Lordatec.Framework;
+using JetBrains.Annotations;
 using Lordatec.Framework.Common.FileAccess;
 
 namespace Lordatec.CloudDrive.Agent.Service.VistaSoft.FileMonitoring

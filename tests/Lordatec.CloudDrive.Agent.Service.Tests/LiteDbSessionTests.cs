@@ -1,0 +1,37 @@
+using Lordatec.CloudDrive.Agent.Service.LordatecId;
+using Lordatec.CloudDrive.Common.Documents;
+using Lordatec.CloudDrive.Common.UnitOfWork;
+
+namespace Lordatec.CloudDrive.Agent.Service.Tests;
+
+public sealed class LiteDbSessionTests : IDisposable
+{
+    private readonly Agent _agent = new();
+
+    [Fact]
+    public async Task WorkIsCommittedWhenItSucceedsAndRolledBackWhenItThrows()
+    {
+        await _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(repository => repository.UpsertAsync(LoggedIn("first@example.org")));
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(async repository =>
+            {
+                await repository.UpsertAsync(LoggedIn("second@example.org"));
+                throw new InvalidOperationException("work failed");
+            }));
+
+        var stored = await _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>, LinkStatus>(repository => repository.GetAsync(LinkStatus.DefaultId));
+        Assert.Equal("first@example.org", stored.Email);
+        // The tokens went through the protector and back.
+        Assert.Equal("access", (string)stored.AccessToken);
+    }
+
+    private static LinkStatus LoggedIn(string email)
+    {
+        var linkStatus = new LinkStatus();
+        linkStatus.Login(email, "access", "identity", "refresh");
+        return linkStatus;
+    }
+
+    public void Dispose() => _agent.Dispose();
+}
