@@ -72,7 +72,8 @@ public sealed class KeyTests : IDisposable
         await createKey.Execute();
 
         Assert.True(continued);
-        return (files[CreateKeyModel.KeyPemFileName], files[CreateKeyModel.PasswordFileName]["Password: ".Length..]);
+        var passwordFile = files[CreateKeyModel.PasswordFileName];
+        return (files[CreateKeyModel.KeyPemFileName], passwordFile[(passwordFile.LastIndexOf("Password: ") + "Password: ".Length)..]);
     }
 
     /// <summary>

@@ -20,8 +20,9 @@ public sealed class LiteDbSessionTests : IDisposable
                 throw new InvalidOperationException("work failed");
             }));
 
-        var stored = await _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>, LinkStatus>(repository => repository.GetAsync(LinkStatus.DefaultId));
-        Assert.Equal("first@example.org", stored.Email);
+        LinkStatus? stored = null;
+        await _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(async repository => stored = await repository.GetAsync(LinkStatus.DefaultId));
+        Assert.Equal("first@example.org", stored!.Email);
         // The tokens went through the protector and back.
         Assert.Equal("access", (string)stored.AccessToken);
     }

@@ -43,8 +43,9 @@ public sealed class ProvisioningTests : IDisposable
         Assert.Equal("/provision-agent", (await request).Url!.AbsolutePath);
         Assert.True(response.WasSuccess);
         Assert.Equal(AgentSubscriptionStatus.None, response.SubscriptionStatus);
-        var linkStatus = await _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>, LinkStatus>(r => r.GetAsync(LinkStatus.DefaultId));
-        Assert.True(linkStatus.IsLoggedIn);
+        LinkStatus? linkStatus = null;
+        await _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(async repository => linkStatus = await repository.GetAsync(LinkStatus.DefaultId));
+        Assert.True(linkStatus!.IsLoggedIn);
         Assert.False(linkStatus.Provisioned);
         Assert.Equal(AgentSubscriptionStatus.None, linkStatus.SubscriptionStatus);
     }

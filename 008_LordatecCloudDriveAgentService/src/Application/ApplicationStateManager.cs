@@ -1,4 +1,3 @@
-using Lordatec.CloudDrive.Agent.Service.Backup;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups;
 using Lordatec.CloudDrive.Agent.Service.LordatecId;
 using Lordatec.CloudDrive.Agent.Service.Restore.Processor;

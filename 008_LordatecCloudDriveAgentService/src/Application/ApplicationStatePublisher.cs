@@ -10,7 +10,6 @@ using Lordatec.CloudDrive.Agent.Service.VistaSoft;
 using Lordatec.CloudDrive.Common.UnitOfWork;
 using Lordatec.CloudDrive.WebContracts;
 using Lordatec.Encryption;
-using Lordatec.Framework.Common.Extensions;
 using Lordatec.Framework.Common.Logging;
 using MediatR;
 

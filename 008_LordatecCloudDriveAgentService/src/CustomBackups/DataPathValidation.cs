@@ -36,7 +36,7 @@ public static class DataPathValidation
         drive = null;
         if (!IsUncPath(sourcePath))
         {
-            drive = sourcePath.GetPathDrive();
+            drive = DriveHelper.GetPathDrive(sourcePath);
             // Network is allowed through here only so the next check can return its own message
             // asking for the UNC form.
             if (drive is not { DriveType: DriveType.Fixed or DriveType.Network or DriveType.Unknown })

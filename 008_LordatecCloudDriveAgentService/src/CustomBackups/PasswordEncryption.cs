@@ -24,7 +24,7 @@ public sealed class PasswordEncryption
 
 	public EncryptedPassword EncryptPassword(SecureString securePassword, Guid backupUid)
 	{
-		Check.ArgumentNotEmptyGuid(backupUid);
+		Check.ArgumentNotEmptyGuid(backupUid, nameof(backupUid));
 		// Encryption and decryption both require loaded keys; Check.State guards this.
 		Check.State(_keyHolder.HasKeys);
 
@@ -67,7 +67,7 @@ public sealed class PasswordEncryption
 
 	public void DecryptPassword(EncryptedPassword encryptedPassword, Guid backupUid, SecureString securePassword)
 	{
-		Check.ArgumentNotEmptyGuid(backupUid);
+		Check.ArgumentNotEmptyGuid(backupUid, nameof(backupUid));
 		Check.State(_keyHolder.HasKeys);
 
 		var salt = GenerateSalt(backupUid);

@@ -133,15 +133,15 @@ public sealed class CustomBackupsModel :
 
     public async Task DeleteBackup(CustomBackupModel backup)
     {
-        Check.Property(backup.CanDelete);
+        Check.Property(backup.CanDelete, nameof(backup.CanDelete));
         bool confirm = await ShowDialog.Confirm(true,
             Nls["Delete third-party backup"],
             Nls["ATTENTION: If you confirm, all your backups for this folder will be permanently deleted in Cloud Drive and it will no longer be possible for Dürr Dental to restore them"],
             Nls["Delete"], Nls["Cancel"],
             Nls["Deleting configuration and backups..."],
             Nls["Your folder data will also no longer be backed up to the cloud."],
-            informativeHeadline: Nls["Backups for the folder will be irrevocably deleted in the cloud"],
-            severity: DialogSeverity.Danger);
+            optionLabel: Nls["Backups for the folder will be irrevocably deleted in the cloud"],
+            severity: DialogSeverity.Error);
         // The request is sent only on confirmation; declining leaves the backup untouched.
         if (confirm)
         {
@@ -182,7 +182,7 @@ public sealed class CustomBackupsModel :
 
     public async Task SynchronizeBackup(CustomBackupModel backup)
     {
-        Check.Property(backup.CanSynchronize);
+        Check.Property(backup.CanSynchronize, nameof(backup.CanSynchronize));
         // Progress is marked as started before the request is sent, so the UI reflects the
         // synchronization at once rather than after the round trip.
         backup.UpdateSynchronizationProgress(SynchronizationProgress.Started);

@@ -9,11 +9,15 @@ public static class ResticExtensions
 {
     /// <summary>
     /// Keeps the custom backups with restic: the executable is "Restic:ExecutablePath" of the
-    /// settings (default "restic", found on the PATH); <paramref name="dataPath"/> holds its cache.
+    /// settings (default "restic", found on the PATH), the storage "Restic:StorageUrl" (default:
+    /// Azure); <paramref name="dataPath"/> holds its cache.
     /// </summary>
     public static IServiceCollection AddRestic(this IServiceCollection services, string dataPath)
     {
-        return services.AddSingleton<CustomBackupStorage.IBackupRepository>(sp => new CustomBackupAdapter(
-            sp.GetRequiredService<IConfiguration>()["Restic:ExecutablePath"] ?? "restic", dataPath));
+        return services.AddSingleton<CustomBackupStorage.IBackupRepository>(sp =>
+        {
+            var configuration = sp.GetRequiredService<IConfiguration>();
+            return new CustomBackupAdapter(configuration["Restic:ExecutablePath"] ?? "restic", dataPath, configuration["Restic:StorageUrl"]);
+        });
     }
 }

@@ -126,7 +126,7 @@ public sealed class RestoreScreen : Screen,
 
 	public async Task AskForCancellation()
 	{
-		Check.Property(CanAskForCancellation);
+		Check.Property(CanAskForCancellation, nameof(CanAskForCancellation));
 
 		// The state is set before the dialog opens so that CanAskForCancellation turns false and a
 		// second click cannot open another dialog.
@@ -154,8 +154,8 @@ public sealed class RestoreScreen : Screen,
 
 	public async Task CancelRestore()
 	{
-		Check.Property(AskedForCancellation, error: "Not asked for confirmation");
-		Check.Property(CanCancel);
+		Check.State(AskedForCancellation, "Not asked for confirmation");
+		Check.Property(CanCancel, nameof(CanCancel));
 		// The state is set and published before the request is sent, so the screen shows the
 		// confirmation at once while the cancel is processed.
 		_cancellationState = CancellationState.Confirmed;
@@ -166,7 +166,7 @@ public sealed class RestoreScreen : Screen,
 
 	public void ContinueRestore()
 	{
-		Check.Property(AskedForCancellation, error: "Not asked for confirmation");
+		Check.State(AskedForCancellation, "Not asked for confirmation");
 		_cancellationState = CancellationState.NotAsked;
 		NotifyChanges();
 	}

@@ -48,7 +48,7 @@ public sealed class DeploymentMonitor : INotificationHandler<ServiceStartedNotif
             await _stopToken.CancelAsync();
             if (_monitorTask != null)
             {
-                await _monitorTask.IgnoreExceptions();
+                await _monitorTask.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             }
         }
     }

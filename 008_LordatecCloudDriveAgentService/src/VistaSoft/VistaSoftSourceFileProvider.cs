@@ -150,7 +150,7 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 
 			_dataRootPath = _serverConfig!.RootPath;
 
-			var institutionsConfigDir = _serverConfig.InstitutionsConfigPath?.GetDirectoryName();
+			var institutionsConfigDir = Path.GetDirectoryName(_serverConfig.InstitutionsConfigPath);
 
 			if (institutionsConfigDir != null && Directory.Exists(institutionsConfigDir)) {
 				_institutionsConfigWatcher = BufferedFileWatcher.ForFile(

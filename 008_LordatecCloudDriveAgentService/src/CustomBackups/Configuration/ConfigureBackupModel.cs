@@ -140,7 +140,7 @@ public sealed class ConfigureBackupModel : DataModel
 
    public void Back()
    {
-      Check.Property(HasPreviousPage);
+      Check.Property(HasPreviousPage, nameof(HasPreviousPage));
 
       (CurrentPage as INormalizable)?.NormalizeData();
 
@@ -151,8 +151,8 @@ public sealed class ConfigureBackupModel : DataModel
 
    public async Task Next()
    {
-      Check.Property(HasNextPage);
-      Check.Property(CanProceed);
+      Check.Property(HasNextPage, nameof(HasNextPage));
+      Check.Property(CanProceed, nameof(CanProceed));
 
       (CurrentPage as INormalizable)?.NormalizeData();
 
@@ -177,7 +177,7 @@ public sealed class ConfigureBackupModel : DataModel
 
    public async Task Save()
    {
-      Check.Property(CanSave);
+      Check.Property(CanSave, nameof(CanSave));
 
       (CurrentPage as INormalizable)?.NormalizeData();
 

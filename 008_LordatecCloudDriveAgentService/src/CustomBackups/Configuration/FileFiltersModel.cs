@@ -208,7 +208,7 @@ public sealed class FileFiltersModel:EditModel,ConfigureBackupModel.IPage,IInter
 		var requiredResult=requiredRule.Validate(_excludeFilterText,propertyContext);
 		if(requiredResult!=null)
 		{
-			_error=new ValidationError(new ErrorDescription(requiredResult.ErrorMessage!),requiredResult.MemberNames);
+			_error=new ValidationError(new ErrorDescription(string.Empty, requiredResult.ErrorMessage!),requiredResult.MemberNames);
 			return;
 		}
 
@@ -239,12 +239,12 @@ public sealed class FileFiltersModel:EditModel,ConfigureBackupModel.IPage,IInter
 	{
 		normalizedFilter=NormalizeFilter(excludeFilter,out var isSubPath);
 
-		if(!isSubPath) return new ValidationError(new ErrorDescription(MarkForNls.Nls["Sub path of the directory to be synchronized is needed"]),nameof(ExcludeFilterText));
-		if(normalizedFilter.IsEmpty() && !excludeFilter.Trim().IsEmpty()) return new ValidationError(new ErrorDescription(MarkForNls.Nls["Invalid path"]),nameof(ExcludeFilterText));
+		if(!isSubPath) return new ValidationError(new ErrorDescription(string.Empty, MarkForNls.Nls["Sub path of the directory to be synchronized is needed"]),[nameof(ExcludeFilterText)]);
+		if(normalizedFilter.IsEmpty() && !excludeFilter.Trim().IsEmpty()) return new ValidationError(new ErrorDescription(string.Empty, MarkForNls.Nls["Invalid path"]),[nameof(ExcludeFilterText)]);
 
 		// Filters are joined with Path.PathSeparator when stored, so a filter containing it would
 		// split into two on reload.
-		if(normalizedFilter.Contains(Path.PathSeparator)) return new ValidationError(new ErrorDescription(MarkForNls.Nls["Invalid character '{0}'"],Path.PathSeparator),nameof(ExcludeFilterText));
+		if(normalizedFilter.Contains(Path.PathSeparator)) return new ValidationError(new ErrorDescription(string.Empty, MarkForNls.Nls["Invalid character '{0}'"],Path.PathSeparator),[nameof(ExcludeFilterText)]);
 
 		//0. We have to replace all wildcards because otherwise we will not recognize a path containing a wildcard as a valid path
 		var pathToValidate=excludeFilter.Replace("*","x").Replace("?","_");

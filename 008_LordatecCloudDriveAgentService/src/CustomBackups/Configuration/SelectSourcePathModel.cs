@@ -113,10 +113,10 @@ public sealed class SelectSourcePathModel:EditModel,ConfigureBackupModel.IPage,C
 	{
 		invocation.Proceed();
         
-		if(_error!=null) invocation.Errors.Add(new ValidationError(_error,nameof(SourcePath)));
+		if(_error!=null) invocation.Errors.Add(new ValidationError(_error, [nameof(SourcePath)]));
 
 		//only check if user confirmation is needed if we have no further errors so that message won't disappear once the field is edited
 		if(invocation.Errors.IsEmpty() && IsChangedPathWarningShown && _confirmedSourcePath==null) 
-			invocation.Errors.Add(new ValidationError(new ErrorDescription(MarkForNls.Nls["Value is required."]),nameof(IsSourcePathChangeConfirmed)));
+			invocation.Errors.Add(new ValidationError(new ErrorDescription(string.Empty, MarkForNls.Nls["Value is required."]),[nameof(IsSourcePathChangeConfirmed)]));
 	}
 }

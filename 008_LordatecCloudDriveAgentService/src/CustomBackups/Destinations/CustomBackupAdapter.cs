@@ -16,13 +16,18 @@ public sealed class CustomBackupAdapter : IBackupRepository
 {
     private readonly string _resticPath;
     private readonly string _dataPath;
+    private readonly string? _storageUrl;
 
     /// <param name="resticPath">The restic executable.</param>
     /// <param name="dataPath">The folder of restic's cache and of the exclude files.</param>
-    public CustomBackupAdapter(string resticPath, string dataPath)
+    /// <param name="storageUrl">
+    /// Where the containers are when not in Azure: the URL of a restic REST server, or a folder.
+    /// </param>
+    public CustomBackupAdapter(string resticPath, string dataPath, string? storageUrl = null)
     {
         _resticPath = resticPath;
         _dataPath = dataPath;
+        _storageUrl = storageUrl;
     }
 
     public async Task InitializeAsync(SecureString password, Location location, CancellationToken ct)
@@ -195,18 +200,28 @@ public sealed class CustomBackupAdapter : IBackupRepository
     }
 
     /// <summary>
-    /// The storage location becomes restic's repository and the environment that grants access to it.
+    /// The storage location becomes restic's repository and the environment that grants access to
+    /// it: the Azure container; or, with a storage URL, the container on that REST server, the
+    /// account and SAS token as its credentials; or the container's folder in a storage folder.
     /// </summary>
     private (string Repository, IDictionary<string, string> Environment) GetRepository(Location location)
     {
-        var environment = new Dictionary<string, string>
+        var environment = new Dictionary<string, string> { ["RESTIC_CACHE_DIR"] = Path.Combine(_dataPath, "Cache") };
+        if (_storageUrl is null)
         {
-            ["RESTIC_CACHE_DIR"] = Path.Combine(_dataPath, "Cache"),
-            ["AZURE_ACCOUNT_NAME"] = location.AccountName,
-            ["AZURE_ACCOUNT_SAS"] = location.SasToken,
-            ["AZURE_ENDPOINT_SUFFIX"] = location.EndpointSuffix,
-        };
-        return ($"azure:{location.ContainerId}:/", environment);
+            environment["AZURE_ACCOUNT_NAME"] = location.AccountName;
+            environment["AZURE_ACCOUNT_SAS"] = location.SasToken;
+            environment["AZURE_ENDPOINT_SUFFIX"] = location.EndpointSuffix;
+            return ($"azure:{location.ContainerId}:/", environment);
+        }
+
+        if (Uri.TryCreate(_storageUrl, UriKind.Absolute, out var url) && url.Scheme is "http" or "https")
+        {
+            var credentials = $"{location.AccountName}:{Uri.EscapeDataString(location.SasToken)}";
+            return ($"rest:{url.Scheme}://{credentials}@{url.Authority}{url.AbsolutePath.TrimEnd('/')}/{location.ContainerId}/", environment);
+        }
+
+        return (Path.Combine(_storageUrl, location.ContainerId), environment);
     }
 
     private static void ThrowOnFailure(ResticApi.Result result)

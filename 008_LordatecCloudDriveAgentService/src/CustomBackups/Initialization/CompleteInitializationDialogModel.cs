@@ -60,14 +60,14 @@ public class CompleteInitializationDialogModel : EditModel, IInterceptValidation
 		invocation.Proceed();
 		if (_error is not null)
 		{
-			invocation.Errors.Add(new ValidationError(_error, nameof(RestorePath)));
+			invocation.Errors.Add(new ValidationError(_error, [nameof(RestorePath)]));
 		}
 
 		// Until the user picks an option the model stays invalid, which keeps Apply disabled
 		// unless KeepCurrentPath is chosen.
 		if (_selection is null)
 		{
-			invocation.Errors.Add(new ValidationError(new ErrorDescription(string.Empty, MarkForNls.Nls["Value is required."]), nameof(UseRestorePath), nameof(KeepCurrentPath)));
+			invocation.Errors.Add(new ValidationError(new ErrorDescription(string.Empty, MarkForNls.Nls["Value is required."]),[nameof(UseRestorePath), nameof(KeepCurrentPath)]));
 		}
 	}
 

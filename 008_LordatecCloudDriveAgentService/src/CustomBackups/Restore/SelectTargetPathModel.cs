@@ -168,7 +168,7 @@ public sealed class SelectTargetPathModel : EditModel, IInterceptValidation
       if( GetValidationErrors().Any(e => e.MemberNames.Contains("TargetPath")) )
          return;
 
-      string path = _targetPath.NormalizePath() ?? string.Empty;
+      string path = PathHelper.NormalizePath(_targetPath) ?? string.Empty;
 
       _error = DataPathValidation.ValidateDataPath(path, _validator, _backup.Uid, false, out var targetDrive);
       if( _error != null )
@@ -189,7 +189,7 @@ public sealed class SelectTargetPathModel : EditModel, IInterceptValidation
          AvailableDiskSpace = targetDrive?.AvailableFreeSpace;
       }
 
-      if( (!isUncPath || validateUncPath) && !_targetPath.SafeIsDirectoryEmpty() )
+      if( (!isUncPath || validateUncPath) && !FileSystemHelper.SafeIsDirectoryEmpty(_targetPath) )
       {
          _error = new ErrorDescription(string.Empty, MarkForNls.Nls["Existing path must be empty"]);
          return;

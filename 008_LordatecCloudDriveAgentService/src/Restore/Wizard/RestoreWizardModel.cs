@@ -58,14 +58,14 @@ public sealed class RestoreWizardModel : DataModel
 
     public void Back()
     {
-        Check.Property(HasPreviousPage);
+        Check.Property(HasPreviousPage, nameof(HasPreviousPage));
         CurrentPage = _checksBeforeDownload;
     }
 
     public async Task Next()
     {
-        Check.Property(HasNextPage);
-        Check.Property(IsPageValid);
+        Check.Property(HasNextPage, nameof(HasNextPage));
+        Check.Property(IsPageValid, nameof(IsPageValid));
         // The folder page is created once and then reused. Going Back and Next again keeps the
         // chosen folder and does not query the sender a second time.
         CurrentPage = _selectTargetDirectory ??= await SelectTargetDirectoryModel.Create(_currentDbPath, _sender, _ensureDirectory);
@@ -79,7 +79,7 @@ public sealed class RestoreWizardModel : DataModel
         Check.State(_selectTargetDirectory?.SelectedDirectory != null, "Selected directory is needed");
         Check.State(_selectTargetDirectory.NeededDiskSpace != null, "Required disk space is needed");
         Check.State(_selectTargetDirectory.NumberOfFiles != null, "Number of files is needed");
-        Check.Property(IsPageValid);
+        Check.Property(IsPageValid, nameof(IsPageValid));
 
         // If the selected directory cannot be ensured, false is returned and no restore request is
         // sent.
