@@ -229,6 +229,18 @@ namespace Lordatec.Framework.Presentation.Razor
         public void UpdateItem(IList<TItem> itemPath)
             => TryLocateItemByPath(itemPath, out var _, out _);
 
+        /// <summary>
+        /// Selects the item in the table (an item the table doesn't show clears the selection)
+        /// without raising SelectedItemChanged.
+        /// </summary>
+        public void SelectItem(TItem item)
+        {
+            if (SetSelectedItem(item))
+            {
+                StateHasChanged();
+            }
+        }
+
         public async Task RefreshAsync()
         {
             // Cleared fetch state makes the next client requests reload rows from the source.

@@ -1,0 +1,1 @@
+../../stubs/dd-elements/dd-elements.js

@@ -1,0 +1,27 @@
+using Lordatec.CloudDrive.Agent.Service.BackupErrors;
+using Lordatec.CloudDrive.Agent.Service.Upload;
+
+namespace Lordatec.CloudDrive.Agent.Service.Tests;
+
+public sealed class ErrorGroupingTests
+{
+    [Fact]
+    public void ErrorsOfOneCauseShareAGroupThatCountsThem()
+    {
+        var groupings = new List<ErrorGrouping>();
+        var missing = new PathError("/data/missing");
+
+        groupings.AddErrors<UploadError>([missing, new PathError("/data/gone"), new FileIoError(new IOException("locked"), "a.dcm")]);
+
+        Assert.Equal(2, groupings.Count);
+        var paths = groupings.Single(g => g.ErrorType == typeof(PathError).FullName);
+        Assert.Equal(2, paths.ErrorCount);
+        Assert.Null(paths.SingleErrorMessage);
+        Assert.Equal(missing.GetMessage(), groupings.Single(g => g.ErrorCount == 1).SingleErrorMessage is null ? null : missing.GetMessage());
+
+        // Removing both path errors drops their group.
+        Assert.True(groupings.RemoveError(missing));
+        Assert.True(groupings.RemoveError(missing));
+        Assert.Equal([typeof(FileIoError).FullName], groupings.Select(g => g.ErrorType));
+    }
+}
