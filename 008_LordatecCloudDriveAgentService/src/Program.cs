@@ -50,9 +50,11 @@ namespace Lordatec.CloudDrive.Agent.Service
 
             builder.Services.AddRazorPages(options => { options.RootDirectory = "/UI"; });
             builder.Services.AddServerSideBlazor();
-            builder.Services.AddDataProtection()
-                .SetApplicationName("VSCD")
-                .ProtectKeysWithDpapi(false);
+            var dataProtection = builder.Services.AddDataProtection()
+                .SetApplicationName("VSCD");
+            // DPAPI exists on Windows only; elsewhere the keys stay in the user's key folder.
+            if (OperatingSystem.IsWindows())
+                dataProtection.ProtectKeysWithDpapi(false);
 
             builder
                 .AddVistaSoft(out var vistaSoftOptions)
@@ -116,7 +118,9 @@ namespace Lordatec.CloudDrive.Agent.Service
         internal static void ConfigureKestrel(KestrelServerOptions serverOptions)
         {
             serverOptions.Listen(IPAddress.Loopback, GetPortNumber(0),
-                 o => { o.UseHttps(StoreName.My, "VistaSoftCloudDrive", allowInvalid: false, location: StoreLocation.LocalMachine); });
+                 // The machine's store on Windows; elsewhere only the user's store holds personal certificates.
+                 o => { o.UseHttps(StoreName.My, "VistaSoftCloudDrive", allowInvalid: false,
+                                   location: OperatingSystem.IsWindows() ? StoreLocation.LocalMachine : StoreLocation.CurrentUser); });
         }
 
         internal static int GetPortNumber(int other)

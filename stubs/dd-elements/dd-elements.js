@@ -61,7 +61,8 @@ dd-icon-button[icon]::before,dd-icon,dd-attention::before,dd-item[icon]::before,
 dd-link-button{display:inline-flex;gap:4px;align-items:center;color:var(--dd-primary-color);text-decoration:underline}
 :is(dd-button,dd-icon-button,dd-link-button,dd-menu-item,dd-checkbox,dd-radio-button,dd-radio-group)[disabled]{pointer-events:none;opacity:.45}
 dd-toolbar{display:flex;align-items:center;gap:8px;min-width:0}
-dd-attention{display:flex;gap:10px;align-items:flex-start;padding:10px 12px;border-left:3px solid var(--dd-primary-color);background:#eef4fb}
+dd-attention{display:block;position:relative;padding:10px 12px 10px 2.6em;border-left:3px solid var(--dd-primary-color);background:#eef4fb}
+dd-attention::before{position:absolute;left:12px;top:12px}
 dd-item,dd-menu-item{display:flex;align-items:center;gap:8px;min-width:0}
 dd-menu{display:flex;flex-direction:column}
 dd-menu-item{padding:7px 12px}

@@ -10,14 +10,15 @@ public sealed class ErrorGroupingTests
     {
         var groupings = new List<ErrorGrouping>();
         var missing = new PathError("/data/missing");
+        var locked = new FileIoError(new IOException("locked"), "a.dcm");
 
-        groupings.AddErrors<UploadError>([missing, new PathError("/data/gone"), new FileIoError(new IOException("locked"), "a.dcm")]);
+        groupings.AddErrors<UploadError>([missing, new PathError("/data/gone"), locked]);
 
         Assert.Equal(2, groupings.Count);
         var paths = groupings.Single(g => g.ErrorType == typeof(PathError).FullName);
         Assert.Equal(2, paths.ErrorCount);
         Assert.Null(paths.SingleErrorMessage);
-        Assert.Equal(missing.GetMessage(), groupings.Single(g => g.ErrorCount == 1).SingleErrorMessage is null ? null : missing.GetMessage());
+        Assert.Equal(locked.GetMessage(), groupings.Single(g => g.ErrorCount == 1).SingleErrorMessage);
 
         // Removing both path errors drops their group.
         Assert.True(groupings.RemoveError(missing));

@@ -2,15 +2,23 @@ using System.Text;
 using Lordatec.CloudDrive.Agent.Service.Cryptography;
 using Lordatec.CloudDrive.Agent.Service.Setup;
 using Lordatec.CloudDrive.Common;
+using Lordatec.CloudDrive.Common.UnitOfWork;
 
 namespace Lordatec.CloudDrive.Agent.Service.Tests;
 
-public sealed class KeyTests : IDisposable
+public sealed class KeyTests : IAsyncLifetime
 {
     private const string FileId = "images>2024>scan.dcm";
 
-    private readonly Agent _agent = new();
-    private readonly Agent _newInstallation = new();
+    private readonly FakeCloud _cloud = new(_ => { });
+    private readonly ServiceHarness _agent;
+    private readonly ServiceHarness _newInstallation;
+
+    public KeyTests()
+    {
+        _agent = new ServiceHarness(_cloud);
+        _newInstallation = new ServiceHarness(_cloud);
+    }
 
     [Fact]
     public async Task ChunkEncryptedByTheAgentDecryptsWithTheDownloadedPemAndPassword()
@@ -23,7 +31,7 @@ public sealed class KeyTests : IDisposable
         var senderPublicKey = _agent.Get<KeyHolder>().GetPublicSenderKey();
 
         var continued = false;
-        var selectKey = new SelectKeyModel(_newInstallation.Sender, RecipientPublicKey(_agent), () => Task.FromResult(continued = true)) { Password = password };
+        var selectKey = new SelectKeyModel(_newInstallation.Get<ISendRequest>(), RecipientPublicKey(_agent), () => Task.FromResult(continued = true)) { Password = password };
         await selectKey.OpenFile(CreateKeyModel.KeyPemFileName, new MemoryStream(Encoding.UTF8.GetBytes(pem)));
         await selectKey.Finish();
 
@@ -43,7 +51,7 @@ public sealed class KeyTests : IDisposable
         var (pem, _) = await CreateAndDownloadKey(_agent);
 
         var continued = false;
-        var selectKey = new SelectKeyModel(_newInstallation.Sender, RecipientPublicKey(_agent), () => Task.FromResult(continued = true)) { Password = "not the password" };
+        var selectKey = new SelectKeyModel(_newInstallation.Get<ISendRequest>(), RecipientPublicKey(_agent), () => Task.FromResult(continued = true)) { Password = "not the password" };
         await selectKey.OpenFile(CreateKeyModel.KeyPemFileName, new MemoryStream(Encoding.UTF8.GetBytes(pem)));
         await selectKey.Finish();
 
@@ -55,10 +63,10 @@ public sealed class KeyTests : IDisposable
     /// <summary>
     /// The setup page's two steps: create the key, then download the key file and the password.
     /// </summary>
-    private static async Task<(string Pem, string Password)> CreateAndDownloadKey(Agent agent)
+    private static async Task<(string Pem, string Password)> CreateAndDownloadKey(ServiceHarness agent)
     {
         var continued = false;
-        var createKey = new CreateKeyModel(agent.Sender, () => Task.FromResult(continued = true))
+        var createKey = new CreateKeyModel(agent.Get<ISendRequest>(), () => Task.FromResult(continued = true))
         {
             Password = "correct horse battery",
             ConfirmPassword = "correct horse battery",
@@ -79,11 +87,14 @@ public sealed class KeyTests : IDisposable
     /// <summary>
     /// The public key the cloud holds for the account: the one provisioning sends.
     /// </summary>
-    private static byte[] RecipientPublicKey(Agent agent) => agent.Get<KeyHolder>().GetRecipient().ExportSubjectPublicKeyInfo();
+    private static byte[] RecipientPublicKey(ServiceHarness agent) => agent.Get<KeyHolder>().GetRecipient().ExportSubjectPublicKeyInfo();
 
-    public void Dispose()
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    public async Task DisposeAsync()
     {
         _agent.Dispose();
         _newInstallation.Dispose();
+        await _cloud.DisposeAsync();
     }
 }

@@ -4,24 +4,24 @@ using Lordatec.CloudDrive.Common.UnitOfWork;
 
 namespace Lordatec.CloudDrive.Agent.Service.Tests;
 
-public sealed class LiteDbSessionTests : IDisposable
+public sealed class LiteDbSessionTests
 {
-    private readonly Agent _agent = new();
-
     [Fact]
     public async Task WorkIsCommittedWhenItSucceedsAndRolledBackWhenItThrows()
     {
-        await _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(repository => repository.UpsertAsync(LoggedIn("first@example.org")));
+        await using var cloud = new FakeCloud(_ => { });
+        using var service = new ServiceHarness(cloud);
+        await service.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(repository => repository.UpsertAsync(LoggedIn("first@example.org")));
 
         await Assert.ThrowsAsync<InvalidOperationException>(() =>
-            _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(async repository =>
+            service.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(async repository =>
             {
                 await repository.UpsertAsync(LoggedIn("second@example.org"));
                 throw new InvalidOperationException("work failed");
             }));
 
         LinkStatus? stored = null;
-        await _agent.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(async repository => stored = await repository.GetAsync(LinkStatus.DefaultId));
+        await service.Scopes.RunInNewScopeAsync<IRepository<LinkStatus>>(async repository => stored = await repository.GetAsync(LinkStatus.DefaultId));
         Assert.Equal("first@example.org", stored!.Email);
         // The tokens went through the protector and back.
         Assert.Equal("access", (string)stored.AccessToken);
@@ -33,6 +33,4 @@ public sealed class LiteDbSessionTests : IDisposable
         linkStatus.Login(email, "access", "identity", "refresh");
         return linkStatus;
     }
-
-    public void Dispose() => _agent.Dispose();
 }

@@ -9,6 +9,7 @@ using Lordatec.CloudDrive.Agent.Service.LiteDb;
 using Lordatec.CloudDrive.Agent.Service.LordatecId;
 using Lordatec.CloudDrive.Agent.Service.Restic;
 using Lordatec.CloudDrive.Agent.Service.Restore;
+using Lordatec.CloudDrive.Agent.Service.Restore.Processor;
 using Lordatec.CloudDrive.Agent.Service.Stats;
 using Lordatec.CloudDrive.Agent.Service.TrayIpc;
 using Lordatec.CloudDrive.Agent.Service.UI;
@@ -95,7 +96,8 @@ internal sealed class ServiceHarness : IDisposable
     private readonly IHost _host;
     private readonly string _dataPath = Directory.CreateTempSubdirectory("service-").FullName;
 
-    public ServiceHarness(FakeCloud cloud, VistaSoftLayout? vistaSoft = null, Dictionary<string, string?>? settings = null)
+    public ServiceHarness(FakeCloud cloud, VistaSoftLayout? vistaSoft = null, Dictionary<string, string?>? settings = null,
+                          Action<IServiceCollection>? configure = null)
     {
         var builder = Host.CreateEmptyApplicationBuilder(new HostApplicationBuilderSettings());
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
@@ -136,10 +138,16 @@ internal sealed class ServiceHarness : IDisposable
                 .AddScoped<IUploadFile>(s => s.GetRequiredService<BackupClient>())
                 .AddScoped<IGetBackupStats>(s => s.GetRequiredService<BackupClient>())
                 .AddScoped<ICheckUploadIntegrity>(s => s.GetRequiredService<BackupClient>())
+                .AddScoped<IStartRestore>(s => s.GetRequiredService<BackupClient>())
+                .AddScoped<IGetIntegrityCheckState>(s => s.GetRequiredService<BackupClient>())
+                .AddScoped<IFinalizeRestore>(s => s.GetRequiredService<BackupClient>())
+                .AddScoped<IDownloadChunk>(s => s.GetRequiredService<BackupClient>())
                 .AddScoped(_ => new CustomBackupsClient(cloud.CreateClient()))
                 .AddScoped<IPrepareIntegrityCheck>(s => s.GetRequiredService<CustomBackupsClient>())
                 .AddScoped<CustomBackupRepository.IGetCustomBackups>(s => s.GetRequiredService<CustomBackupsClient>())
-                .AddScoped<CustomBackupRepository.ISetBackupCorrupted>(s => s.GetRequiredService<CustomBackupsClient>());
+                .AddScoped<CustomBackupRepository.ISetBackupCorrupted>(s => s.GetRequiredService<CustomBackupsClient>())
+                .AddScoped<IProvisioningApi>(_ => new ProvisioningClient(cloud.CreateClient()));
+        configure?.Invoke(services);
 
         _host = builder.Build();
         _host.Services.UseAgentUserInterface();
@@ -152,6 +160,8 @@ internal sealed class ServiceHarness : IDisposable
     public T Get<T>() where T : notnull => _host.Services.GetRequiredService<T>();
 
     public Task<TResponse> Send<TResponse>(IRequest<TResponse> request) => Scopes.SendAsync(request, CancellationToken.None);
+
+    public Task Send(IRequest request) => Scopes.SendAsync(request, CancellationToken.None);
 
     /// <summary>
     /// Creates the user's key, as setup does.

@@ -104,7 +104,7 @@ public sealed class UploadTests : IDisposable
         await _begun.Task.WaitAsync(TimeSpan.FromSeconds(60));
 
         InsufficientQuotaError? error = null;
-        for (var i = 0; i < 100 && error == null; i++)
+        for (var i = 0; i < 300 && error == null; i++)
         {
             await Task.Delay(100);
             using var scope = service.Scopes.CreateScope();

@@ -87,7 +87,7 @@ public sealed class PasswordEncryption
 
 	private byte[] DeriveDecryptionKey(EncryptedPassword encryptedPassword, byte[] salt)
 	{
-		using var senderEcdh = new ECDiffieHellmanCng();
+		using var senderEcdh = CryptographyParameters.CreateEcDiffieHellmanCng();
 
 		senderEcdh.ImportSubjectPublicKeyInfo(encryptedPassword.SenderPublicKey, out int _);
 
