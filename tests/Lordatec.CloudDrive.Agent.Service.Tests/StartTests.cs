@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -35,9 +36,9 @@ public sealed class RunningService : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var repository = AppContext.BaseDirectory;
+        var repository = SourceFolder();
         while (!File.Exists(Path.Combine(repository, "Lordatec.CloudDrive.sln")))
-            repository = Path.GetDirectoryName(repository.TrimEnd(Path.DirectorySeparatorChar))!;
+            repository = Path.GetDirectoryName(repository)!;
         await RunAsync("bash", Path.Combine(repository, "stubs", "make-cert.sh"));
         await RunAsync("bash", Path.Combine(repository, "stubs", "dd-elements", "copy.sh"));
 
@@ -120,6 +121,8 @@ public sealed class RunningService : IAsyncLifetime
         _vistaSoft.Dispose();
         Directory.Delete(_root, true);
     }
+
+    private static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file)!;
 
     private static int FreePort()
     {
