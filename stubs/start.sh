@@ -19,8 +19,10 @@ if [ "${1:-}" = stop ]; then stop; exit 0; fi
 stop
 [ "${1:-}" = --fresh ] && rm -rf "$STUBS_DATA"
 mkdir -p "$pids" "$logs"
+bash "$here/make-cert.sh" >"$logs/make-cert.log"      # the service's HTTPS certificate (CurrentUser stores), idempotent
+bash "$here/dd-elements/copy.sh"                      # the dd-* elements stand-in into 008/wwwroot/dd-elements.js (git-ignored)
 
-command -v restic >/dev/null || { apt-get update -qq && apt-get install -y -qq restic >/dev/null; }
+bash "$here/../.ci/install-restic"
 for p in SignIn CloudServer BackupStorage; do
   dotnet build "$here/$p/$p.csproj" --artifacts-path "$STUBS_DATA/artifacts" -v q -nologo >"$logs/build-$p.log" 2>&1 \
     || { cat "$logs/build-$p.log"; exit 1; }

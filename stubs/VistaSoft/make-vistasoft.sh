@@ -3,9 +3,11 @@
 # lays out its install folder and data folder the way the service reads them:
 #   <root>/Program/Version.txt, DeploymentConfig.json   (VistaSoft:InstallPath = <root>/Program)
 #   <root>/ProgramData                                  (VistaSoft:DataPath)
-#   <root>/Data/.dbident, Backup/*.dbu, Images/<institution>/<patient>/...
-#   <root>/Data/Server/ImageManagement/Institutions.json, Framework/Encryption.key,
-#   Site/EncryptionStatus.json, QualityControl/Images, QualityControl/PlateChecks
+#   <root>/Data/.dbident, Backup/backup_<n>.dbu, Images/<institution>/<patient>/...
+#   <root>/Data/Server/ImageManagement/Institutions.json, Site/EncryptionStatus.json (a plain JSON
+#   string off Windows), QualityControl/Images/<id>/<id>.jpg, QualityControl/PlateChecks;
+#   encryption is Disabled, so there is no Framework/Encryption.key (one without a certificate
+#   counts as corrupt)
 # Variants for the setup checks: --too-old (version below 4.0.11), --no-data (the data folder named
 # in DeploymentConfig.json is missing), --encryption-defect (encryption active, key file corrupt).
 set -euo pipefail
@@ -53,13 +55,15 @@ JSON
     head -c 300000 /dev/urandom > "$patient/$(uuid).jpg"
     head -c 1200000 /dev/urandom > "$patient/$(uuid).dcm"
   done
-  head -c 50000 /dev/urandom > "$server/QualityControl/Images/$(uuid).jpg"
-  head -c 80000 /dev/urandom > "$data_root/Backup/database.dbu"
+  mkdir "$server/QualityControl/Images/${qc:=$(uuid)}"
+  head -c 50000 /dev/urandom > "$server/QualityControl/Images/$qc/$(uuid).jpg"
+  head -c 80000 /dev/urandom > "$data_root/Backup/backup_1.dbu"
   if [ "$encryption" = ok ]; then
-    echo '{ "ActiveThumbprint": null, "ActiveHash": null, "Certificates": {}, "DbKeys": {} }' > "$server/Framework/Encryption.key"
     echo '"Disabled"' > "$server/Site/EncryptionStatus.json"
   else
-    echo 'not a key file' > "$server/Framework/Encryption.key"
+    # A key file that names an active certificate it doesn't hold (a file that isn't JSON at all
+    # makes VistaSoftInstallation.HasActiveEncryptionKey throw instead).
+    echo '{ "ActiveThumbprint": "00", "ActiveHash": "corrupt", "Certificates": {}, "DbKeys": {} }' > "$server/Framework/Encryption.key"
     echo '"Active"' > "$server/Site/EncryptionStatus.json"
   fi
 fi

@@ -53,6 +53,7 @@ textarea[part=input]{height:var(--dd-text-area-field-height,5em);resize:vertical
   document.adoptedStyleSheets = [...document.adoptedStyleSheets, sheet(`
 :root{--dd-primary-color:#0a5ea8;--dd-border-color:#b9c2cc;--dd-label-color:#4b5563;--dd-error-color:#c0262d;--dd-label-width:13em;--dd-page-padding-x:16px;--dd-circular-progress-size:28px}
 dd-template,dd-data-column,dd-data-sort-column,dd-data-tree-column,dd-tooltip{display:none}
+dd-card-header[hide-close-button]:empty{display:none}
 dd-button,.dd-button,dd-icon-button,.dd-icon-button,dd-link-button,dd-menu-item,dd-checkbox,dd-radio-button{cursor:pointer;user-select:none}
 dd-button,.dd-button{display:inline-flex;align-items:center;justify-content:center;gap:6px;padding:6px 16px;border:1px solid var(--dd-border-color);border-radius:3px;background:#f6f7f9;color:inherit;text-decoration:none;white-space:nowrap}
 dd-button[primary],.dd-button.dd-emphasis-high{background:var(--dd-primary-color);border-color:var(--dd-primary-color);color:#fff}
@@ -83,7 +84,7 @@ dd-circular-progress[indeterminate]{background:conic-gradient(var(--dd-primary-c
 @keyframes dd-spin{to{transform:rotate(1turn)}}
 dd-split-layout{display:flex;min-height:0;gap:4px}
 dd-split-layout[orientation=vertical]{flex-direction:column}
-dd-split-layout>*{flex:1 1 0;min-width:0;min-height:0}
+dd-split-layout>*{flex:1 1 auto;min-width:0;min-height:0}
 dd-data-table{display:block;overflow:auto;min-height:0;border:1px solid #d8dde3}
 dd-data-table:not([height-by-rows]){height:100%}
 .dd-dt{border-collapse:collapse;width:100%}
@@ -96,7 +97,8 @@ dd-data-table:not([height-by-rows]){height:100%}
 .dd-dt [data-auto]{width:1%;white-space:nowrap}
 .dd-dt tr[data-selectable]{cursor:pointer}
 .dd-dt tr[data-selected] td{background:#dbe9f7}
-.dd-dt-toggle{display:inline-block;width:1.2em;cursor:pointer}
+.dd-dt-tree{display:flex;align-items:center}
+.dd-dt-toggle{width:1.2em;flex:none;cursor:pointer}
 .dd-dialog-overlay{position:fixed;inset:0;z-index:1000;display:flex;align-items:center;justify-content:center;background:#0004}
 .dd-dialog-overlay.dd-modeless{background:none;pointer-events:none}
 .dd-dialog-panel{pointer-events:auto;background:#fff;border-radius:4px;box-shadow:0 8px 32px #0004;display:flex;flex-direction:column;max-width:95vw;max-height:92vh;min-width:360px;overflow:hidden}
@@ -379,6 +381,7 @@ dd-data-table:not([height-by-rows]){height:100%}
   // change: the table's "<id>" ("0": none) or "dblclick=<id>"; a column's "sort:asc|desc|none",
   // "expanded:<id>" or "collapsed:<id>".
   const columnTags = ['dd-data-column', 'dd-data-sort-column', 'dd-data-tree-column'];
+  columnTags.forEach(n => define(n, class extends HTMLElement { get value() { return this._value; } }));
   define('dd-data-table', class extends HTMLElement {
     static observedAttributes = ['selected-item-id'];
     constructor() {

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Lordatec.CloudDrive.Agent.Common.Logging;
 using Lordatec.CloudDrive.Agent.Service.Application;
+using Lordatec.CloudDrive.Agent.Service.AutoUpdate;
 using Lordatec.CloudDrive.Agent.Service.Cryptography;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups;
 using Lordatec.CloudDrive.Agent.Service.Integrity;
@@ -89,14 +90,15 @@ internal sealed class VistaSoftLayout : IDisposable
 
 /// <summary>
 /// The service's parts registered as Program.cs registers them, on a database of its own, with
-/// the cloud clients on a <see cref="FakeCloud"/>.
+/// the cloud clients on a <see cref="FakeCloud"/> (without one: Program.cs's own web clients, which
+/// the settings point at the stand-ins).
 /// </summary>
 internal sealed class ServiceHarness : IDisposable
 {
     private readonly IHost _host;
     private readonly string _dataPath = Directory.CreateTempSubdirectory("service-").FullName;
 
-    public ServiceHarness(FakeCloud cloud, VistaSoftLayout? vistaSoft = null, Dictionary<string, string?>? settings = null,
+    public ServiceHarness(FakeCloud? cloud, VistaSoftLayout? vistaSoft = null, Dictionary<string, string?>? settings = null,
                           Action<IServiceCollection>? configure = null)
     {
         var builder = Host.CreateEmptyApplicationBuilder(new HostApplicationBuilderSettings());
@@ -133,8 +135,11 @@ internal sealed class ServiceHarness : IDisposable
                 .AddTrayIpc()
                 .AddApplicationState();
 
-        // The cloud clients, on the fake cloud.
-        services.AddScoped(_ => new BackupClient(cloud.CreateClient()))
+        // The cloud clients, on the fake cloud, or Program.cs's own on the stand-ins.
+        if (cloud == null)
+            builder.AddAutoUpdate(Path.Combine(_dataPath, "AutoUpdate")).AddWebClient();
+        else
+            services.AddScoped(_ => new BackupClient(cloud.CreateClient()))
                 .AddScoped<IUploadFile>(s => s.GetRequiredService<BackupClient>())
                 .AddScoped<IGetBackupStats>(s => s.GetRequiredService<BackupClient>())
                 .AddScoped<ICheckUploadIntegrity>(s => s.GetRequiredService<BackupClient>())

@@ -134,8 +134,9 @@ public static class PathHelper
                 return error;
 
             // Only a colon at index 1, a drive letter like "C:", is allowed; at index 0 or later
-            // it is an error.
-            var position = path.LastIndexOf(Path.VolumeSeparatorChar);
+            // it is an error. Drive letters are Windows's: elsewhere the volume separator is the
+            // directory separator itself, so there is nothing to check.
+            var position = OperatingSystem.IsWindows() ? path.LastIndexOf(Path.VolumeSeparatorChar) : -1;
             if (position == 0 || position > 1)
             {
                 if (position > 1 && position == path.IndexOf(Path.VolumeSeparatorChar))
@@ -167,8 +168,8 @@ public static class PathHelper
         if (pathMustBeAbsolute)
         {
             // A single leading separator, "\data", is rooted on the current drive but not
-            // absolute; length is at least 3 here.
-            if ((path[0] == Path.AltDirectorySeparatorChar || path[0] == Path.DirectorySeparatorChar) &&
+            // absolute; length is at least 3 here. Off Windows it is the root of an absolute path.
+            if (OperatingSystem.IsWindows() && (path[0] == Path.AltDirectorySeparatorChar || path[0] == Path.DirectorySeparatorChar) &&
                 path[1] != Path.AltDirectorySeparatorChar && path[1] != Path.DirectorySeparatorChar)
             {
                 return GenerateValidationError(propertyName, errorMessage ?? MarkForNls.Nls["Path must be an absolute path"], propertyName);

@@ -96,7 +96,15 @@ namespace Lordatec.CloudDrive.Agent.Service.VistaSoft.FileMonitoring
         /// Created and changed files must still exist when the event is handled; this drops events
         /// for files already gone.
         /// </summary>
-        private void OnCreated(object sender, FileSystemEventArgs e) { if (IsMonitoredFile(e.FullPath, true)) _onUpdate(e.FullPath, SourceFileUpdateType.Added); }
+        private void OnCreated(object sender, FileSystemEventArgs e)
+        {
+            // Off Windows a new subdirectory is watched only once its creation is seen, so files
+            // written into it before that raise no event of their own: they are reported here.
+            if (!OperatingSystem.IsWindows() && _includeSubdirectories && Directory.Exists(e.FullPath))
+                foreach (var file in Directory.EnumerateFiles(e.FullPath, "*", new EnumerationOptions { RecurseSubdirectories = true }))
+                    OnCreated(sender, new FileSystemEventArgs(WatcherChangeTypes.Created, Path.GetDirectoryName(file)!, Path.GetFileName(file)));
+            if (IsMonitoredFile(e.FullPath, true)) _onUpdate(e.FullPath, SourceFileUpdateType.Added);
+        }
 
         private void OnChanged(object sender, FileSystemEventArgs e) { if (IsMonitoredFile(e.FullPath, true)) _onUpdate(e.FullPath, SourceFileUpdateType.Changed); }
 
