@@ -167,8 +167,8 @@ agentApi.MapPost(CustomBackupRoutes.CustomBackupResetRouteTemplate, (HttpContext
 {
     a.Backups.Remove(uid);
     DeleteContainer(uid);
-    (b.Uid, b.EncryptedPassword, b.TotalSize, b.LastSynchronizedUtc, b.IsInitialized, b.IsCorrupted) =
-        (body.NewBackupUid, body.NewPassword, 0, null, false, false);
+    (b.Uid, b.EncryptedPassword, b.TotalSize, b.CreatedUtc, b.LastSynchronizedUtc, b.IsInitialized, b.IsCorrupted) =
+        (body.NewBackupUid, body.NewPassword, 0, DateTime.UtcNow, null, b.IsInitialized, false);
     a.Backups[b.Uid] = b;
     return Results.Created(SasUri(b.Uid), b.ToReply());
 }));

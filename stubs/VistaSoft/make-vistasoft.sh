@@ -43,6 +43,7 @@ if [ "$data" = 1 ]; then
            "$server/QualityControl/PlateChecks" "$data_root/Backup"
   uuid | tr -d '-' | tr -d '\n' > "$data_root/.dbident"
   institution=$(uuid) images=$data_root/Images/$(uuid | tr -d '-')
+  mkdir -p "$images"
   cat > "$server/ImageManagement/Institutions.json" <<JSON
 { "Institutions": [ { "Institution": { "Uid": "$institution", "Name": "Test practice", "Address": "1 Test Street" },
   "ImagesPath": "$images", "DatabasePath": "$data_root/Database", "DbswinXrayPath": null, "DbswinVideoPath": null } ] }

@@ -58,7 +58,7 @@ dd-button,.dd-button,dd-icon-button,.dd-icon-button,dd-link-button,dd-menu-item,
 dd-button,.dd-button{display:inline-flex;align-items:center;justify-content:center;gap:6px;padding:6px 16px;border:1px solid var(--dd-border-color);border-radius:3px;background:#f6f7f9;color:inherit;text-decoration:none;white-space:nowrap}
 dd-button[primary],.dd-button.dd-emphasis-high{background:var(--dd-primary-color);border-color:var(--dd-primary-color);color:#fff}
 dd-icon-button,.dd-icon-button{display:inline-flex;align-items:center;padding:3px;border-radius:3px;color:inherit}
-dd-icon-button[icon]::before,dd-icon,dd-attention::before,dd-item[icon]::before,dd-menu-item[icon]::before,dd-link-button:not([hide-icon])::before{content:'';display:inline-block;width:1.1em;height:1.1em;flex:none;border:1px solid currentColor;border-radius:2px;opacity:.5;box-sizing:border-box;vertical-align:middle}
+dd-icon-button[icon]::before,dd-icon,dd-attention::before,dd-item[icon]::before,dd-menu-item[icon]::before,dd-link-button:not([hide-icon])::before{content:'';display:inline-block;width:1.1em;height:1.1em;flex:none;border:1px solid;border-radius:2px;opacity:.5;box-sizing:border-box;vertical-align:middle}
 dd-link-button{display:inline-flex;gap:4px;align-items:center;color:var(--dd-primary-color);text-decoration:underline}
 :is(dd-button,dd-icon-button,dd-link-button,dd-menu-item,dd-checkbox,dd-radio-button,dd-radio-group)[disabled]{pointer-events:none;opacity:.45}
 dd-toolbar{display:flex;align-items:center;gap:8px;min-width:0}
@@ -76,7 +76,7 @@ dd-checkbox,dd-radio-button{display:inline-flex;align-items:center;gap:8px}
 dd-radio-group{display:flex;flex-direction:column;gap:8px}
 dd-page,dd-card{display:flex;flex-direction:column;min-height:0}
 dd-page{height:100%}
-dd-card{background:#fff;border:1px solid #d8dde3;border-radius:4px;box-shadow:0 1px 3px #0001}
+dd-card{background:#fff;border:1px solid #d8dde3;border-radius:4px}
 dd-card-header,dd-dialog-header,dd-flyout-header{display:flex;align-items:center;gap:8px;padding:10px 16px;border-bottom:1px solid #e3e7eb}
 dd-linear-progress{display:flex;align-items:center;gap:8px;min-width:60px}
 dd-circular-progress{display:inline-block;width:var(--dd-circular-progress-size);height:var(--dd-circular-progress-size);border-radius:50%;flex:none;background:conic-gradient(var(--dd-primary-color) calc(var(--dd-progress,0)*1turn),#dde3ea 0)}
@@ -112,7 +112,6 @@ dd-data-table:not([height-by-rows]){height:100%}
   class Clickable extends HTMLElement {
     connectedCallback() {
       if (!has(this, 'tabindex')) this.tabIndex = 0;
-      this.setAttribute('role', this.localName === 'dd-menu-item' ? 'menuitem' : 'button');
       this.onkeydown ??= e => {
         if ((e.key === 'Enter' || e.key === ' ') && e.target === this && !has(this, 'disabled')) { e.preventDefault(); this.click(); }
       };
@@ -171,7 +170,6 @@ dd-data-table:not([height-by-rows]){height:100%}
     }
     connectedCallback() {
       if (!has(this, 'tabindex')) this.tabIndex = 0;
-      this.setAttribute('role', this.localName === 'dd-radio-button' ? 'radio' : 'checkbox');
     }
     get checked() { return has(this, 'checked'); }
     get value() { return this.checked ? 'on' : 'off'; }
@@ -256,13 +254,11 @@ dd-data-table:not([height-by-rows]){height:100%}
   // A tooltip is its parent's title.
   define('dd-tooltip', class extends HTMLElement {
     connectedCallback() {
-      this._parent = this.parentElement;
-      this._observer ??= new MutationObserver(() => this._apply());
-      this._observer.observe(this, { childList: true, subtree: true, characterData: true });
-      this._apply();
+      const apply = () => { if (this.parentElement) this.parentElement.title = this.textContent.trim(); };
+      (this._observer ??= new MutationObserver(apply)).observe(this, { childList: true, subtree: true, characterData: true });
+      apply();
     }
     disconnectedCallback() { this._observer.disconnect(); }
-    _apply() { if (this._parent) this._parent.title = this.textContent.trim(); }
   });
 
   // Dialogs and flyouts show their dd-template's content in a layer at the end of the body, outside
@@ -331,6 +327,7 @@ dd-data-table:not([height-by-rows]){height:100%}
     }
     _drag(e) {
       if (!has(this, 'draggable') || e.button !== 0 || !e.target.closest('dd-dialog-header') || e.target.closest('button')) return;
+      e.preventDefault();
       const start = this.bounds, dx = e.clientX - start.x, dy = e.clientY - start.y;
       const move = m => Object.assign(this._panel.style, { position: 'absolute', left: m.clientX - dx + 'px', top: m.clientY - dy + 'px' });
       const up = () => { removeEventListener('mousemove', move); removeEventListener('mouseup', up); this._report(); };
@@ -375,11 +372,10 @@ dd-data-table:not([height-by-rows]){height:100%}
   }, true);
   addEventListener('resize', () => layers.forEach(l => l.updatePosition?.()));
 
-  // dataProvider({ page, pageSize, parentId, sortOrders: [{ path, direction }] }) gives the rows of
-  // the root (parentId 0) or of a row: { id, hasChildren, isExpanded, selectable, "<col>": { value } }.
-  // A cell shows the value at its column's path, or its dd-template "DD-CELL-TEMPLATE-<id>".
-  // change: the table's "<id>" ("0": none) or "dblclick=<id>"; a column's "sort:asc|desc|none",
-  // "expanded:<id>" or "collapsed:<id>".
+  // dataProvider({ page, pageSize, parentId, sortOrders }) gives the rows of the root (parentId 0)
+  // or of a row: { id, hasChildren, isExpanded, selectable, "<col>": { value } }; a cell shows the
+  // value at its column's path, or its dd-template "DD-CELL-TEMPLATE-<id>". change: the table's
+  // "<id>" ("0": none) or "dblclick=<id>"; a column's "sort:<direction>", "expanded:<id>", "collapsed:<id>".
   const columnTags = ['dd-data-column', 'dd-data-sort-column', 'dd-data-tree-column'];
   columnTags.forEach(n => define(n, class extends HTMLElement { get value() { return this._value; } }));
   define('dd-data-table', class extends HTMLElement {

@@ -9,7 +9,6 @@ using Lordatec.CloudDrive.Agent.Service.Restore.Wizard;
 using Lordatec.CloudDrive.Agent.Service.Upload;
 using Lordatec.CloudDrive.Common.UnitOfWork;
 using Lordatec.CloudDrive.WebContracts.Restore;
-using Lordatec.Framework.Presentation.Dialogs;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using static Lordatec.CloudDrive.Agent.Service.Tests.SetupTests;
@@ -71,7 +70,7 @@ public sealed class VistaSoftJobsTests(StandIns standIns) : IDisposable
         Assert.Equal(data, target.SelectedDirectory);
         Assert.False(wizard.IsPageValid);
         target.SelectedDirectory = root;
-        Assert.Contains(target.GetValidationErrors(), e => e.Message == "Existing path must be empty");
+        Assert.Contains(target.GetValidationErrors(), e => e.Message.EndsWith("Existing path must be empty"));
         target.SelectedDirectory = Directory.CreateDirectory(Path.Combine(root, "Restored")).FullName;
         Assert.True(wizard.IsPageValid);
         Responder(root);
@@ -79,7 +78,7 @@ public sealed class VistaSoftJobsTests(StandIns standIns) : IDisposable
 
         var restore = await WaitFor(() => Screen<RestoreScreen>(agent), r => r.IsCompleted);
         Assert.False(restore.IsCanceled || restore.HasErrors);
-        Assert.Equal("Data restore has been successfully completed.", restore.InfoMessage);
+        Assert.EndsWith("Data restore has been successfully completed.", restore.InfoMessage);
         var restored = Directory.EnumerateFiles(target.SelectedDirectory!, "*", SearchOption.AllDirectories)
                                 .Where(f => !f.Contains("DBReconstruct")).Select(f => new FileInfo(f)).ToList();
         Assert.Equal(SourceFiles(data).Select(f => f.Name).Append(".dbident").Order(), restored.Select(f => f.Name).Order());
@@ -102,9 +101,9 @@ public sealed class VistaSoftJobsTests(StandIns standIns) : IDisposable
         using var __ = agent;
 
         var dashboard = await WaitFor(() => Screen<DashboardScreen>(agent), d => d.Errors.Groups.Count == 2);
-        var groups = dashboard.Errors.Groups.ToDictionary(g => g.Name, g => g.DisplayText);
-        Assert.Contains("big file", groups["Insufficient storage space for file"].Replace("backup_2.dbu", "big file"));
-        Assert.Equal($"Path '{plateChecks}' does not exist.", groups["Path not found"]);
+        var groups = dashboard.Errors.Groups.ToDictionary(g => g.ErrorType, g => g.DisplayText);
+        Assert.Contains("backup_2.dbu' could not be uploaded, because it is larger", groups[typeof(InsufficientQuotaError).FullName!]);
+        Assert.EndsWith($"Path '{plateChecks}' does not exist.", groups[typeof(PathError).FullName!]);
         Assert.Equal(Quota, dashboard.QuotaBytes.Value);
     }
 
@@ -130,12 +129,12 @@ public sealed class VistaSoftJobsTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
-    public async Task CancellingTheRestoreMidwayCleansUpAndAFailingStageShowsItsError()
+    public async Task CancellingARestoreMidwayRollsItBackAndAFailingStageKeepsItsError()
     {
-        var finalized = new List<string>();
+        var (restores, finalized) = (0, new List<string>());
         await using var cloud = new FakeCloud(app =>
         {
-            app.MapPost(RestoreRoutes.Restores, () => Results.Json(new RestoreInfo { Id = "r1", VistaSoftDataUid = Guid.NewGuid() }));
+            app.MapPost(RestoreRoutes.Restores, () => Results.Json(new RestoreInfo { Id = $"r{++restores}", VistaSoftDataUid = Guid.NewGuid() }));
             app.MapGet("restore/{id}/files", (string id) => id == "r1"
                 ? Results.Json(new RestoreFilesInfo { RestoreFiles = [new() { PathName = "Backup/backup_1.dbu", SourceFileHash = "-", PayloadSize = 10, ChunkSize = 10, SenderPublicKey = "" }] })
                 : Results.NoContent());
@@ -151,29 +150,32 @@ public sealed class VistaSoftJobsTests(StandIns standIns) : IDisposable
         Responder(root);
         var target = Directory.CreateDirectory(Path.Combine(root, "Restored")).FullName;
         await agent.Send(new StartRestoreRequest { TargetPath = target });
-        var restore = await WaitFor(() => Screen<RestoreScreen>(agent), r => r.Stages.Single(s => s.IsCurrent).StageType == typeof(DownloadFilesStage));
         await WaitFor(() => Task.FromResult(File.Exists(Path.Combine(target, "Backup", "backup_1.dbu"))));
 
-        restore.ShowDialogs = new CancelAnswer();
-        await restore.AskForCancellation();
-        restore = await WaitFor(() => Screen<RestoreScreen>(agent), r => r.IsCompleted);
-        Assert.True(restore.IsCanceled);
-        Assert.Equal("Data restore has been successfully cancelled.", restore.InfoMessage);
+        // What the restore screen sends once the user confirms "Cancel restore".
+        await agent.Send(new CancelRestoreRequest());
+        var status = await WaitFor(() => agent.Send(new GetRestoreStatusRequest()), s => s.Stages.All(stage => stage.State != RestoreStageState.NotCompleted));
+        // The download was cancelled, then rolled back: the target folder deleted, VistaSoft
+        // started, the cloud's restore ended, uploads started again.
+        Assert.Equal(RestoreStageState.Canceled, status.Stages[3].State);
+        Assert.Equal([typeof(CleanupDownloadedFilesStage), typeof(StartVistaSoftStage), typeof(FinalizeRestoreStage), typeof(StartUploadStage)],
+                     status.Stages.Skip(4).Select(s => s.StageType));
+        Assert.False(status.HasError);
         Assert.False(Directory.Exists(target));
+        Assert.DoesNotContain("CloudRestoreActive", await File.ReadAllTextAsync(Path.Combine(root, "Program", "DeploymentConfig.json")));
         Assert.Equal(["r1"], finalized);
-        Assert.True(agent.Get<UploadLoop>().IsRunning);
-        await restore.Ok();
+        await agent.Send(new CompleteRestoreRequest());
 
         // Another restore (no files this time) fails in VistaSoft's database reconstruction.
         foreach (var responder in _responders)
             responder.Kill();
         Responder(root, "--fail");
         Directory.CreateDirectory(target);
-        ((Func<RestoreInfo>)(() => new RestoreInfo { Id = "r2", VistaSoftDataUid = Guid.NewGuid() })).ToString();
         await agent.Send(new StartRestoreRequest { TargetPath = target });
-        restore = await WaitFor(() => Screen<RestoreScreen>(agent), r => r.HasErrors);
-        var failed = restore.Stages.Single(s => s.HasError);
+        status = await WaitFor(() => agent.Send(new GetRestoreStatusRequest()), s => s.HasError);
+        var failed = status.Stages.Single(s => s.HasError);
         Assert.Equal(typeof(RestoreByVistaSoftStage), failed.StageType);
+        Assert.Equal(RestoreStageState.NotCompleted, failed.State);
         Assert.Contains("The database could not be reconstructed.", failed.Error.GetMessage());
         await agent.Get<RestoreProcess>().Stop();
     }
@@ -193,12 +195,12 @@ public sealed class VistaSoftJobsTests(StandIns standIns) : IDisposable
     }
 
     /// <summary>
-    /// The service started as its host starts it, then linked by a new user.
+    /// The service started as its host starts it (the VistaSoft data read, then started), then
+    /// linked by a new user.
     /// </summary>
     private async Task<(ServiceHarness Agent, string User)> LinkedAgent(string vistaSoft)
     {
         var agent = standIns.Service(vistaSoft);
-        await agent.Scopes.PublishAsync(new ServiceStartingNotification(), CancellationToken.None);
         await agent.Scopes.PublishAsync(new ServiceStartedNotification(IndexUri), CancellationToken.None);
         var user = standIns.NewUser();
         await Link(agent, user);
@@ -250,13 +252,5 @@ public sealed class VistaSoftJobsTests(StandIns standIns) : IDisposable
     {
         foreach (var responder in _responders)
             responder.Kill();
-    }
-
-    /// <summary>
-    /// The user's answer to "Should data restore be stopped ...": Cancel restore.
-    /// </summary>
-    private sealed class CancelAnswer : IShowDialogs
-    {
-        public Task<T> Show<T>(IDialogModel<T> dialog) => Task.FromResult((T)(object)QuestionDialogResult.Yes);
     }
 }

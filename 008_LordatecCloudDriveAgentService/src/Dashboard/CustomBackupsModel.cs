@@ -38,7 +38,19 @@ public sealed class CustomBackupsModel :
 
     public SelectTargetPathModel? RestoreModel { get; private set; }
 
-    public IShowDialogs ShowDialog { private get; set; } = null!;
+    private IShowDialogs _showDialog = null!;
+
+    public IShowDialogs ShowDialog
+    {
+        private get => _showDialog;
+        set
+        {
+            _showDialog = value;
+            // The backups loaded before the view hands the dialogs on are rebuilt with them.
+            for (int i = 0; i < Backups.Count; i++)
+                Backups[i] = CustomBackupModel.UpdateInfo(Backups[i].Info, Backups[i], this, _sender, value);
+        }
+    }
 
     public void Update(IList<CustomBackupState> newStates)
     {
@@ -156,8 +168,7 @@ public sealed class CustomBackupsModel :
         // and GetBackup's first match is the only match.
         Check.State(!exists, "backup to be added already exists");
 
-        // Unlike Update, this model is created without the dialog service.
-        Backups.Add(new CustomBackupModel(newInfo, this, _sender));
+        Backups.Add(new CustomBackupModel(newInfo, this, _sender, ShowDialog));
     }
 
     public void OnBackupUpdated(CustomBackupInfo newInfo,
