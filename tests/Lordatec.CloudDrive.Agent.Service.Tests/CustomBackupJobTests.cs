@@ -23,10 +23,11 @@ namespace Lordatec.CloudDrive.Agent.Service.Tests;
 
 /// <summary>
 /// The custom backup jobs as the dashboard starts them, with restic on a local repository per
-/// backup and a cloud that keeps the backups in memory. In the stand-ins' collection: the service
-/// keeps the backups' states in one table per process, which linking an agent refills.
+/// backup and a cloud that keeps the backups in memory. Not beside other tests: the service keeps
+/// the backups' states in one table per process, which every listing of backups refills.
 /// </summary>
-[Collection(nameof(StandIns))]
+[CollectionDefinition(nameof(CustomBackupJobTests), DisableParallelization = true)]
+[Collection(nameof(CustomBackupJobTests))]
 public sealed class CustomBackupJobTests : IAsyncLifetime
 {
     private readonly string _root = Directory.CreateTempSubdirectory("custom-jobs-").FullName;

@@ -72,7 +72,10 @@ public sealed class RunningService : IAsyncLifetime
 
         var started = await Task.WhenAny(listening.Task, _process.WaitForExitAsync(), Task.Delay(TimeSpan.FromMinutes(2)));
         if (started != listening.Task)
+        {
+            _process.Kill(entireProcessTree: true);
             throw new InvalidOperationException("The service did not start:\n" + Output);
+        }
         Url = await listening.Task;
     }
 
