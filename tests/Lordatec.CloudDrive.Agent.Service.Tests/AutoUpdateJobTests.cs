@@ -11,7 +11,6 @@ using Lordatec.CloudDrive.Agent.Service.Lifecycle.Scheduler;
 using Lordatec.CloudDrive.Agent.Service.LordatecId;
 using Lordatec.CloudDrive.Agent.Service.Setup;
 using Lordatec.CloudDrive.Agent.Service.Stats;
-using Lordatec.CloudDrive.Agent.Service.UI;
 using Lordatec.Framework.Presentation.Razor.PresentationBinding;
 using Lordatec.CloudDrive.Common.Documents;
 using Lordatec.CloudDrive.Common.UnitOfWork;
@@ -25,13 +24,14 @@ namespace Lordatec.CloudDrive.Agent.Service.Tests;
 
 public sealed class AutoUpdateJobTests
 {
-    private static FakeCloud Portal(byte[] installer) => new(app =>
+    private static FakeCloud Portal(byte[]? installer) => new(app =>
     {
         app.MapGet("api/CheckVersion", (HttpRequest request) => Results.Json(new
         {
             ApplicationVersion = "99.0.0.1", DownloadLocation = $"{request.Scheme}://{request.Host}/installer.exe"
         }));
-        app.MapGet("installer.exe", () => Results.Bytes(installer));
+        if (installer != null)
+            app.MapGet("installer.exe", () => Results.Bytes(installer));
         // Every call of the agent is refused: its version is no longer accepted.
         app.MapGet(StatsRoutes.Stats, () => Results.Text(((int)AuthorizationFailureCause.AgentVersionIncompatible).ToString(), statusCode: 403));
     });
@@ -92,13 +92,13 @@ public sealed class AutoUpdateJobTests
     }
 
     /// <summary>
-    /// A 403 "agent outdated" reply to any call makes the agent check for the new version (its
-    /// installer here has no signature) and the start page then shows the outdated setup error.
+    /// A 403 "agent outdated" reply to any call makes the agent check for the new version (whose
+    /// installer can't be had here) and the start page then shows the outdated setup error.
     /// </summary>
     [Fact]
     public async Task AgentOutdatedReplyShowsTheOutdatedSetupError()
     {
-        await using var portal = Portal("MZ not signed"u8.ToArray());
+        await using var portal = Portal(null);
         using var vistaSoft = new VistaSoftLayout();
         using var service = new ServiceHarness(null, vistaSoft, new()
         {
