@@ -5,7 +5,7 @@ namespace Lordatec.Framework;
 /// <summary>
 ///     Immutable RGB color; each component runs from 0 to 1.
 /// </summary>
-public readonly struct ColorRgb : IEquatable<ColorRgb>
+public readonly struct ColorRgb
 {
     public ColorRgb(double red, double green, double blue)
     {
@@ -35,16 +35,4 @@ public readonly struct ColorRgb : IEquatable<ColorRgb>
 
         return new ColorRgb(((rgb >> 16) & 0xFF) / 255d, ((rgb >> 8) & 0xFF) / 255d, (rgb & 0xFF) / 255d);
     }
-
-    public bool Equals(ColorRgb other) => Red.Equals(other.Red) && Green.Equals(other.Green) && Blue.Equals(other.Blue);
-
-    public override bool Equals(object? obj) => obj is ColorRgb other && Equals(other);
-
-    public override int GetHashCode() => HashCode.Combine(Red, Green, Blue);
-
-    public static bool operator ==(ColorRgb left, ColorRgb right) => left.Equals(right);
-
-    public static bool operator !=(ColorRgb left, ColorRgb right) => !left.Equals(right);
-
-    public override string ToString() => FormattableString.Invariant($"({Red}, {Green}, {Blue})");
 }

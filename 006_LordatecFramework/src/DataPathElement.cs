@@ -42,11 +42,4 @@ public readonly struct DataPathElement : IEquatable<DataPathElement>
     public static bool operator ==(DataPathElement left, DataPathElement right) => left.Equals(right);
 
     public static bool operator !=(DataPathElement left, DataPathElement right) => !left.Equals(right);
-
-    public override string ToString() => Type switch
-    {
-        DataPathElementType.Name => Name!,
-        DataPathElementType.Index => "[" + Index + "]",
-        _ => string.Empty
-    };
 }

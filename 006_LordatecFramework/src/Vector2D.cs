@@ -20,9 +20,5 @@ public readonly struct Vector2D : IEquatable<Vector2D>
 
     public override int GetHashCode() => HashCode.Combine(X, Y);
 
-    public static bool operator ==(Vector2D left, Vector2D right) => left.Equals(right);
-
-    public static bool operator !=(Vector2D left, Vector2D right) => !left.Equals(right);
-
     public override string ToString() => FormattableString.Invariant($"({X}, {Y})");
 }

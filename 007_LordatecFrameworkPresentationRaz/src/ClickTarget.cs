@@ -31,14 +31,5 @@ public abstract class ClickTarget : FocusTarget, IClickTarget
         return args.Detail <= 1 ? ((IClickTarget)this).ClickHandler.InvokeAsync(Click) : Task.CompletedTask;
     }
 
-    /// <summary>
-    /// The handler cascaded by an enclosing component that observes the clicks below it; without
-    /// one the target's own handler runs the click.
-    /// </summary>
-    [CascadingParameter]
-    private ClickHandler? CascadedClickHandler { get; set; }
-
-    private readonly ClickHandler _ownClickHandler = new();
-
-    ClickHandler IClickTarget.ClickHandler => CascadedClickHandler ?? _ownClickHandler;
+    ClickHandler IClickTarget.ClickHandler { get; } = new();
 }

@@ -98,7 +98,7 @@ public class Dialog : RazorComponent
         });
         // Every dialog body receives its own cascading BusyIndicator.State value, so a busy
         // indicator inside it is scoped to this dialog.
-        __Blazor.Lordatec.Framework.Presentation.Razor.Dialog.TypeInference.CreateCascadingValue_0<BusyIndicator.State>(__builder, 13, 14, true, 15, null, 16, delegate(RenderTreeBuilder __builder2)
+        __Blazor.Lordatec.Framework.Presentation.Razor.BusyIndicator.TypeInference.CreateCascadingValue_0<BusyIndicator.State>(__builder, 13, 14, true, 15, null, 16, delegate(RenderTreeBuilder __builder2)
         {
             __builder2.OpenElement(17, "dd-template");
             __builder2.OpenElement(18, "div");

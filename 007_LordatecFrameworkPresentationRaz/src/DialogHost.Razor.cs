@@ -25,7 +25,7 @@ public class DialogHost : View<DialogQueue>
     {
         if (Dialog != null)
         {
-            __Blazor.Lordatec.Framework.Presentation.Razor.DialogHost.TypeInference.CreateCascadingValue_0(__builder, 0, 1, true, 2, DialogAttributes, 3, delegate(RenderTreeBuilder __builder2)
+            __Blazor.Lordatec.Framework.Presentation.Razor.BusyIndicator.TypeInference.CreateCascadingValue_0(__builder, 0, 1, true, 2, DialogAttributes, 3, delegate(RenderTreeBuilder __builder2)
             {
                 __builder2.OpenComponent<RenderView>(4);
                 __builder2.AddComponentParameter(5, "Model", Dialog);

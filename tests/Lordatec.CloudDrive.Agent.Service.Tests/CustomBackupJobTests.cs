@@ -1,4 +1,3 @@
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Configuration;
@@ -83,7 +82,7 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
         var state = Assert.Single(await _service.Send(new GetBackupStates.Request()));
         Assert.Null(state.SynchronizationFailure);
         Assert.NotNull(state.Info.LastSynchronizedAt);
-        Assert.Equal(_cloud.Finalized.Task.Result.NewBackupSize, state.Info.TotalSize);
+        Assert.Equal((await _cloud.Finalized.Task).NewBackupSize, state.Info.TotalSize);
         Assert.True(state.Info.TotalSize > 300_000);
         Assert.Contains(SynchronizationStage.Preparing, _stages);
         Assert.Contains(SynchronizationStage.Synchronizing, _stages);

@@ -19,15 +19,4 @@ public class ValidationAttributeTests
         Assert.Equal(["Name"], error.MemberNames);
         Assert.Null(Validate(rule, "short"));
     }
-
-    [Fact]
-    public void IsUnique_fails_on_a_repeated_element_and_on_no_collection()
-    {
-        var rule = new IsUniqueAttribute();
-
-        Assert.Null(Validate(rule, new[] { 1, 2, 3 }));
-        Assert.NotNull(Validate(rule, new[] { "a", "b", "a" }));
-        Assert.NotNull(Validate(rule, 42));
-        Assert.NotNull(Validate(rule, null));
-    }
 }

@@ -11,10 +11,7 @@ namespace Lordatec.Installer.Builder
 		public Asset(string id, string packageName, string version, string fileName, string downloadUrl, DetectCondition detectCondition)
 		{
 			Id = id;
-			PackageName = packageName;
-			Version = version;
 			FileName = fileName;
-			DownloadUrl = downloadUrl;
 			DetectCondition = detectCondition;
 		}
 
@@ -24,24 +21,9 @@ namespace Lordatec.Installer.Builder
 		public string Id { get; }
 
 		/// <summary>
-		/// Name of the product the installer installs (e.g. "aspnetcore-runtime").
-		/// </summary>
-		public string PackageName { get; }
-
-		/// <summary>
-		/// Version the installer installs.
-		/// </summary>
-		public string Version { get; }
-
-		/// <summary>
 		/// File name of the installer in the <see cref="AssetRepository"/>.
 		/// </summary>
 		public string FileName { get; }
-
-		/// <summary>
-		/// Where the installer is published, if known.
-		/// </summary>
-		public string DownloadUrl { get; }
 
 		/// <summary>
 		/// Condition that is true when the prerequisite is installed; null to always install it.
