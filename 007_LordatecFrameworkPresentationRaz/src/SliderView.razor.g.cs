@@ -8,6 +8,35 @@ namespace Lordatec.Framework.Presentation.Razor
 #nullable restore
     public partial class SliderView : RazorComponent, IDisposable
     {
+        #pragma warning disable 1998
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            // A Slider bound to the model: the model's range, the user's value goes to
+            // Model.ChangeValue, the icon is shown before and the value after the slider.
+            __builder.OpenComponent<Slider>(0);
+            __builder.AddMultipleAttributes(1, AdditionalAttributes);
+            __builder.AddComponentParameter(2, "Id", Id);
+            __builder.AddComponentParameter(3, "class", "dd-slider-view " + AdditionalClasses);
+            __builder.AddComponentParameter(4, "Minimum", Minimum);
+            __builder.AddComponentParameter(5, "Maximum", Maximum);
+            __builder.AddComponentParameter(6, "Step", Step);
+            __builder.AddComponentParameter(7, "Page", Model?.Page);
+            __builder.AddComponentParameter(8, "Tick", Model?.Tick);
+            __builder.AddComponentParameter(9, "Discrete", Model?.Discrete);
+            __builder.AddComponentParameter(10, "Value", Model?.Value ?? Minimum);
+            __builder.AddComponentParameter(11, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<double>(this, value => Model?.ChangeValue(value) ?? System.Threading.Tasks.Task.CompletedTask));
+            __builder.AddComponentParameter(12, "IsEnabled", IsEnabled);
+            __builder.AddComponentParameter(13, "InteractionDelay", InteractionDelay);
+            __builder.AddComponentParameter(14, "HideButtons", HideButtons);
+            __builder.AddComponentParameter(15, "InteractionStart", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => Model?.OnInteractionStarted()));
+            __builder.AddComponentParameter(16, "InteractionEnd", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => Model?.OnInteractionCompleted()));
+            __builder.AddAttribute(17, "Prefix", (Microsoft.AspNetCore.Components.RenderFragment)RenderIcon);
+            __builder.AddAttribute(25, "Suffix", (Microsoft.AspNetCore.Components.RenderFragment)RenderValue);
+            __builder.AddAttribute(31, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)RenderChildContent);
+            __builder.CloseComponent();
+        }
+        #pragma warning restore 1998
+
         private void RenderIcon(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2)
         {
             if (HasIcon)

@@ -1,7 +1,7 @@
 // The window functions that the components of Lordatec.Framework.Presentation.Razor call through
 // IJSRuntime, with the [JSInvokable] call-backs each of them expects. The dd-* elements are the
-// design system's; these functions use only their public members (value, checked, opened,
-// dataProvider, bounds, selectionStart/End, focus()).
+// design system's; these functions use only their public members (checked, selectedItem,
+// inputValue, dataProvider, bounds, scrollToIndex(), updatePosition()).
 (function () {
   'use strict';
 
