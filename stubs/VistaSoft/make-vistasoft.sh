@@ -8,6 +8,8 @@
 #   string off Windows), QualityControl/Images/<id>/<id>.jpg, QualityControl/PlateChecks;
 #   encryption is Disabled, so there is no Framework/Encryption.key (one without a certificate
 #   counts as corrupt)
+# VistaSoft deletes an image by writing "<name>.deleted" (the file's MD5, 16 bytes) beside it and
+# removing the file: the service then deletes it at the cloud.
 # Variants for the setup checks: --too-old (version below 4.0.11), --no-data (the data folder named
 # in DeploymentConfig.json is missing), --encryption-defect (encryption active, key file corrupt).
 set -euo pipefail
