@@ -13,7 +13,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Tests;
 /// </summary>
 public sealed class StandIns : IAsyncLifetime
 {
-    private const int Users = 8;
+    private const int Users = 16;
 
     private readonly string _root = Directory.CreateTempSubdirectory("stand-ins-").FullName;
     private readonly List<Process> _processes = [];
@@ -24,7 +24,7 @@ public sealed class StandIns : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        // Users dentist0..7@example.com with a subscription, beside those of the stand-ins' settings.
+        // Users dentist0..15@example.com with a subscription, beside those of the stand-ins' settings.
         var users = Enumerable.Range(0, Users).SelectMany(i => new[]
         {
             $"--SignIn:Users:{i + 2}:Sub=test-{i}", $"--SignIn:Users:{i + 2}:Email=dentist{i}@example.com",

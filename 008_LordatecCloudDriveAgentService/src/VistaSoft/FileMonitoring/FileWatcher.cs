@@ -101,8 +101,15 @@ namespace Lordatec.CloudDrive.Agent.Service.VistaSoft.FileMonitoring
             // Off Windows a new subdirectory is watched only once its creation is seen, so files
             // written into it before that raise no event of their own: they are reported here.
             if (!OperatingSystem.IsWindows() && _includeSubdirectories && Directory.Exists(e.FullPath))
-                foreach (var file in Directory.EnumerateFiles(e.FullPath, "*", new EnumerationOptions { RecurseSubdirectories = true }))
-                    OnCreated(sender, new FileSystemEventArgs(WatcherChangeTypes.Created, Path.GetDirectoryName(file)!, Path.GetFileName(file)));
+                try
+                {
+                    foreach (var file in Directory.EnumerateFiles(e.FullPath, "*", new EnumerationOptions { RecurseSubdirectories = true }))
+                        OnCreated(sender, new FileSystemEventArgs(WatcherChangeTypes.Created, Path.GetDirectoryName(file)!, Path.GetFileName(file)));
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    // Removed again meanwhile: its files' removal is reported as usual.
+                }
             if (IsMonitoredFile(e.FullPath, true)) _onUpdate(e.FullPath, SourceFileUpdateType.Added);
         }
 
