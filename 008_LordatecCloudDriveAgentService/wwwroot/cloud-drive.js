@@ -1,6 +1,5 @@
-// The service's own window functions, called through IJSRuntime (until now only defined by inline
-// <script> markup in CreateKeyView and CustomBackupsView, which the browser does not run when Blazor
-// inserts it).
+// The service's own window functions, called through IJSRuntime (CreateKeyView and CustomBackupsView
+// also emit them as inline <script> markup, which the browser does not run when Blazor inserts it).
 
 // Setup/CreateKeyView: saves the content under the file name, as a download of the browser.
 function BlazorDownloadFile(filename, contentType, content) {

@@ -97,7 +97,6 @@ accountApi.MapPost(ProvisioningRoutes.NotifyAgentMessageRoute, (HttpContext ctx,
     a.Messages.RemoveRange(0, Math.Max(0, a.Messages.Count - 100));
     return Results.Ok();
 }));
-accountApi.MapGet(ProvisioningRoutes.NotifyAgentMessageRoute, (HttpContext ctx) => Locked(ctx, a => Results.Ok(a.Messages)));
 
 accountApi.MapPost(ProvisioningRoutes.AccountPrepareDeleteRoute, (HttpContext ctx) => Locked(ctx, a =>
 {
@@ -167,8 +166,8 @@ agentApi.MapPost(CustomBackupRoutes.CustomBackupResetRouteTemplate, (HttpContext
 {
     a.Backups.Remove(uid);
     DeleteContainer(uid);
-    (b.Uid, b.EncryptedPassword, b.TotalSize, b.CreatedUtc, b.LastSynchronizedUtc, b.IsInitialized, b.IsCorrupted) =
-        (body.NewBackupUid, body.NewPassword, 0, DateTime.UtcNow, null, b.IsInitialized, false);
+    (b.Uid, b.EncryptedPassword, b.TotalSize, b.CreatedUtc, b.LastSynchronizedUtc, b.IsCorrupted) =
+        (body.NewBackupUid, body.NewPassword, 0, DateTime.UtcNow, null, false);
     a.Backups[b.Uid] = b;
     return Results.Created(SasUri(b.Uid), b.ToReply());
 }));

@@ -24,11 +24,11 @@ namespace Lordatec.CloudDrive.Agent.Service.Tests;
 
 public sealed class AutoUpdateJobTests
 {
-    private static FakeCloud Portal(byte[]? installer) => new(app =>
+    private static FakeCloud Portal(byte[]? installer, string version = "99.0.0.1") => new(app =>
     {
         app.MapGet("api/CheckVersion", (HttpRequest request) => Results.Json(new
         {
-            ApplicationVersion = "99.0.0.1", DownloadLocation = $"{request.Scheme}://{request.Host}/installer.exe"
+            ApplicationVersion = version, DownloadLocation = $"{request.Scheme}://{request.Host}/installer.exe"
         }));
         if (installer != null)
             app.MapGet("installer.exe", () => Results.Bytes(installer));
@@ -39,12 +39,13 @@ public sealed class AutoUpdateJobTests
     /// <summary>
     /// The newer version's installer lands in the settings folder and is started quietly when its
     /// Authenticode signature holds (a code-signing certificate this user trusts); one changed after
-    /// signing is deleted, not started.
+    /// signing is deleted, not started; a version that isn't newer is not even downloaded.
     /// </summary>
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public async Task SignedInstallerIsStartedQuietlyAndAnAlteredOneIsNot(bool altered)
+    [InlineData("99.0.0.1", false, true)]
+    [InlineData("99.0.0.1", true, false)]
+    [InlineData("1.0.0.0", false, false)]
+    public async Task SignedInstallerOfANewerVersionIsStartedQuietlyAndAnAlteredOneIsNot(string version, bool altered, bool isStarted)
     {
         using var key = RSA.Create(2048);
         var request = new CertificateRequest("CN=Installer signing test", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
@@ -56,7 +57,7 @@ public sealed class AutoUpdateJobTests
         var installer = SignedImage(signer);
         if (altered)
             installer[0x100] ^= 1;
-        await using var portal = Portal(installer);
+        await using var portal = Portal(installer, version);
         var settingsFolder = Directory.CreateTempSubdirectory("settings-").FullName;
         ProcessStartInfo? started = null;
         var options = Options.Create(new AutoUpdateOptions { AutoUpdateEnabled = true });
@@ -77,7 +78,7 @@ public sealed class AutoUpdateJobTests
         }
 
         var installerFile = Path.Combine(settingsFolder, "VistaSoft-Cloud-Drive-Installer.exe");
-        if (altered)
+        if (!isStarted)
         {
             Assert.Null(started);
             Assert.False(File.Exists(installerFile));

@@ -7,6 +7,7 @@ using Lordatec.CloudDrive.Agent.Service.CustomBackups.Restore;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Synchronization.Errors;
 using Lordatec.CloudDrive.Agent.Service.Dashboard;
+using Lordatec.CloudDrive.Agent.Service.Lifecycle.Scheduler;
 using Lordatec.CloudDrive.Agent.Service.WebClient;
 using Lordatec.CloudDrive.Common.UnitOfWork;
 using Lordatec.CloudDrive.WebContracts.CustomBackups;
@@ -56,6 +57,8 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
         await _service.CreateKey();
         Directory.CreateDirectory(Path.Combine(Source, "sub"));
         File.WriteAllText(Path.Combine(Source, "a.txt"), "first");
+        Directory.CreateDirectory(Path.Combine(Source, "skip"));
+        File.WriteAllText(Path.Combine(Source, "skip", "c.txt"), "excluded");
         var data = new byte[300_000];
         new Random(1).NextBytes(data);
         File.WriteAllBytes(Path.Combine(Source, "sub", "b.bin"), data);
@@ -162,6 +165,20 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
         Assert.Contains("- result: successfully completed", File.ReadAllText(status.ReportFilePath!));
         foreach (var file in new[] { "a.txt", Path.Combine("sub", "b.bin") })
             Assert.Equal(File.ReadAllBytes(Path.Combine(Source, file)), File.ReadAllBytes(Path.Combine(target, file)));
+        Assert.False(Directory.Exists(Path.Combine(target, "skip")));
+    }
+
+    [Fact]
+    public async Task BackupWhoseScheduledTimeHasComeIsStarted()
+    {
+        var backup = await AddInitialized();
+        lock (_cloud.Backups)
+            _cloud.Backups[backup.Uid]["scheduledTime"] = DateTime.Now.AddSeconds(-1).ToString("HH:mm:ss");
+
+        await _service.Send(new ScheduleSynchronizations.Request());
+
+        var due = ((ScheduleExecution.IRequestScheduler)_service.Get<RequestScheduler>()).PopNextScheduledRequests();
+        Assert.Equal(backup.Uid, Assert.IsType<StartSynchronization.Request>(Assert.Single(due)).Backup.Uid);
     }
 
     [Fact]
@@ -207,11 +224,12 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
     }
 
     /// <summary>
-    /// Adds a backup of the source folder and completes its setup, as the user confirms it.
+    /// Adds a backup of the source folder without its "skip" folder and completes its setup, as the
+    /// user confirms it.
     /// </summary>
     private async Task<CustomBackupInfo> AddInitialized()
     {
-        await _service.Send(new AddBackup.Request("Documents", Source, "", new TimeOnly(2, 30)));
+        await _service.Send(new AddBackup.Request("Documents", Source, "skip", new TimeOnly(2, 30)));
         await _service.Send(new InitializeBackup.Request(_cloud.Backups.Keys.Single()));
         return (await _service.Send(new GetBackupStates.Request())).Single().Info;
     }

@@ -137,7 +137,7 @@ internal sealed class ServiceHarness : IDisposable
 
         // The cloud clients, on the fake cloud, or Program.cs's own on the stand-ins.
         if (cloud == null)
-            builder.AddAutoUpdate(Path.Combine(_dataPath, "AutoUpdate")).AddWebClient();
+            builder.AddAutoUpdate(_dataPath).AddWebClient();
         else
             services.AddScoped(_ => new BackupClient(cloud.CreateClient()))
                 .AddScoped<IUploadFile>(s => s.GetRequiredService<BackupClient>())

@@ -8,16 +8,15 @@ namespace Lordatec.CloudDrive.Agent.Service.Restic;
 public static class ResticExtensions
 {
     /// <summary>
-    /// Keeps the custom backups with restic: the executable is "Restic:ExecutablePath" of the
-    /// settings (default "restic", found on the PATH), the storage "Restic:StorageUrl" (default:
-    /// Azure); <paramref name="dataPath"/> holds its cache.
+    /// Keeps the custom backups with restic (found on the PATH); the storage is "Restic:StorageUrl"
+    /// of the settings (default: Azure); <paramref name="dataPath"/> holds its cache.
     /// </summary>
     public static IServiceCollection AddRestic(this IServiceCollection services, string dataPath)
     {
         return services.AddSingleton<CustomBackupStorage.IBackupRepository>(sp =>
         {
             var configuration = sp.GetRequiredService<IConfiguration>();
-            return new CustomBackupAdapter(configuration["Restic:ExecutablePath"] ?? "restic", dataPath, configuration["Restic:StorageUrl"]);
+            return new CustomBackupAdapter("restic", dataPath, configuration["Restic:StorageUrl"]);
         });
     }
 }

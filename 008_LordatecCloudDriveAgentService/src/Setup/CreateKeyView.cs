@@ -16,9 +16,9 @@ namespace Lordatec.CloudDrive.Agent.Service.Setup;
 public class CreateKeyView : View<CreateKeyModel>
 {
    /// <summary>
-   /// Defines the BlazorDownloadFile function that DownloadFile calls through JS interop. The
-   /// script is emitted as markup by this view, so the function exists only while this view is
-   /// rendered.
+   /// The BlazorDownloadFile function that DownloadFile calls through JS interop, emitted as markup
+   /// by this view. The browser doesn't run a script that Blazor inserts; the function comes from
+   /// wwwroot/cloud-drive.js.
    /// </summary>
    private const string DownloadScript =
       "<script>\r\n   // Use it for .NET 6+\r\n   function BlazorDownloadFile(filename, contentType, content)\r\n   {\r\n      // Create the URL\r\n      const file = new File([content], filename, { type: contentType });\r\n      const exportUrl = URL.createObjectURL(file);\r\n      try\r\n      {\r\n         // Create the <a> element and click on it\r\n         const a = document.createElement(\"a\");\r\n         a.href = exportUrl;\r\n         a.download = filename;\r\n         a.target = \"_self\";\r\n         a.click();\r\n         a.remove();\r\n      } finally\r\n      {\r\n         // We don't need to keep the object URL, let's release the memory\r\n         // On older versions of Safari, it seems you need to comment this line...\r\n         URL.revokeObjectURL(exportUrl);\r\n      }\r\n   }\r\n</script>";
@@ -41,8 +41,7 @@ public class CreateKeyView : View<CreateKeyModel>
       builder.AddAttribute(51, "Footer", (RenderFragment)BuildFooter);
       builder.CloseComponent();
       builder.AddMarkupContent(62, "\r\n\r\n");
-      // The script goes after the card page so it is part of the same render tree. Removing it
-      // would make DownloadFile fail, because the JS function would not exist.
+      // The script goes after the card page so it is part of the same render tree.
       builder.AddMarkupContent(63, DownloadScript);
    }
 
