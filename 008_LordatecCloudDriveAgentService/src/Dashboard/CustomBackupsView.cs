@@ -85,8 +85,8 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             builder.CloseComponent();
          }
 
-         // The script is emitted on every render because OpenReport relies on openReportInNewTab
-         // existing in the page.
+         // The script is emitted on every render; the browser doesn't run a script that Blazor
+         // inserts, so openReportInNewTab comes from wwwroot/cloud-drive.js.
          builder.AddMarkupContent(16, ReportScript);
       }
 
@@ -492,8 +492,8 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             fileText = "Error occured while loading the file '" + filePath + "': " + exception.Message;
          }
 
-         // Uses the script function emitted by BuildRenderTree, so it only works while this view
-         // is rendered. The tab title is just the file name, without the directory.
+         // Uses openReportInNewTab of wwwroot/cloud-drive.js. The tab title is just the file name,
+         // without the directory.
          await JsRuntime.InvokeVoidAsync("openReportInNewTab", Path.GetFileName(filePath), fileText);
       }
 
