@@ -73,6 +73,9 @@ accountApi.MapPost(ProvisioningRoutes.ProvisionAgentRoute, (HttpContext ctx, Pro
     if (a.RecipientPublicKey is not null && a.RecipientPublicKey != body.RecipientPublicKey && (a.Files.Count > 0 || a.Backups.Count > 0))
         return Results.Text("The encryption key does not match the key of the data in the cloud.", statusCode: 409);
     a.AgentSid = ctx.User.FindFirstValue("sid");
+    // Backups found by a newly provisioned agent wait until its user completes their setup.
+    foreach (var backup in a.Backups.Values)
+        backup.IsInitialized = false;
     a.RecipientPublicKey = body.RecipientPublicKey;
     a.DataUid ??= body.LocalVistaSoftDataUid;
     if (a.VistaSoftVersion is null || Version.Parse(body.LocalVistaSoftVersion) > Version.Parse(a.VistaSoftVersion))
@@ -141,7 +144,7 @@ agentApi.MapPost(CustomBackupRoutes.CustomBackupRoute, (HttpContext ctx, AddCust
     var backup = a.Backups[body.BackupUid] = new Backup
     {
         Uid = body.BackupUid, Name = body.BackupName, SourcePath = body.SourcePath, ExcludeFilters = body.ExcludeFilters,
-        ScheduledTime = body.ScheduledTime, EncryptedPassword = body.EncryptedPassword, CreatedUtc = DateTime.UtcNow
+        ScheduledTime = body.ScheduledTime, EncryptedPassword = body.EncryptedPassword, CreatedUtc = DateTime.UtcNow, IsInitialized = true
     };
     return Results.Created(SasUri(backup.Uid), backup.ToReply());
 }));

@@ -70,9 +70,27 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
         await _service.Send(new AddBackup.Request("Documents", Source, "skip", new TimeOnly(2, 30)));
 
         var backup = Assert.Single(_cloud.Backups.Values);
-        Assert.Equal(("Documents", Source, "skip", "02:30:00", false), ((string)backup["name"]!, (string)backup["sourcePath"]!,
+        Assert.Equal(("Documents", Source, "skip", "02:30:00", true), ((string)backup["name"]!, (string)backup["sourcePath"]!,
             (string)backup["excludeFilters"]!, (string)backup["scheduledTime"]!, (bool)backup["isInitialized"]!));
         Assert.True(File.Exists(Path.Combine(_root, "storage", ((Guid)backup["uid"]!).ToString("N"), "config")));
+    }
+
+    [Fact]
+    public async Task BackupFoundUninitializedIsSynchronizableOnceItsUserConfirmsTheSetup()
+    {
+        var backup = await AddInitialized();
+        // As the cloud answers a newly provisioned agent for backups that were there before it.
+        lock (_cloud.Backups)
+            _cloud.Backups[backup.Uid]["isInitialized"] = false;
+        var row = (await Dashboard()).Backups[0];
+        Assert.False(row.CanSynchronize);
+
+        var setup = Assert.IsType<InitializeBackupModel>(row.InitializeBackupModel);
+        setup.ShowDialogs = new Yes();
+        await setup.ShowAvailableSourceData();
+
+        Assert.True((bool)_cloud.Backups[backup.Uid]["isInitialized"]!);
+        Assert.True((await Dashboard()).Backups[0].CanSynchronize);
     }
 
     [Fact]
@@ -224,13 +242,11 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
     }
 
     /// <summary>
-    /// Adds a backup of the source folder without its "skip" folder and completes its setup, as the
-    /// user confirms it.
+    /// Adds a backup of the source folder without its "skip" folder, which the cloud answers initialized.
     /// </summary>
     private async Task<CustomBackupInfo> AddInitialized()
     {
         await _service.Send(new AddBackup.Request("Documents", Source, "skip", new TimeOnly(2, 30)));
-        await _service.Send(new InitializeBackup.Request(_cloud.Backups.Keys.Single()));
         return (await _service.Send(new GetBackupStates.Request())).Single().Info;
     }
 
@@ -321,7 +337,7 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
                 {
                     ["uid"] = body.BackupUid, ["name"] = body.BackupName, ["sourcePath"] = body.SourcePath, ["excludeFilters"] = body.ExcludeFilters,
                     ["scheduledTime"] = body.ScheduledTime.ToString("HH:mm:ss"), ["totalSize"] = 0, ["createdUtc"] = DateTime.UtcNow,
-                    ["lastSynchronizedUtc"] = null, ["encryptedPassword"] = body.EncryptedPassword, ["isInitialized"] = false,
+                    ["lastSynchronizedUtc"] = null, ["encryptedPassword"] = body.EncryptedPassword, ["isInitialized"] = true,
                     ["isCorrupted"] = false, ["restorePath"] = null
                 };
                 return Results.Created(SasUri(body.BackupUid), Backups[body.BackupUid].DeepClone());
