@@ -20,13 +20,21 @@ public class CustomActionTests
 
         personal.Close();
         personal.Open(OpenFlags.ReadWrite);
-        var created = personal.Certificates.Where(c => !before.Contains(c.Thumbprint)).ToList();
+        trusted.Close();
+        trusted.Open(OpenFlags.ReadWrite);
+        // The installer's certificate lasts ten years; the service tests' make-cert.sh may add its own two-year one meanwhile.
+        var created = personal.Certificates.Where(c => !before.Contains(c.Thumbprint) && c.NotAfter > DateTime.Now.AddYears(9)).ToList();
         try
         {
             Assert.Equal(ActionResult.Success, result);
             var certificate = Assert.Single(created);
-            // Found as the service's Kestrel looks it up: by subject, valid only.
-            Assert.Contains(certificate, personal.Certificates.Find(X509FindType.FindBySubjectName, "VistaSoftCloudDrive", validOnly: true));
+            // Found as the service's Kestrel looks it up, by subject, and valid through its copy in the Root store; checked
+            // against that copy alone, since another root of the same name on this machine may be taken for its issuer.
+            Assert.Contains(certificate, personal.Certificates.Find(X509FindType.FindBySubjectName, "VistaSoftCloudDrive", validOnly: false));
+            var root = Assert.Single(trusted.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, validOnly: false));
+            using var chain = new X509Chain { ChainPolicy = { TrustMode = X509ChainTrustMode.CustomRootTrust, RevocationMode = X509RevocationMode.NoCheck } };
+            chain.ChainPolicy.CustomTrustStore.Add(root);
+            Assert.True(chain.Build(certificate));
             Assert.True(certificate.HasPrivateKey);
         }
         finally
