@@ -195,9 +195,10 @@ agentApi.MapPost(CustomBackupRoutes.CustomBackupSyncFinalizeRouteTemplate, (Http
     return Results.Ok(b.ToReply());
 }));
 
+// A backup found uninitialized by a newly provisioned agent is restored too: its data is in the storage.
 foreach (var route in new[] { CustomBackupRoutes.CustomBackupRestoreStatsRouteTemplate, CustomBackupRoutes.CustomBackupRestoreStartRouteTemplate })
     agentApi.MapPost(route, (HttpContext ctx, Guid uid) => WithBackup(ctx, uid, (a, b) =>
-        b.IsInitialized ? Results.Created(SasUri(uid), null) : Results.Ok()));
+        b.TotalSize > 0 ? Results.Created(SasUri(uid), null) : Results.Ok()));
 
 agentApi.MapPost(CustomBackupRoutes.CustomBackupInitializeRouteTemplate, (HttpContext ctx, Guid uid, InitializeCustomBackupBody body) => WithBackup(ctx, uid, (a, b) =>
 {
