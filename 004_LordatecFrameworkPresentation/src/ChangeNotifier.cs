@@ -52,13 +52,12 @@ public sealed class ChangeNotifier
             }
 
             refreshCount++;
-            // Hitting the cap returns before any callback runs, so the marked properties stay
-            // marked until a later NotifyChanges.
+            // Hitting the cap stops refreshing, and the marked properties are still announced below.
             if (refreshCount > MaxRefreshCount)
             {
                 // sometimes a parsed date or number is changed.... we don't want to end in an endless loop
 
-                return;
+                break;
             }
         } while (refreshedProperties > 0);
 
