@@ -126,7 +126,7 @@ public sealed class ChangeValidator : IProvideValidationErrors, IValidatable
         {
             // The first error naming the column wins. A message that is already translated is
             // preferred over translating again.
-            var validationError = GetValidationErrors().FirstOrDefault(err => err.MemberNames.Contains(columnName));
+            var validationError = GetValidationErrors(false).FirstOrDefault(err => err.MemberNames.Contains(columnName));
             if (validationError == null)
             {
                 return null;
