@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 
@@ -14,6 +15,7 @@ public class CollectionObserver<T>
     private readonly ObservableCollection<T> _collection;
     private readonly Action<T> _onItemAdded;
     private readonly Action<T> _onItemRemoved;
+    private readonly List<T> _items;
 
     public CollectionObserver(ObservableCollection<T> collection, Action<T> onItemAdded, Action<T> onItemRemoved)
     {
@@ -25,6 +27,7 @@ public class CollectionObserver<T>
         _onItemRemoved = onItemRemoved;
 
         _collection = collection;
+        _items = new List<T>(collection);
         _collection.CollectionChanged += OnCollectionChanged;
     }
 
@@ -43,9 +46,9 @@ public class CollectionObserver<T>
                 AddItems(args.NewItems);
                 break;
             case NotifyCollectionChangedAction.Reset:
-                // On Reset, removal is reported for the current contents and then each of them is
-                // reported as added again.
-                RemoveItems(_collection);
+                // On Reset, removal is reported for the previously known items and then each item
+                // now in the collection is reported as added.
+                RemoveItems(_items.ToArray());
                 var collection = sender as ObservableCollection<T>;
                 AddItems(collection);
                 break;
@@ -65,6 +68,7 @@ public class CollectionObserver<T>
         foreach (T item in items)
         {
             _onItemAdded(item);
+            _items.Add(item);
         }
     }
 
@@ -78,6 +82,7 @@ public class CollectionObserver<T>
         foreach (T item in items)
         {
             _onItemRemoved(item);
+            _items.Remove(item);
         }
     }
 }
