@@ -12,6 +12,7 @@ namespace Lordatec.Framework.Presentation
     private readonly IReadOnlyObservableCollection<T> _collection;
     private readonly Action<T> _onItemAdded;
     private readonly Action<T> _onItemRemoved;
+    private readonly List<T> _items;
 
     /// <summary>
     /// Creates a new instance of the <see cref="ReadOnlyObservableCollectionObserver{T}"/> class.
@@ -29,6 +30,7 @@ namespace Lordatec.Framework.Presentation
       _onItemAdded = onItemAdded;
       _onItemRemoved = onItemRemoved;
       _collection = collection;
+      _items = new List<T>(collection);
       // Never unsubscribed in this type, so the collection keeps this observer alive.
       _collection.CollectionChanged += OnCollectionChanged;
     }
@@ -47,13 +49,11 @@ namespace Lordatec.Framework.Presentation
           RemoveItems(args.OldItems);
           AddItems(args.NewItems);
           break;
-        // Reset reports the current contents as removed and then added again.
+        // Reset reports the previously known items as removed and the current contents as added.
         case NotifyCollectionChangedAction.Reset:
-          RemoveItems(_collection);
-          // The re-add step runs only when the sender is an ObservableCollection of T; for any
-          // other sender nothing is re-added.
-          var observableCollection = sender as ObservableCollection<T>;
-          AddItems(observableCollection);
+          RemoveItems(_items.ToArray());
+          // The re-add step reads the observed collection itself, whatever the sender is.
+          AddItems(_collection);
           break;
         default:
           throw new ArgumentOutOfRangeException();
@@ -67,7 +67,10 @@ namespace Lordatec.Framework.Presentation
 
       // Each item is cast to T, so a null item reaches the callbacks as a null or default value.
       foreach (T item in items)
+      {
         _onItemAdded(item);
+        _items.Add(item);
+      }
     }
 
     private void RemoveItems(System.Collections.IEnumerable? items)
@@ -76,7 +79,10 @@ namespace Lordatec.Framework.Presentation
         return;
 
       foreach (T item in items)
+      {
         _onItemRemoved(item);
+        _items.Remove(item);
+      }
     }
   }
 }
