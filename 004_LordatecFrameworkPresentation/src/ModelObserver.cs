@@ -114,14 +114,14 @@ namespace Lordatec.Framework.Presentation
                {
                   if ( removed is not INotifyPropertyChanged removedModel ) continue;
 
-                  // Every observer for the removed item is disposed, since the same item can be in
+                  // Only one observer per removed occurrence is disposed, since the same item can be in
                   // the collection more than once.
-                  foreach ( var observer in _collectionObservers!.Where( o => ReferenceEquals( o.Subject, removed ) ) )
+                  var observer = _collectionObservers!.FirstOrDefault( o => ReferenceEquals( o.Subject, removed ) );
+                  if ( observer != null )
                   {
                      observer.Dispose();
+                     _collectionObservers!.Remove( observer );
                   }
-
-                  _collectionObservers!.RemoveAll( o => ReferenceEquals( o.Subject, removed ) );
                   _callback( removedModel, ModelChangeType.NestedModelRemoved );
                }
 
@@ -133,12 +133,12 @@ namespace Lordatec.Framework.Presentation
                {
                   if ( removed is not INotifyPropertyChanged removedModel ) continue;
 
-                  foreach ( var observer in _collectionObservers!.Where( o => ReferenceEquals( o.Subject, removed ) ) )
+                  var observer = _collectionObservers!.FirstOrDefault( o => ReferenceEquals( o.Subject, removed ) );
+                  if ( observer != null )
                   {
                      observer.Dispose();
+                     _collectionObservers!.Remove( observer );
                   }
-
-                  _collectionObservers!.RemoveAll( o => ReferenceEquals( o.Subject, removed ) );
                   _callback( removedModel, ModelChangeType.NestedModelRemoved );
                }
 
