@@ -84,7 +84,11 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
 
                     if (!string.IsNullOrEmpty(GetInstallDirFromImagingSoftware()))
                     {
-                        _logTargetFolder = Path.Combine(GetDataDirFromImagingSoftware(), "DiagnosticLogs");
+                        string dataDir = GetDataDirFromImagingSoftware();
+                        if (!string.IsNullOrEmpty(dataDir))
+                        {
+                            _logTargetFolder = Path.Combine(dataDir, "DiagnosticLogs");
+                        }
                     }
 
                     // On a second instance, quit with -2 before any engine handlers are attached,
@@ -284,6 +288,7 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
                 case InstallOperation.Install:
                     if (!CheckInstallPreconditions())
                     {
+                        _exitCode = -1;
                         EngineQuit(-1);
                         return;
                     }
@@ -571,6 +576,16 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
         {
             if (e.Status < 0)
             {
+                Log.Error($"Planning failed with status 0x{e.Status:X8}");
+
+                if (!_uiModeQuiet)
+                {
+                    _app.ShowErrorDialog(Translator.Nls["Installation failed"],
+                        Translator.Nls["Could not install {0}. The log files are in your %TEMP% directory.", ProductInfo.Name]);
+                }
+
+                _exitCode = -1;
+                _app.OnInstallationComplete(e.Status, _plannedAction);
                 return;
             }
 
