@@ -192,7 +192,7 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
                             }
 
                             // Quiet runs shut down without showing the error.
-                            if (Model.UiMode == UiMode.Normal)
+                            if (Model?.UiMode == UiMode.Normal)
                             {
                                 MessageBox.Show(
                                     message,
