@@ -14,7 +14,7 @@ namespace Lordatec.CloudDrive.Installer.Builder
             @"[ProgramFiles64Folder]dotnet\shared\Microsoft.WindowsDesktop.App\10.0.11\Microsoft.WindowsDesktop.App.runtimeconfig.json"),
          AspnetRuntimeX64 = CreateDotNetAsset("AspnetRuntimeX64", "aspnetcore-runtime", "10.0.11",
             "aspnetcore-runtime-10.0.11-win-x64.exe",
-            @"[ProgramFiles64Folder]dotnet\shared\Microsoft.AspNetCore.App\10.0.11\Microsoft.NETCore.App.runtimeconfig.json");
+            @"[ProgramFiles64Folder]dotnet\shared\Microsoft.AspNetCore.App\10.0.11\Microsoft.AspNetCore.App.runtimeconfig.json");
 
       private static DotNetAsset CreateDotNetAsset(string id, string packageName, string version, string file, string detectConditionPath)
       {
