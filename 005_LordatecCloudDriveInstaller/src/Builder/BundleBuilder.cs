@@ -291,7 +291,7 @@ namespace Lordatec.CloudDrive.Installer.Builder
       {
          // sc.exe requires a space after "binpath=", and the path is quoted inside the argument so
          // installation paths containing spaces still work.
-         return new WixQuietExecAction("sc.exe", $"create \"{_productInfo.AgentServiceName}\" binpath= \"\\\"{agentExecutableFilename}\\\"\" DisplayName=\"{_productInfo.AgentDisplayName}\" start=auto")
+         return new WixQuietExecAction("sc.exe", $"create \"{_productInfo.AgentServiceName}\" binpath= \"\\\"{agentExecutableFilename}\\\"\" DisplayName= \"{_productInfo.AgentDisplayName}\" start= auto")
          {
             Return = Return.ignore,
             When = When.After,
