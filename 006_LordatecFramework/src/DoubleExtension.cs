@@ -34,9 +34,9 @@ public static class DoubleExtension
         if (!nullable.HasValue)
             return 0;
 
-        // Formats with the UI culture but splits on the current culture's separator, so the count
-        // is right only while both agree; e.g. 1.25 gives 2.
-        var values = nullable.Value.ToString(CultureInfo.CurrentUICulture).Split(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.ToCharArray());
+        // Formats and splits with the current culture's separator, so the count
+        // does not depend on the UI culture; e.g. 1.25 gives 2.
+        var values = nullable.Value.ToString(CultureInfo.CurrentCulture).Split(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator.ToCharArray());
         if ((values.Length >= 2) && !string.IsNullOrEmpty(values[1]))
             return values[1].Length;
 
