@@ -14,9 +14,9 @@ public static class Enum<TEnum>
         Values = Enum.GetValues(typeof(TEnum)).Cast<TEnum>().ToList();
 
         HighestValue = Values.Max();
-        // Unboxing to int throws InvalidCastException for enums whose underlying type is not int;
-        // an int-based maximum of int.MaxValue overflows.
-        OutOfRange = (TEnum)(object)((int)(object)HighestValue + 1);
+        // Converted via Int64, so every underlying type works, up to long.MaxValue for ulong;
+        // a maximum at the upper limit of the underlying type wraps around.
+        OutOfRange = (TEnum)Enum.ToObject(typeof(TEnum), Convert.ToInt64(HighestValue) + 1);
     }
 
     /// <summary>
