@@ -12,9 +12,9 @@ public static class EnumExtension
     /// <returns>Konvertierter Wert.</returns>
     public static T As<T>(this Enum val)
     {
-        // Converts by name, so T must be the value's own enum type or an unboxing cast fails;
+        // Converts by name into T, so T must define a member with the same name;
         // values with no defined name also fail.
-        return (T)Enum.Parse(val.GetType(),val.ToString());
+        return (T)Enum.Parse(typeof(T),val.ToString());
     }
 
     /// <summary>
