@@ -13,6 +13,6 @@ public static class TypeDataAccessExtension
     {
         Check.ArgumentNotNull(dataAccess, nameof(dataAccess));
 
-        return (dataAccess as IRevealData).RevealData();
+        return (dataAccess as IRevealData)?.RevealData();
     }
 }
