@@ -90,7 +90,7 @@ namespace Lordatec.Framework
 
             // Only counts a public instance Equals declared on this type itself; an override
             // inherited from a base does not count.
-            return type.GetMethod( "Equals", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly ) != null;
+            return type.GetMethods( BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly ).Any( m => m.Name == "Equals" );
         }
 
         public static IEnumerable<Type> GetBaseTypesAndInterfaces( this Type type )
