@@ -79,11 +79,13 @@ public sealed class IsBetweenAttribute : ValidationAttribute
 
         // The branch is chosen by the runtime type of Minimum. If Maximum is set to a different
         // type, the cast throws InvalidCastException.
+        try
+        {
         switch (Minimum)
         {
             case long minimumLong:
             {
-                // Convert throws on values that cannot convert, such as non-numeric text. Both
+                // Values that cannot convert, such as non-numeric text, fail validation. Both
                 // bounds are inclusive.
                 long valueAsLong = Convert.ToInt64(value);
                 if (valueAsLong < minimumLong || valueAsLong > (long)Maximum!)
@@ -112,6 +114,11 @@ public sealed class IsBetweenAttribute : ValidationAttribute
                     return new System.ComponentModel.DataAnnotations.ValidationResult(validationContext.TranslateValidationMessage(baseErrorMessage, minimumDouble, Maximum), validationContext.MemberName.AsIEnumerable());
                 break;
             }
+        }
+        }
+        catch (FormatException)
+        {
+            return new System.ComponentModel.DataAnnotations.ValidationResult(validationContext.TranslateValidationMessage(baseErrorMessage, Minimum, Maximum), validationContext.MemberName.AsIEnumerable());
         }
 
         return System.ComponentModel.DataAnnotations.ValidationResult.Success;
