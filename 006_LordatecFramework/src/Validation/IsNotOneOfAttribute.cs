@@ -72,10 +72,10 @@ namespace Lordatec.Framework.Validation
             if (!string.IsNullOrEmpty(CollectionMember))
             {
                 // If the key is missing or its value is not IEnumerable, allowedValuesMember is
-                // null and the Cast call below throws.
+                // null and no values are treated as banned.
                 var allowedValuesMember = validationContext.Items.TryGetValue(CollectionMember, out var r) ? r as IEnumerable : null;
 
-                if (!allowedValuesMember.Cast<object>().Any(o => Equals(o, value)))
+                if (allowedValuesMember == null || !allowedValuesMember.Cast<object>().Any(o => Equals(o, value)))
                 {
                     return ValidationResult.Success!;
                 }
