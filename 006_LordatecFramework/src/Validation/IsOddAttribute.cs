@@ -95,8 +95,19 @@ namespace Lordatec.Framework.Validation
                     validationContext.MemberName.AsIEnumerable());
             }
 
-            // Strings are parsed here; non-numeric text throws FormatException, and ulong values
-            // above long.MaxValue throw OverflowException.
+            // Strings are parsed here; text that is not a whole number in the long range is rejected,
+            // and ulong values are reduced to their parity so they fit in a long.
+            if (value is ulong ulongValue)
+            {
+                value = (long)(ulongValue % 2);
+            }
+
+            if (value is string text && !long.TryParse(text, out _))
+            {
+                return new ValidationResult(validationContext.TranslateValidationMessage(oddError),
+                    validationContext.MemberName.AsIEnumerable());
+            }
+
             var longValue = Convert.ToInt64(value);
 
             // After conversion to long this remainder is always zero, so this branch never
