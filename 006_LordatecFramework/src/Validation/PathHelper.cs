@@ -44,13 +44,14 @@ public static class PathHelper
     {
         try
         {
-            var validateDirectoryError = ValidateDirectoryPath(filePath, propertyName, pathMustBeAbsolute, directoryMustExist, errorMessage);
-            if (validateDirectoryError != null)
-                return validateDirectoryError;
-
-            // Null or empty paths already returned null above, so the null-forgiving operator
+            // Path.GetDirectoryName and Path.GetFileName accept null, so the null-forgiving operator
             // holds here.
             var directoryPath = Path.GetDirectoryName(filePath!);
+
+            var validateDirectoryError = ValidateDirectoryPath((string.IsNullOrEmpty(directoryPath) || directoryPath.Trim().Length < 3) && pathMustBeAbsolute ? filePath : directoryPath,
+                propertyName, pathMustBeAbsolute, false, errorMessage);
+            if (validateDirectoryError != null)
+                return validateDirectoryError;
 
             if (directoryMustExist && !Directory.Exists(directoryPath))
                 return GenerateValidationError(propertyName, MarkForNls.Nls["Directory does not exist"]);
