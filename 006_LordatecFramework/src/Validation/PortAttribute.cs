@@ -117,7 +117,7 @@ public sealed class PortAttribute : ValidationAttribute
 
     /// <summary>
     /// Only int and numeric strings are accepted; long, ushort or other types throw instead of
-    /// failing validation, and Convert throws on non-numeric text.
+    /// failing validation, and non-numeric text yields a value below the range.
     /// </summary>
     static int ConvertToInt(object value)
     {
@@ -127,7 +127,7 @@ public sealed class PortAttribute : ValidationAttribute
         }
         else if (value is string asString)
         {
-            return Convert.ToInt32(asString);
+            return int.TryParse(asString, out var parsed) ? parsed : Minimum - 1;
         }
         else
         {
