@@ -272,7 +272,7 @@ namespace Lordatec.Framework.Presentation.Razor
             _itemsCollection = EnumerableHelper.ReadOnlyCollectionFrom(Items);
             // OR keeps a change flagged by an earlier parameter set that has not yet been pushed
             // to the client.
-            _dataChanged = _dataChanged || _cache.UpdateSource(_itemsCollection, GetUpdateContext(updateExpanded: false));
+            _dataChanged = _cache.UpdateSource(_itemsCollection, GetUpdateContext(updateExpanded: false)) || _dataChanged;
             base.OnParametersSet();
         }
 
