@@ -54,7 +54,7 @@ public class DropZone : RazorComponent
                 if (result)
                 {
                     // The can-drop attribute is set from enter and over only and cleared whenever
-                    // the check fails.
+                    // the check fails or the item leaves or is dropped.
                     _canDrop = true;
                     await DragEnter.InvokeAsync(CreateEvent(dropItem, eventValues));
                 }
@@ -73,6 +73,7 @@ public class DropZone : RazorComponent
             }
             case "drag-leave":
             {
+                _canDrop = false;
                 if (result)
                 {
                     // DragLeave receives the item itself, as leave events carry no coordinates.
@@ -83,6 +84,7 @@ public class DropZone : RazorComponent
             }
             case "drop":
             {
+                _canDrop = false;
                 if (result)
                 {
                     await Drop.InvokeAsync(CreateEvent(dropItem, eventValues));
