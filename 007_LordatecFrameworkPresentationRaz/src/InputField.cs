@@ -17,6 +17,7 @@ public abstract class InputField<TValue> : FocusTarget, IDisposable
 
   private TValue _currentValue;
   private TValue _lastValueParam;
+  private bool _hasSetInitialParameters;
 
   [CascadingParameter]
   private EditContext? CascadedEditContext { get; set; }
@@ -30,13 +31,16 @@ public abstract class InputField<TValue> : FocusTarget, IDisposable
 
     // Resets the current value only when the incoming parameter differs, so a value the user is
     // typing is not overwritten by an unchanged rerender.
-    if (!ValuesAreEqual(Value, _currentValue == null ? _currentValue : _lastValueParam))
+    if (!ValuesAreEqual(Value, _lastValueParam))
     {
       _currentValue = Value;
       _lastValueParam = Value;
 
-      NotifyFieldChanged();
+      if (_hasSetInitialParameters)
+        NotifyFieldChanged();
     }
+
+    _hasSetInitialParameters = true;
   }
 
   [Parameter]
