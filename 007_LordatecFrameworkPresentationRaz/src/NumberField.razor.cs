@@ -148,7 +148,7 @@ public partial class NumberField : InputField<double?>
    {
       // Parses with invariant culture to match the invariant formatting, so a comma is never taken
       // as the decimal separator.
-      if (double.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out var result2))
+      if (double.TryParse(value, NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result2))
       {
          result = result2;
          validationErrorMessage = null;
