@@ -66,7 +66,7 @@ public class PopupDetails : RazorComponent {
 
    #region Event Handlers
 
-   private void HandleClick() => IsOpen = !IsOpen;
+   private Task HandleClick() => OnOpenChanged(!IsOpen);
 
    /// <summary>
    /// Called by the flyout, for example when it closes on an outside click. It updates the local
