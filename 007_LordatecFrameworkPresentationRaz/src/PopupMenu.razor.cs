@@ -89,10 +89,10 @@ public class PopupMenu : RazorComponent {
   }
 
   /// <summary>
-  /// Only opens here; closing comes from the flyout. The parent is not told about opening, so
-  /// IsOpenChanged fires only for changes the flyout reports.
+  /// Only opens here; closing comes from the flyout. The parent is told about opening as well as
+  /// about the changes the flyout reports.
   /// </summary>
-  private void HandleClick() => IsOpen = true;
+  private Task HandleClick() => OnOpenChanged(true);
 
   /// <summary>
   /// Stores the state locally before notifying the parent, so a re-render driven by the callback
