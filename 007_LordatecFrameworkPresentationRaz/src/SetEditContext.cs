@@ -37,6 +37,10 @@ public sealed class SetEditContext : ComponentBase, IDisposable
             return;
         }
         
+        _observer?.Dispose();
+        _observer = null;
+        _messageStores.Clear();
+
         _fixedEditContext = new EditContext(Model);
         _fixedEditContext.OnFieldChanged += OnFieldChanged;
 
