@@ -14,11 +14,13 @@ namespace Lordatec.Framework.Presentation.Razor {
     public Orientation Orientation { get; set; } = Orientation.Vertical;
 
     /// <summary>
-    /// The element reports the new index as a string; a missing or non-numeric value makes
-    /// int.Parse throw.
+    /// The element reports the new index as a string; a missing or non-numeric value is
+    /// ignored.
     /// </summary>
     private async Task HandleChange(ChangeEventArgs args) {
-      var value = int.Parse(args.Value as string ?? string.Empty);
+      if (!int.TryParse(args.Value as string, out var value)) {
+        return;
+      }
       // Skipping an unchanged index avoids raising SelectedIndexChanged twice for one selection.
       if (value == SelectedIndex) {
         return;
