@@ -18,6 +18,8 @@ public abstract class View : ComponentBase, IHandleEvent
 
     public static Func<View, Exception, bool> ExceptionHandler;
 
+    protected new virtual void StateHasChanged() => base.StateHasChanged();
+
     protected ITranslateString Nls
     {
         [DebuggerStepThrough]
@@ -106,7 +108,7 @@ public abstract class View<TModel> : View, IDisposable
 
     protected override bool ShouldRender() => _shouldRender;
 
-    protected void StateHasChanged()
+    protected override void StateHasChanged()
     {
         _shouldRender = true;
         base.StateHasChanged();
