@@ -67,6 +67,8 @@ namespace Lordatec.Framework.Presentation.Razor
         public void Dispose()
         {
             _state.ChildDescriptionChanged -= OnChildDescriptionChanged;
+            if (_lastParent != null)
+                _lastParent.IsOpenChanged -= OnParentStateChanged;
             // Withdraws this indicator's description so the parent no longer reports it after
             // removal.
             ParentState?.UpdateChildDescription(this, null);
@@ -106,10 +108,12 @@ namespace Lordatec.Framework.Presentation.Razor
 
         private void OnParentStateChanged(bool newParentState)
         {
+            _state.ChangeState(IsOpen || newParentState);
             // Rerender only when the overlay visibility would actually flip.
             if ((IsOpen && !newParentState) == IsOpenAndNoParentIsOpen)
                 return;
 
+            IsOpenAndNoParentIsOpen = IsOpen && !newParentState;
             StateHasChanged();
         }
 
