@@ -70,6 +70,7 @@ namespace Lordatec.CloudDrive.Agent.Service.AutoUpdate
 
         private readonly IServiceScopeFactory _scopes;
         private readonly object _lock;
+        private int _updateRunning;
         /// <summary>
         /// Weak keys let inner handlers be collected together with their wrappers. Each inner
         /// handler always gets the same wrapper.
@@ -107,6 +108,8 @@ namespace Lordatec.CloudDrive.Agent.Service.AutoUpdate
         /// </summary>
         private async void TriggerAutoUpdate()
         {
+            if (Interlocked.CompareExchange(ref _updateRunning, 1, 0) != 0)
+                return;
             try
             {
                 // CancellationToken.None keeps the check from being tied to the request that
@@ -116,6 +119,10 @@ namespace Lordatec.CloudDrive.Agent.Service.AutoUpdate
             catch (Exception e)
             {
                 Log.Error($"Failed while performing auto update.", e);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _updateRunning, 0);
             }
         }
 
