@@ -86,7 +86,7 @@ public sealed class FileFiltersModel:EditModel,ConfigureBackupModel.IPage,IInter
 			var testResult=await Task.Run(()=>TestFiltersIntern(_sourcePath,excludeFilters,cts.Token),CancellationToken.None);
 			LastTestResult=testResult;
 			_testedCases.AddOrUpdate(excludeFilters,testResult.HasWarning);
-			(IsTestRecommended,IsProceedingRecommended)=GetRecommendation(excludeFilters);
+			(IsTestRecommended,IsProceedingRecommended)=GetRecommendation();
 
 			if(_useExcludeFilters && testResult.HasWarning) FocusExcludeFilterText.Invoke();
 			else FocusStartTest.Invoke();
