@@ -81,8 +81,9 @@ public sealed class PasswordEncryption
 		// the salt.
 		aesGcm.Decrypt(encryptedPassword.Nonce, encryptedPassword.Content, encryptedPassword.Tag, plaintextBytes);
 
-		// Each UTF-8 byte becomes one char, which matches the original password only for ASCII.
-		plaintextBytes.ForEach(b => securePassword.AppendChar((char)b));
+		// Decode the UTF-8 bytes back to the original chars.
+		foreach (var c in Encoding.UTF8.GetChars(plaintextBytes))
+			securePassword.AppendChar(c);
     }
 
 	private byte[] DeriveDecryptionKey(EncryptedPassword encryptedPassword, byte[] salt)
