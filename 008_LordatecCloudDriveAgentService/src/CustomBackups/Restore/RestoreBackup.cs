@@ -92,7 +92,16 @@ public static class RestoreBackup
 					ct: ct);
 			}
 
-			string reportFilePath = await CreateReport(request.Backup, request.TargetPath, tempPath, request.BackupPath, startTime, result, moveFilesResult);
+			string reportFilePath;
+			try
+			{
+				reportFilePath = await CreateReport(request.Backup, request.TargetPath, tempPath, request.BackupPath, startTime, result, moveFilesResult);
+			}
+			catch (Exception)
+			{
+				await _control.Cancel(request.Backup.Uid);
+				throw;
+			}
 			// A null move result counts as success, so a direct restore depends only on the
 			// restore result.
 			bool isSuccessful = result.Succeeded && moveFilesResult?.Succeeded != false;
