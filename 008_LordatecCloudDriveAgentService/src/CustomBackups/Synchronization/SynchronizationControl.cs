@@ -152,8 +152,8 @@ public class SynchronizationControl(IServiceScopeFactory scopes, RestoreControl 
     public async Task StartSynchronization(CustomBackupInfo backup, CancellationToken ct)
     {
         var backupUid = backup.Uid;
-        // Duplicate starts are refused. The lock is released before the awaits, so two concurrent
-        // calls can both pass this check.
+        // Duplicate starts are refused. The lock is released before the awaits, so the check is
+        // repeated before the run is registered.
         lock (_syncRoot)
         {
             if (TryGetRunningSynchronization(backupUid, out var existingSynchronization))
@@ -179,6 +179,11 @@ public class SynchronizationControl(IServiceScopeFactory scopes, RestoreControl 
 
         lock (_syncRoot)
         {
+            if (TryGetRunningSynchronization(backupUid, out _))
+            {
+                _logger.WarnFormat("Synchronization of custom backup '{0}' with UID '{1}' cannot start because it is already running", backup.Name, backupUid);
+                return;
+            }
             // The run stops on either the caller's token or CancelAll. The linked source is
             // disposed when the entry is removed.
             var cts = CancellationTokenSource.CreateLinkedTokenSource(ct, _cts.Token);
