@@ -91,7 +91,7 @@ public sealed class CustomBackupModel : DataModel
     /// so a refresh of the info does not reset live progress.
     /// </summary>
     public static CustomBackupModel UpdateInfo(CustomBackupInfo newInfo, CustomBackupModel source, IValidateSourcePath sourcePathValidator, ISendRequest sender, IShowDialogs showDialogs)
-        => new(newInfo, source.LastFailedStatus, source.SynchronizationStage, source.SynchronizationProgress, source.RestoreStatus, sourcePathValidator, sender, showDialogs);
+        => new(newInfo, source.LastFailedStatus, source.SynchronizationStage, source.SynchronizationProgress, source.RestoreStatus, sourcePathValidator, sender, showDialogs) { CheckIsRunning = source.CheckIsRunning };
 
 
     public CustomBackupInfo Info { get; private set; }
