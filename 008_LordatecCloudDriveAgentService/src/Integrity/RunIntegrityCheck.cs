@@ -137,7 +137,7 @@ public static class RunIntegrityCheck
             }
             finally
             {
-                await scopes.PublishAsync(currentUploadCache.EndBatchUpdate(), ct);
+                await scopes.PublishAsync(currentUploadCache.EndBatchUpdate(), CancellationToken.None);
             }
 
             return;
