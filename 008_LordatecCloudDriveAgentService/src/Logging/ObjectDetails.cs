@@ -61,7 +61,7 @@ public static class ObjectDetails
                 }
                 else if (value.GetType().IsGenericICollection())
                 {
-                    value = $"{TypeName.For(value.GetType().GetGenericICollectionElementType())}[{((ICollection)value).Count}]";
+                    value = $"{TypeName.For(value.GetType().GetGenericICollectionElementType())}[{(value is ICollection collection ? collection.Count : ((IEnumerable)value).Cast<object>().Count())}]";
                 }
                 else if (value.GetType().IsGenericIEnumerable())
                 {
