@@ -36,6 +36,10 @@ public class DeleteAllDataHandler(
         var result = await _clientAdapter.ProcessResponseAsync(request.FullUrl,
                                                                request.State,
                                                                ct);
+        if (result.IsError)
+        {
+            throw new InvalidOperationException(result.Error);
+        }
         await _client.DeleteAgentDataAsync(request.DeletionUid,
                                            result.AccessToken,
                                            ct);
