@@ -26,6 +26,12 @@ public static class ResticApi
         PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower
     };
 
+    /// <summary>
+    /// Doubles trailing backslashes so they do not escape the closing quote of the argument.
+    /// </summary>
+    private static string QuotedArgPath(string path)
+        => path + new string('\\', path.Length - path.TrimEnd('\\').Length);
+
     public sealed class InitCommand : Command
     {
         public InitCommand(string resticPath, string repositoryPath, SecureString password,
@@ -71,7 +77,7 @@ public static class ResticApi
 
             // Paths are put in double quotes but not escaped, so a path containing a quote
             // character breaks the argument string.
-            stringBuilder.Append($" \"{SourcePath}\"");
+            stringBuilder.Append($" \"{QuotedArgPath(SourcePath)}\"");
             if (ExcludeFile != null)
             {
                 stringBuilder.Append($" \"--iexclude-file={ExcludeFile}\"");
@@ -202,7 +208,7 @@ public static class ResticApi
                 : (Path.AltDirectorySeparatorChar + BackupPath.Replace(":", string.Empty).Replace('\\', Path.AltDirectorySeparatorChar));
             // Always restores from the latest snapshot; the part after the colon selects a
             // subfolder inside it.
-            var arguments = $@"restore ""latest:{backupPath}"" --target ""{TargetPath}""";
+            var arguments = $@"restore ""latest:{backupPath}"" --target ""{QuotedArgPath(TargetPath)}""";
 
             return onStatus is null
                 ? RunProcess<Summary>(arguments, ct)
@@ -470,20 +476,25 @@ public static class ResticApi
             CancellationToken ct)
         {
             // Every stdout line is parsed; lines whose message_type is "status" become progress
-            // callbacks and all others are skipped. A line that is not valid JSON throws from the
-            // output event handler.
+            // callbacks and all others are skipped. A line that is not valid JSON is skipped too.
             var processResult = await RunProcessIntern(arguments, ct, json =>
             {
-                JsonDocument document = JsonDocument.Parse(json);
-                if (document.RootElement is { ValueKind: JsonValueKind.Object } element &&
-                    element.TryGetProperty("message_type", out var typeElement) &&
-                    typeElement.GetString() == "status")
+                try
                 {
-                    var status = JsonSerializer.Deserialize<TStatus>(json, SerializerOptions);
-                    if (status is not null)
+                    JsonDocument document = JsonDocument.Parse(json);
+                    if (document.RootElement is { ValueKind: JsonValueKind.Object } element &&
+                        element.TryGetProperty("message_type", out var typeElement) &&
+                        typeElement.GetString() == "status")
                     {
-                        onStatus(status);
+                        var status = JsonSerializer.Deserialize<TStatus>(json, SerializerOptions);
+                        if (status is not null)
+                        {
+                            onStatus(status);
+                        }
                     }
+                }
+                catch (JsonException)
+                {
                 }
             });
 
