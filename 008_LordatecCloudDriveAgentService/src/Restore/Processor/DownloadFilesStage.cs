@@ -110,8 +110,8 @@ namespace Lordatec.CloudDrive.Agent.Service.Restore.Processor
                 // to download.
                 var next = await _scopes.SendAsync(new CompleteFileDownload.Request { TargetPath = request.TargetPath, FileId = null }, cancellationToken);
 
-                // On cancellation the loop ends without error, and the stage continues to the
-                // delete below instead of throwing.
+                // On cancellation the loop ends, and the stage throws below instead of continuing
+                // to the delete.
                 while (!cancellationToken.IsCancellationRequested)
                 {
                     if (next.HasNoMoreFiles)
@@ -146,6 +146,8 @@ namespace Lordatec.CloudDrive.Agent.Service.Restore.Processor
                     // completed file.
                     next = await _scopes.SendAsync(new CompleteFileDownload.Request { TargetPath = request.TargetPath, FileId = nextFile!.Id }, cancellationToken);
                 }
+
+                cancellationToken.ThrowIfCancellationRequested();
 
                 // Only records of finished files are removed; unfinished ones stay so the download
                 // can resume later.
