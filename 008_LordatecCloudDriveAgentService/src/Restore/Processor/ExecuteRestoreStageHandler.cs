@@ -99,7 +99,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Restore.Processor
             {
                 error = await PerformStage(request, cancellationToken);
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
             {
                 // Cancellation is not recorded as a stage error; the stage stays NotCompleted and
                 // is run again when the restore resumes.
