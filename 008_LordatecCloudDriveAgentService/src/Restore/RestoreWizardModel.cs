@@ -82,11 +82,11 @@ public sealed partial class RestoreWizardModel : Model, INotifyPropertyChanged
       // be the last one.
       var nextPage = response.NextPageModel ?? _pages[index + 1];
 
-      // Removing while Count > index drops the current page and every page after it, so after the
-      // Add the new page sits at the old current index.
+      // Removing while Count > 0 drops every page in the history, so after the Add the new page
+      // is the first one.
       if (response.RemovePreviousPages)
       {
-         while (_pages.Count > index)
+         while (_pages.Count > 0)
          {
             _pages.RemoveAt(_pages.Count - 1);
          }
