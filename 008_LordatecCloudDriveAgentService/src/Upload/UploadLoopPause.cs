@@ -46,7 +46,7 @@ public sealed class UploadLoopPause : IDisposable
         }
         finally
         {
-            toUnregister?.Unregister(_loopEnabled.WaitHandle);
+            toUnregister?.Unregister(null);
             await tokenRegistration.DisposeAsync();
         }
     }
