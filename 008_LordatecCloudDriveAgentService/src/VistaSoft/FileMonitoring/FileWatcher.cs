@@ -155,9 +155,18 @@ namespace Lordatec.CloudDrive.Agent.Service.VistaSoft.FileMonitoring
 
             Log.Warn($"{this}: File monitoring failure has occured, disposing internal watcher...", exception);
 
-            _watcher.Dispose();
+            try
+            {
+                var replacement = CreateFileSystemWatcher(enabled: false);
 
-            _watcher = CreateFileSystemWatcher(enabled: false);
+                _watcher.Dispose();
+
+                _watcher = replacement;
+            }
+            catch (Exception e)
+            {
+                Log.Warn($"{this}: Internal watcher could not be recreated, keeping the previous one...", e);
+            }
 
             _onError(this, exception);
         }
