@@ -225,8 +225,7 @@ public sealed class VistaSoftController : IShutdownVistaSoft,
         // cannot fire after the method returns.
         var _ = cancellationToken.Register(() => tcs.TrySetCanceled());
         try {
-            using (_observeFileChanges(DeploymentConfigPath,
-                       () => {
+            Action checkActive = () => {
                            try {
                                var active = ReadRestoreActive();
                                if (filter(active)) {
@@ -237,9 +236,13 @@ public sealed class VistaSoftController : IShutdownVistaSoft,
                                tcs.TrySetResult(new IOError(DeploymentConfigPath, false, e));
                            }
                            catch (Exception e) {
-                               tcs.SetException(e);
+                               tcs.TrySetException(e);
                            }
-                       })) {
+                       };
+            using (_observeFileChanges(DeploymentConfigPath, checkActive)) {
+                // The flag may already be in the requested state before the watcher is attached,
+                // so the current value is read once here.
+                checkActive();
                 // With no timeout the wait only ends through a matching change, an error or
                 // cancellation.
                 if (timeout != null) {
