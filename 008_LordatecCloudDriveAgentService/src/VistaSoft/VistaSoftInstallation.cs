@@ -200,6 +200,10 @@ public sealed class VistaSoftInstallation
 
                return (null, ioEx);
             }
+            catch (Exception ex)
+            {
+               return (null, ex);
+            }
          }
 
          if (serverConfig == null)
