@@ -119,7 +119,10 @@ public abstract class VistaSoftSourceFile : SourceFile
 
             // A plaintext tombstone is read as is only when encryption is off. With encryption on
             // and no provider, this throws.
-            using var decryptStream = provider == null
+            var readAsIs = !enableEncryption && provider != null && !CryptoStream.IsEncryptedStream(tombstoneFileStream);
+            if (readAsIs)
+               tombstoneFileStream.Seek(0, SeekOrigin.Begin);
+            using var decryptStream = provider == null || readAsIs
                ? enableEncryption
                   ? throw new CryptographicException()
                   : tombstoneFileStream
