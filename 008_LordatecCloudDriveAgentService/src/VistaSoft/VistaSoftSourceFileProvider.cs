@@ -276,8 +276,8 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 		lock (_sync) {
 			DisposeProtectionProvider();
 			InitializeProtectionProvider(sourceFile);
-			hasValidKeyFile = ReadKeyFile(sourceFile);
-			// The result of ReadKeyFile overrides the flag set by InitializeProtectionProvider, so
+			hasValidKeyFile = ReadKeyFile(sourceFile) && !_keyFileMissingOrCorrupt;
+			// The result of ReadKeyFile is combined with the flag set by InitializeProtectionProvider, so
 			// a key file that cannot be opened always reports missing or corrupt.
 			_keyFileMissingOrCorrupt = !hasValidKeyFile;
 		}
@@ -599,15 +599,15 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 			return true;
 		}
 
-		// Institutions whose uid has no match in the new list count as unchanged here; a pure swap
-		// of uids with equal counts is not detected.
+		// Institutions whose uid has no match in the new list count as changed, so a swap of uids
+		// with equal counts is detected.
 		return oldInstitutions
 			.Where(ic => ic.Institution != null)
 			.Any(existingConfig => {
 				var institutionUid = existingConfig.Institution.Uid;
 				var newConfigItem = newInstitutions.FirstOrDefault(config => config.Institution?.Uid == institutionUid);
 
-				return newConfigItem != null && (
+				return newConfigItem == null || (
 				       existingConfig.ImagesPath != newConfigItem.ImagesPath ||
 					   existingConfig.DatabasePath != newConfigItem.DatabasePath ||
 				       existingConfig.DbswinXrayPath != newConfigItem.DbswinXrayPath ||
