@@ -155,7 +155,7 @@ namespace Lordatec.Framework.Common.Json.Converters
             }
 
             var type = value.GetType();
-            if (schema?.GetValueType() != null || IsJsonPrimitiveType(type))
+            if (IsJsonPrimitiveType(type))
             {
                 WriteValue(value, schema, writer, serializer);
             }
@@ -278,6 +278,7 @@ namespace Lordatec.Framework.Common.Json.Converters
 
         private IData ReadData(JsonReader reader, IDataSchema schema, JsonSerializer serializer, string propertyName = null)
         {
+            var depth = reader.Depth;
             DataType dataType = PeekDataType(reader, out var specialType);
             try
             {
@@ -314,7 +315,7 @@ namespace Lordatec.Framework.Common.Json.Converters
             catch (Exception ex)
             {
                 Log.Error("Failed to parse JSON data", ex);
-                ReadToEndObject(reader);
+                ReadToEndOfValue(reader, depth);
                 throw;
             }
         }
@@ -427,9 +428,8 @@ namespace Lordatec.Framework.Common.Json.Converters
                 {
                     Log.ErrorFormat(ex, "Failed to read property {0}", key);
 
-                    // we do no longer need to read till the end object, because ReadData did it for us
-                    // this should be safe, because the next data can only be EndObject or PropertyName
-                    CheckToken(reader.TokenType, JsonToken.EndObject);
+                    // ReadData has read to the last token of the failed value, so the next token is
+                    // this dictionary's next PropertyName or its EndObject
                     NextToken(reader);
                     continue;
                 }
@@ -490,27 +490,18 @@ namespace Lordatec.Framework.Common.Json.Converters
                     if (_ignoreMalformedValues)
                         return null;
 
-                    ReadToEndObject(reader);
                     throw;
                 }
             }
         }
 
-        private static void ReadToEndObject(JsonReader reader)
+        private static void ReadToEndOfValue(JsonReader reader, int depth)
         {
-            var depth = 1;
-
-            while (depth > 0)
+            // A value ends on a token at the depth it started at: the value itself, or the end of
+            // its object or array.
+            while (reader.Depth > depth || reader.TokenType is JsonToken.StartObject or JsonToken.StartArray)
             {
                 NextToken(reader);
-                if (reader.TokenType == JsonToken.StartObject)
-                {
-                    depth++;
-                }
-                else if (reader.TokenType == JsonToken.EndObject)
-                {
-                    depth--;
-                }
             }
         }
     
