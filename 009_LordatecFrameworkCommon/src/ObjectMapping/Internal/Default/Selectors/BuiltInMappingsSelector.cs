@@ -408,12 +408,20 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         }
         if (sourceType == typeof(float))
         {
-            // The float is widened to double before formatting, so its binary value shows in full.
-            // For example, 0.1f formats as 0.10000000149011612.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => ((double)(float)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
+            // The float is formatted as a float, so it gives its shortest round-trip text.
+            // For example, 0.1f formats as 0.1.
+            return new Selection<ConvertOperation>((ConvertOperation)(source => FloatToString((float)source, MappingOptions.Current)), ExactTypesUsed.None);
         }
         return null;
     }
+
+    /// <summary>
+    /// The rules of DoubleExtension.ToString(IProvideStringFormat), applied to the float itself.
+    /// </summary>
+    private static string FloatToString(float value, IProvideStringFormat formats) =>
+        string.IsNullOrEmpty(formats.FloatingFormat)
+            ? value.ToString(formats.FormatProvider ?? System.Globalization.CultureInfo.InvariantCulture)
+            : value.ToString(formats.FloatingFormat, formats.FormatProvider);
 
     private static bool AreIntegralTypes(System.Type sourceType, System.Type targetType) => sourceType.IsIntegralType() && targetType.IsIntegralType();
 
