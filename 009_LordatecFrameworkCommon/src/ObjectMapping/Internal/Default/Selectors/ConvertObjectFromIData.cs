@@ -99,7 +99,17 @@ internal static class ConvertObjectFromIData
     {
         //exact match - just copy
         if (typeof(IDataList).IsAssignableFrom(targetType))
-            return Converter.CopyDataList;
+        {
+            if (targetType.IsAssignableFrom(typeof(DataList))) //exactly or basically a DataList: shallow copy
+                return Converter.CopyDataList;
+
+            //must be inherited from DataList
+            if (!typeof(DataList).IsAssignableFrom(targetType) || targetType.GetConstructor(Type.EmptyTypes) == null)
+                return null; //constructor must be available
+
+            var convertMethod = typeof(Converter).GetMethod("CopyDerivedDataList")!.MakeGenericMethod(targetType);
+            return (ConvertOperation)Delegate.CreateDelegate(typeof(ConvertOperation), InternalConverter, convertMethod);
+        }
 
         if (targetType == typeof(IData))
             return Converter.CopyDataList;
@@ -215,6 +225,16 @@ internal static class ConvertObjectFromIData
             }
 
             return target_dictionary;
+        }
+
+        public object? CopyDerivedDataList<TDerived>(object source) where TDerived : DataList, new()
+        {
+            var target_list = new TDerived();
+
+            foreach (var old_data in (IDataList)source)
+                target_list.Add(old_data.ConvertTo<IData>());
+
+            return target_list;
         }
 
         public object ConvertDataListToArray<TInner>(object source)
