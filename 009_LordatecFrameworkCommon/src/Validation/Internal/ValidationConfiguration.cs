@@ -14,7 +14,7 @@ namespace Lordatec.Framework.Common.Validation.Internal
     private readonly IEnumerable<IConfigureValidation> _configurationProviders;
     private readonly IEnumerable<IValidateRules> _validators;
     private readonly SortedList<Type, IValidateRules> _ruleValidators = new SortedList<Type, IValidateRules>(new CompareTypesByInheritanceHierarchy());
-    private bool _isConfigured;
+    private volatile bool _isConfigured;
 
     public ValidationConfiguration(
       IEnumerable<IConfigureValidation> configurationProviders = null,
@@ -40,10 +40,12 @@ namespace Lordatec.Framework.Common.Validation.Internal
 
     public IValidateRules GetValidator(Type ruleType)
     {
-      // Configuration runs lazily on first lookup. The flag is not synchronized, so concurrent
-      // first calls can both run Configure and add duplicate keys, which throws.
+      // Configuration runs lazily on first lookup, once, under the lock so that concurrent
+      // first calls do not both run Configure.
       if (!_isConfigured)
-        Configure();
+        lock (_ruleValidators)
+          if (!_isConfigured)
+            Configure();
 
       return GetValidatorIntern(ruleType);
     }
