@@ -73,7 +73,7 @@ public static class DataExtension
 		{
 			// The conversion is recursive, so nested dictionaries and lists become plain
 			// Dictionary and List objects all the way down.
-			return new Dictionary<string, Object>(dataDictionary.ToDictionary(pair => pair.Key, pair => pair.Value.AsObject()));
+			return new Dictionary<string, Object>(dataDictionary.ToDictionary(pair => pair.Key, pair => pair.Value?.AsObject()!));
 		}
 
 		if (data is IDataList dataList)

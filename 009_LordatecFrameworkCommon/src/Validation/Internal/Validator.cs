@@ -296,7 +296,7 @@ public class Validator : IValidate
     {
       // Unknown keys are still validated against AdditionalProperties even after being reported as
       // not allowed.
-      foreach (var additionalProperty in dataDictionary.Keys.Where(k => !schema.Properties.ContainsKey(k)))
+      foreach (var additionalProperty in dataDictionary.Keys.Where(k => !schema.Properties.ContainsKey(k) && dataDictionary[k] != null))
       {
         TryValidateDataIntern(dataDictionary[additionalProperty],
                               schema.AdditionalProperties,
