@@ -102,7 +102,8 @@ namespace Lordatec.Framework.Common.Validation
       {
         // Materialized first so that removing entries does not modify the collection while it is
         // being enumerated.
-        var rulesToRemove = Of(instance, propertyExpression).ToList();
+        var propertyName = propertyExpression.GetPropertyPath();
+        var rulesToRemove = this.Where(kvp => kvp.Key == propertyName).ToList();
 
         foreach (var validationRule in rulesToRemove)
           Remove(validationRule);
