@@ -276,14 +276,15 @@ namespace Lordatec.Encryption
         }
 
         /// <summary>
-        /// Only the bytes before the current offset are encrypted and written. The block written is
-        /// therefore as long as the write or read position inside it.
+        /// The buffered content up to the larger of the current offset and the loaded length is
+        /// encrypted and written, so bytes after the position inside the block are kept.
         /// </summary>
         private void FlushBuffer() {
             if (_bufferOffset <= 0) return;
 
-            var input = new byte[_bufferOffset];
-            Array.Copy(_buffer, input, _bufferOffset);
+            var length = Math.Max(_bufferOffset, _bufferLength);
+            var input = new byte[length];
+            Array.Copy(_buffer, input, length);
             var output = _protector.Protect(input);
             _sourceStream.Position = ((long)_bufferIdx * MaxBlockSize) + _endOfHeader;
             _sourceStream.Write(output, 0, output.Length);
@@ -401,18 +402,20 @@ namespace Lordatec.Encryption
         public override void Write(byte[] buffer, int offset, int count) {
             CheckNotDisposed();
             while (count > 0) {
-                // The current block is written out and the next one started when the block is
-                // full, or when it is already stored encrypted and the offset is past its start.
-                if (_bufferOffset == MaxBlockSize - _protector.CryptogramOverhead || (_bufferIdx < _encryptedBlocks.Count && _encryptedBlocks[_bufferIdx] && _bufferOffset > 0)) {
+                // The current block is written out and the next one loaded when the block is
+                // full.
+                if (_bufferOffset == MaxBlockSize - _protector.CryptogramOverhead) {
                     FlushBuffer();
                     _bufferIdx++;
                     _bufferOffset = 0;
+                    ReadBuffer();
                 }
 
                 var bufferFree = MaxBlockSize - _protector.CryptogramOverhead - _bufferOffset;
                 var bytesToCopy = Math.Min(count, bufferFree);
                 Array.Copy(buffer, offset, _buffer, _bufferOffset, bytesToCopy);
                 _bufferOffset += bytesToCopy;
+                _bufferLength = Math.Max(_bufferLength, _bufferOffset);
                 offset += bytesToCopy;
                 count -= bytesToCopy;
                 _isDirty = true;
