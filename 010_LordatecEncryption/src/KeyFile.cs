@@ -130,9 +130,9 @@ public sealed class KeyFile : IDisposable
 
             Check.State(json.Certificates.TryGetValue(json.ActiveThumbprint, out var activeCertBase64),
                 "Could not find active certificate PFX in certificates");
-            using var activeCertHash = DecryptActiveHash(json.ActiveHash!);
             try
             {
+                using var activeCertHash = DecryptActiveHash(json.ActiveHash!);
                 activeCert = Base64ToCertificate(activeCertBase64, activeCertHash);
             }
             catch (CryptographicException)
@@ -409,7 +409,7 @@ public sealed class KeyFile : IDisposable
         return X509CertificateLoader.LoadPkcs12(
             Convert.FromBase64String(base64),
             SecureStringToString(secret),
-            X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable
+            X509KeyStorageFlags.Exportable
         );
     }
 

@@ -260,7 +260,11 @@ public abstract class VistaSoftSourceFile : SourceFile
          // The upload is a rebuilt copy held in memory; the original key file is closed before
          // this method returns.
          using var originalKeyFile = base.OpenRead();
-         using var originalFile = KeyFile.Read(originalKeyFile, false);
+         // A key file this machine cannot unprotect is a cryptographic failure of this file, as
+         // the upload records it.
+         using var originalFile = KeyFile.TryRead(originalKeyFile, out var read)
+            ? read
+            : throw new CryptographicException("Cannot read key-file. Maybe it is from another machine?");
 
          var stream = new MemoryStream();
 
