@@ -93,8 +93,8 @@ namespace Lordatec.Framework.Validation
                 return new ValidationResult(validationContext.TranslateValidationMessage(format, Maximum), validationContext.MemberName.AsIEnumerable());
             }
 
-            // Blank strings count as empty; other strings are converted below and throw if they
-            // cannot be parsed.
+            // Blank strings count as empty; other strings are converted below and fail validation if
+            // they cannot be parsed.
             if (value is string s)
             {
                 if (string.IsNullOrWhiteSpace(s))
@@ -109,6 +109,8 @@ namespace Lordatec.Framework.Validation
                 }
             }
 
+            try
+            {
             if (Maximum is long l)
             {
                 // The value is converted to the type of Maximum. Example: with a long maximum of
@@ -146,6 +148,11 @@ namespace Lordatec.Framework.Validation
                 {
                     return new ValidationResult(validationContext.TranslateValidationMessage(format, d), validationContext.MemberName.AsIEnumerable());
                 }
+            }
+            }
+            catch (FormatException)
+            {
+                return new ValidationResult(validationContext.TranslateValidationMessage(format, Maximum), validationContext.MemberName.AsIEnumerable());
             }
 
 

@@ -73,8 +73,10 @@ public sealed class MinValueAttribute : ValidationAttribute
             return new ValidationResult(errorMessageTranslated, validationContext.MemberName.AsIEnumerable());
         }
 
-        // The branch follows the runtime type of Minimum, not of value; Convert throws for values
-        // it cannot turn into that type.
+        // The branch follows the runtime type of Minimum, not of value; values Convert cannot turn
+        // into that type, such as non-numeric text, fail validation.
+        try
+        {
         if (Minimum is long minimumLongValue)
         {
             if (Convert.ToInt64(value) < (long)minimumLongValue)
@@ -107,6 +109,11 @@ public sealed class MinValueAttribute : ValidationAttribute
                 var errorMessageTranslated = validationContext.TranslateValidationMessage(message, minimumDouble);
                 return new ValidationResult(errorMessageTranslated, validationContext.MemberName.AsIEnumerable());
             }
+        }
+        }
+        catch (FormatException)
+        {
+            return new ValidationResult(validationContext.TranslateValidationMessage(message, Minimum), validationContext.MemberName.AsIEnumerable());
         }
 
         return ValidationResult.Success;
