@@ -142,6 +142,11 @@ public sealed class VistaSoftController : IShutdownVistaSoft,
                        // success signal.
                        tcs.TrySetResult(null);
                    })) {
+            // The program may already have finished and deleted the file before the watcher was
+            // attached.
+            if (!SystemFile.Exists(progressFilePath)) {
+                tcs.TrySetResult(null);
+            }
             var error = await tcs.Task;
             return (error, error is null ? ParseReport(reportPath) : null);
         }
