@@ -640,7 +640,11 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 				: SourceFileUpdateType.Removed
 		);
 
-		watcher.IsEnabled = true;	// Retry restarting file watching...
+		try {
+			watcher.IsEnabled = true;	// Retry restarting file watching...
+		} catch (IOException e) {
+			_logger.Error($"Error occurred while attempting to enable watching the file '{watcher.FullPath}'", e);
+		}
 	}
 
 	// When file-watching fails for a directory, we re-create the file watchers.
@@ -672,7 +676,11 @@ public class VistaSoftSourceFileProvider : IProvideVistaSoftInfo, IProvideInvali
 			}
 		}
 		lock (_sync) {
-			monitorFiles.EnableMonitoring(true);	// Retry restarting file watching...
+			try {
+				monitorFiles.EnableMonitoring(true);	// Retry restarting file watching...
+			} catch (IOException e) {
+				_logger.Error($"Error occurred while attempting to enable watching the file or directory '{monitorFiles.FullPath}'", e);
+			}
 		}
 	}
 
