@@ -200,6 +200,36 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task RestoreWhoseReportCannotBeWrittenDoesNotBlockTheNextRestore()
+    {
+        await Synchronize(await AddInitialized());
+        var backup = (await _service.Send(new GetBackupStates.Request())).Single().Info;
+        var notAFolder = Path.Combine(_root, "file");
+        File.WriteAllText(notAFolder, "x");
+
+        await Assert.ThrowsAnyAsync<Exception>(() => _service.Send(new RestoreBackup.Request { Backup = backup, TargetPath = notAFolder, BackupPath = Source }));
+        var target = Path.Combine(_root, "target");
+        await _service.Send(new RestoreBackup.Request { Backup = backup, TargetPath = target, BackupPath = Source });
+
+        Assert.True(Assert.Single(await _service.Send(new GetRestoreStatus.Request())).Succeeded);
+        Assert.True(File.Exists(Path.Combine(target, "a.txt")));
+    }
+
+    [Fact]
+    public async Task RestoreIntoATargetPathEndingInABackslashRestoresThere()
+    {
+        await Synchronize(await AddInitialized());
+        var backup = (await _service.Send(new GetBackupStates.Request())).Single().Info;
+        // As a drive root such as D:\ ends; on Linux the backslash is part of the folder's name.
+        var target = Path.Combine(_root, "target") + "\\";
+
+        await _service.Send(new RestoreBackup.Request { Backup = backup, TargetPath = target, BackupPath = Source });
+
+        Assert.True(Assert.Single(await _service.Send(new GetRestoreStatus.Request())).Succeeded);
+        Assert.Equal("first", File.ReadAllText(Path.Combine(target, "a.txt")));
+    }
+
+    [Fact]
     public async Task RestoreCanceledOnTheDashboardStopsWithoutReport()
     {
         await Synchronize(await AddInitialized());

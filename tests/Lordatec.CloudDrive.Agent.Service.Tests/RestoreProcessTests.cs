@@ -54,4 +54,23 @@ public sealed class RestoreProcessTests
         // The stages after the failing one never ran: VistaSoft was not asked to restore.
         Assert.Equal(configBefore, await File.ReadAllTextAsync(deploymentConfig));
     }
+
+    [Fact]
+    public async Task ShutdownEndsWhenVistaSoftHasAlreadyReleasedTheTarget()
+    {
+        using var vistaSoft = new VistaSoftLayout();
+        await using var cloud = new FakeCloud(_ => { });
+        using var service = new ServiceHarness(cloud, vistaSoft);
+        var target = Directory.CreateDirectory(Path.Combine(vistaSoft.Root, "Restored")).FullName;
+        // VistaSoft has already shut down for this target (a restore resumed after the service
+        // restarted): no further change of the deployment config follows.
+        var deploymentConfig = Path.Combine(vistaSoft.InstallPath, "DeploymentConfig.json");
+        var config = System.Text.Json.Nodes.JsonNode.Parse(await File.ReadAllTextAsync(deploymentConfig))!.AsObject();
+        config["Configuration"] = new System.Text.Json.Nodes.JsonObject { ["CloudRestoreActive"] = target };
+        await File.WriteAllTextAsync(deploymentConfig, config.ToJsonString());
+
+        var error = await service.Get<IShutdownVistaSoft>().ShutDownAsync(target, CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Null(error);
+    }
 }

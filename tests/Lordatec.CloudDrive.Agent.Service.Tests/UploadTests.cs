@@ -117,6 +117,34 @@ public sealed class UploadTests : IDisposable
         Assert.True(error.IsPermanent);
     }
 
+    [Fact]
+    public async Task UploadsStayPausedWhenTheWaitingUploadLoopIsRestarted()
+    {
+        await using var cloud = CreateCloud();
+        var patient = Path.Combine(_vistaSoft.ImagesPath, Guid.NewGuid().ToString());
+        Directory.CreateDirectory(patient);
+        await File.WriteAllBytesAsync(Path.Combine(patient, Guid.NewGuid() + ".dcm"), new byte[1000]);
+        using var service = new ServiceHarness(cloud, _vistaSoft);
+        service.Get<VistaSoftSourceFileProvider>().Initialize();
+        await service.CreateKey();
+
+        // Uploads are paused (the service starts so, as while VistaSoft's deployment runs): the
+        // loop waits at the gate, is stopped and started again with a queue, as InitializeUploads does.
+        using var scope = service.Scopes.CreateScope();
+        var control = scope.ServiceProvider.GetRequiredService<UploadControl>();
+        control.ActivateUploads();
+        await Task.Delay(500);
+        control.DeactivateUploads();
+        await service.Get<UploadLoop>().Stop();
+        await control.CreateInitialQueue(CancellationToken.None);
+        control.ActivateUploads();
+        await Task.Delay(3000);
+        Assert.False(_begun.Task.IsCompleted);
+
+        service.Get<UploadLoopPause>().Resume(CancellationToken.None);
+        await _begun.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
     /// <summary>
     /// The service's start for uploads: VistaSoft's data is read, uploads are free to run and
     /// switched on.

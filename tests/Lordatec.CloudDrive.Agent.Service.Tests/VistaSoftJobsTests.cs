@@ -108,6 +108,28 @@ public sealed class VistaSoftJobsTests(StandIns standIns) : IDisposable
     }
 
     [Fact]
+    public async Task InstitutionReplacedInTheConfigHasItsImagesUploaded()
+    {
+        var (agent, data, user) = await UploadedAgent();
+        using var _ = agent;
+        var before = await Cloud(user);
+
+        // VistaSoft's practice is replaced by another one (as many institutions as before) whose
+        // images are in a folder of their own; then an image is taken there.
+        var institutions = Directory.GetFiles(data, "Institutions.json", SearchOption.AllDirectories)[0];
+        var images = Directory.CreateDirectory(Path.Combine(data, "OtherImages")).FullName;
+        var config = System.Text.Json.Nodes.JsonNode.Parse(await File.ReadAllTextAsync(institutions))!;
+        config["Institutions"]![0]!["Institution"]!["Uid"] = Guid.NewGuid().ToString();
+        config["Institutions"]![0]!["ImagesPath"] = images;
+        await File.WriteAllTextAsync(institutions, config.ToJsonString());
+        await WaitFor(() => Task.FromResult(agent.Get<Lordatec.CloudDrive.Agent.Service.LordatecId.IProvideVistaSoftInfo>().GetVistaSoftInfo().VistaSoftDirectories.Contains(images)));
+        var patient = Directory.CreateDirectory(Path.Combine(images, Guid.NewGuid().ToString())).FullName;
+        await File.WriteAllBytesAsync(Path.Combine(patient, Guid.NewGuid() + ".dcm"), new byte[4000]);
+
+        await WaitFor(async () => (await Cloud(user)) == (before.Files + 1, before.Bytes + 4000));
+    }
+
+    [Fact]
     public async Task DeploymentInProgressPausesUploads()
     {
         var (agent, data, user) = await UploadedAgent();

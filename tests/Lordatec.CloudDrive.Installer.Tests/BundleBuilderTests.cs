@@ -31,6 +31,11 @@ public class BundleBuilderTests
             Assert.Equal("NOT (REMOVE=\"ALL\")", ConditionOf("create"));
             Assert.Equal("NOT (REMOVE=\"ALL\")", ConditionOf("start"));
             Assert.Equal("REMOVE=\"ALL\"", ConditionOf("delete"));
+            // sc.exe takes each option's value after a space: "start= auto".
+            var create = msi.Descendants(Wix + "SetProperty").Select(p => (string)p.Attribute("Value")!).First(v => v.StartsWith("\"sc.exe\" create "));
+            Assert.Contains(" binpath= \"", create);
+            Assert.Contains($" DisplayName= \"{product.AgentDisplayName}\"", create);
+            Assert.EndsWith(" start= auto", create);
         }
         finally
         {

@@ -48,6 +48,26 @@ public class CryptoStreamTests
     }
 
     [Fact]
+    public void WritingOnAfterAFlushKeepsTheFileReadable()
+    {
+        using var cert = KeyFile.CreateNewCertificate();
+        using var provider = new ProtectionProvider(cert);
+        var file = new MemoryStream();
+        var (writer, keyData) = provider.ForWriting();
+        using (var crypto = CryptoStream.ForWriting(file, keyData, writer))
+        {
+            crypto.Write(Plain, 0, 1000);
+            crypto.Flush();
+            crypto.Write(Plain, 1000, Plain.Length - 1000);
+        }
+
+        using var decrypted = CryptoStream.ForReading(new MemoryStream(file.ToArray()), provider.ForReading);
+        var copy = new MemoryStream();
+        decrypted.CopyTo(copy);
+        Assert.Equal(Plain, copy.ToArray());
+    }
+
+    [Fact]
     public void ReadingWithAnotherCertificateFails()
     {
         using var cert = KeyFile.CreateNewCertificate();

@@ -1,7 +1,9 @@
+using System.ComponentModel;
 using Bunit;
 using Lordatec.Framework.Presentation.Dialogs;
 using Lordatec.Framework.Presentation.Razor.PresentationBinding;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -115,5 +117,38 @@ public class ComponentTests : BunitContext
     table.Find("dd-data-table").Change(page[3]["id"].ToString());
 
     Assert.Equal(Rows[3], selected);
+  }
+
+  public sealed class Counter : INotifyPropertyChanged
+  {
+    public event PropertyChangedEventHandler? PropertyChanged;
+  }
+
+  public sealed class CounterView : View<Counter>
+  {
+    private int _clicks;
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+      builder.OpenComponent<Button>(0);
+      builder.AddComponentParameter(1, "Click", EventCallback.Factory.Create(this, () => _clicks++));
+      builder.CloseComponent();
+      builder.OpenElement(2, "output");
+      builder.AddContent(3, "clicks " + _clicks);
+      builder.CloseElement();
+    }
+  }
+
+  [Fact]
+  public void A_view_rerenders_after_an_event_that_follows_a_parent_rerender()
+  {
+    var model = new Counter();
+    var view = Render<CounterView>(p => p.Add(v => v.Model, model));
+    // The parent renders again with the same model.
+    view.Render(p => p.Add(v => v.Model, model));
+
+    view.Find("dd-button").Click();
+
+    Assert.Equal("clicks 1", view.Find("output").TextContent);
   }
 }
