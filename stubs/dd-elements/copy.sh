@@ -3,5 +3,5 @@
 # host page loads dd-elements.js), where the design system's script would be. The copy is git-ignored.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
-rm -f "$here/../../008_LordatecCloudDriveAgentService/wwwroot/dd-elements.js"
-cp "$here/dd-elements.js" "$here/../../008_LordatecCloudDriveAgentService/wwwroot/dd-elements.js"
+rm -f "$here/../../Lordatec.CloudDrive.Agent.Service/wwwroot/dd-elements.js"
+cp "$here/dd-elements.js" "$here/../../Lordatec.CloudDrive.Agent.Service/wwwroot/dd-elements.js"

@@ -42,7 +42,7 @@ public sealed class RunningService : IAsyncLifetime
         await RunAsync("bash", Path.Combine(repository, "stubs", "make-cert.sh"));
         await RunAsync("bash", Path.Combine(repository, "stubs", "dd-elements", "copy.sh"));
 
-        var project = Path.Combine(repository, "008_LordatecCloudDriveAgentService");
+        var project = Path.Combine(repository, "Lordatec.CloudDrive.Agent.Service");
         File.Copy(Path.Combine(project, "appsettings.json"), Path.Combine(_root, "appsettings.json"));
         var local = JsonNode.Parse(await File.ReadAllTextAsync(Path.Combine(project, "appsettings.local.json")))!;
         local["VistaSoft"]!["InstallPath"] = _vistaSoft.InstallPath;
