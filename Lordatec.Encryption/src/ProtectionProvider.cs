@@ -173,7 +173,7 @@ namespace Lordatec.Encryption
 				return _protectionProvider.CreateProtector(Purpose);
 			}
 
-			public void ReleaseProtector(IDataProtector c)
+			public void ReleaseProtector(IDataProtector protector)
 			{
 				ReleaseUsage();
 			}
