@@ -244,7 +244,7 @@ namespace Lordatec.Encryption
                 sourceStream.Seek(0, SeekOrigin.Begin);
             }
 
-            long sourceStreamLength;
+            long cryptoLength;
             using (var binaryStream = new BinaryReader(sourceStream, Encoding.UTF8, true)) {
                 var magicHeader = binaryStream.ReadBytes(MagicHeaderLength);
                 if (!MagicHeader.SequenceEqual(magicHeader)) {
@@ -260,9 +260,9 @@ namespace Lordatec.Encryption
                 sourceStream.Seek(0, SeekOrigin.Begin);
                 // The header size comes from the stored key length. The rest of the source is
                 // converted block by block.
-                sourceStreamLength = SourceLengthToCryptoLength((MagicHeaderLength + 4 + keyLength), sourceStream.Length, cryptogramOverhead);
+                cryptoLength = SourceLengthToCryptoLength((MagicHeaderLength + 4 + keyLength), sourceStream.Length, cryptogramOverhead);
             }
-            return sourceStreamLength;
+            return cryptoLength;
         }
 
         #endregion
