@@ -509,7 +509,7 @@ namespace Lordatec.Encryption
         private static int GetBlockCount(long totalSize, int blockSize) {
             // This rounds up to whole blocks: a size of 0 gives 0 blocks, and 1 up to blockSize
             // gives 1 block.
-            return (int)((totalSize + blockSize - 1) / (long)blockSize);
+            return (int)((totalSize + blockSize - 1) / blockSize);
         }
 
         private static long CryptoLengthToSourceLength(long length, int maxBlockSize, int cryptogramOverhead, long endOfHeader) {
