@@ -79,7 +79,7 @@ public sealed class MinValueAttribute : ValidationAttribute
         {
         if (Minimum is long minimumLongValue)
         {
-            if (Convert.ToInt64(value) < (long)minimumLongValue)
+            if (Convert.ToInt64(value) < minimumLongValue)
             {
                 var errorMessageTranslated = validationContext.TranslateValidationMessage(message, minimumLongValue);
                 return new ValidationResult(errorMessageTranslated, validationContext.MemberName.AsIEnumerable());
@@ -104,7 +104,7 @@ public sealed class MinValueAttribute : ValidationAttribute
                 return new ValidationResult(notANumberMessage, validationContext.MemberName.AsIEnumerable());
             }
 
-            if (input < (double)minimumDouble)
+            if (input < minimumDouble)
             {
                 var errorMessageTranslated = validationContext.TranslateValidationMessage(message, minimumDouble);
                 return new ValidationResult(errorMessageTranslated, validationContext.MemberName.AsIEnumerable());
