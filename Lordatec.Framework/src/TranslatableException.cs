@@ -44,7 +44,7 @@ public class TranslatableException : Exception, ITranslatableText
             catch (FormatException fe)
             {
                 //This is here to help find formatting problems. Make sure that the NlsMessage is formatted correctly.
-                throw new FormatException($"{fe.Message} Format = \"{((ITranslatableText)ErrorDescription).NlsMessage}\" {((ITranslatableText)ErrorDescription).NlsParameters.Length} params");
+                throw new FormatException($"{fe.Message} Format = \"{ErrorDescription.NlsMessage}\" {ErrorDescription.NlsParameters.Length} params");
             }
         }
     }
