@@ -69,17 +69,17 @@ namespace Lordatec.Framework.Validation
 
             // Each numeric type has its own branch because a boxed value matches only its exact
             // type; types not listed here, such as decimal or uint, always fail.
-            if (value is long intValue)
+            if (value is long longValue)
             {
-                if (intValue % Denominator == 0)
+                if (longValue % Denominator == 0)
                 {
                     return ValidationResult.Success!;
                 }
             }
 
-            if (value is int intvalue)
+            if (value is int intValue)
             {
-                if (intvalue % Denominator == 0)
+                if (intValue % Denominator == 0)
                 {
                     return ValidationResult.Success!;
                 }
