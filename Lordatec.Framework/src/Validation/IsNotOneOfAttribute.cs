@@ -71,11 +71,11 @@ namespace Lordatec.Framework.Validation
 
             if (!string.IsNullOrEmpty(CollectionMember))
             {
-                // If the key is missing or its value is not IEnumerable, allowedValuesMember is
+                // If the key is missing or its value is not IEnumerable, bannedValuesMember is
                 // null and no values are treated as banned.
-                var allowedValuesMember = validationContext.Items.TryGetValue(CollectionMember, out var r) ? r as IEnumerable : null;
+                var bannedValuesMember = validationContext.Items.TryGetValue(CollectionMember, out var r) ? r as IEnumerable : null;
 
-                if (allowedValuesMember == null || !allowedValuesMember.Cast<object>().Any(o => Equals(o, value)))
+                if (bannedValuesMember == null || !bannedValuesMember.Cast<object>().Any(o => Equals(o, value)))
                 {
                     return ValidationResult.Success!;
                 }
