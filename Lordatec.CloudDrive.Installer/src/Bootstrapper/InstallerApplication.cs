@@ -245,7 +245,7 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
         /// <summary>
         /// Runs synchronously on the UI thread; assumes Model was created by ShowInstallerUi.
         /// </summary>
-        public void UpdateProgress(string ePackageId, int eProgressPercentage, int eOverallPercentage)
+        public void UpdateProgress(string packageId, int progressPercentage, int overallPercentage)
         {
             Dispatcher.Invoke
             (
@@ -254,7 +254,7 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
                 (
                     () =>
                     {
-                        Model.StateModel.UpdateProgress(ePackageId, eProgressPercentage, eOverallPercentage);
+                        Model.StateModel.UpdateProgress(packageId, progressPercentage, overallPercentage);
                     }
                 )
             );
