@@ -177,12 +177,12 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
 
                             // Formats as eight hex digits, e.g. -2147023294 becomes "0x80070642",
                             // so it can be compared with the cancel code below.
-                            var running = string.Format("0x{0:X8}", status);
+                            var hexStatus = string.Format("0x{0:X8}", status);
 
                             // 0x80070642: installation canceled by user.
-                            var message = running == "0x80070642"
+                            var message = hexStatus == "0x80070642"
                                 ? Translator.Nls["The installation received an unexpected error:\nInstallation canceled by user."]
-                                : Translator.Nls["The installation received an unexpected error:\n{0}.", running];
+                                : Translator.Nls["The installation received an unexpected error:\n{0}.", hexStatus];
 
                             // Modify and Repair failures replace the cancel text too, telling the
                             // user to retry with the original source.
