@@ -46,11 +46,11 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
             name: "VistaSoft Cloud Drive",
             bundleId: new Guid("81FF29D4-A90E-4376-8E38-D0B8F50061F5"),
             productUpgradeId: new Guid("C2CC19EF-4CB9-4648-9424-30ED718FB892"),
-            packageId: new Guid("12455149-6496-44db-bfbd-3254b8309b1a"),
+            packageUid: new Guid("12455149-6496-44db-bfbd-3254b8309b1a"),
             agentDisplayName: "VistaSoft Cloud Drive Agent",
             agentServiceName: "VSCloudDriveAgent",
             agentExecutableName: "Lordatec.CloudDrive.Agent.Service.exe",
-            original: "DÜRR DENTAL",
+            manufacturer: "DÜRR DENTAL",
             imagingSoftwareRegistryRootKeys: new List<string>(){ "LORDATEC DENTAL\\VistaSoft", "AIR TECHNIQUES\\VisionX" }
         );
         /// <summary>

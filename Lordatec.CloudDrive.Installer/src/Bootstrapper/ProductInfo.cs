@@ -8,17 +8,17 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
     /// </summary>
     public sealed class ProductInfo
     {
-        public ProductInfo(string name, Guid bundleId, Guid productUpgradeId, Guid packageId, string agentDisplayName, string agentServiceName,
-            string agentExecutableName, string original, List<string> imagingSoftwareRegistryRootKeys)
+        public ProductInfo(string name, Guid bundleId, Guid productUpgradeId, Guid packageUid, string agentDisplayName, string agentServiceName,
+            string agentExecutableName, string manufacturer, List<string> imagingSoftwareRegistryRootKeys)
         {
             Name = name;
             UpgradeCode = bundleId;
             PackageUpgradeCode = productUpgradeId;
-            PackageUid = packageId;
+            PackageUid = packageUid;
             AgentDisplayName = agentDisplayName;
             AgentServiceName = agentServiceName;
             AgentExecutableName = agentExecutableName;
-            Manufacturer = original;
+            Manufacturer = manufacturer;
             ImagingSoftwareRegistryRootKeys = imagingSoftwareRegistryRootKeys;
         }
 
