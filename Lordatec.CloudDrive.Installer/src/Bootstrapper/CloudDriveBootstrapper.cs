@@ -830,21 +830,21 @@ namespace Lordatec.CloudDrive.Installer.Bootstrapper
                             continue;
                         }
 
-                        var agentValue = productRegistry.GetValue(regKeyName);
-                        if (agentValue == null)
+                        var registryValue = productRegistry.GetValue(regKeyName);
+                        if (registryValue == null)
                         {
                             Log.Info($"Key not found '{regKeyName}'");
                             continue;
                         }
-                        Log.Info($"Get value from RegKey '{regKeyName}' : '{agentValue}'");
+                        Log.Info($"Get value from RegKey '{regKeyName}' : '{registryValue}'");
 
-                        if (!Path.IsPathRooted(agentValue.ToString()))
+                        if (!Path.IsPathRooted(registryValue.ToString()))
                         {
-                            Log.Info($"Retrieved value is not a valid path '{agentValue}'");
+                            Log.Info($"Retrieved value is not a valid path '{registryValue}'");
                             continue;
                         }
 
-                        string location = Directory.GetParent(Path.GetDirectoryName(agentValue.ToString()) ?? string.Empty)?.FullName;
+                        string location = Directory.GetParent(Path.GetDirectoryName(registryValue.ToString()) ?? string.Empty)?.FullName;
                         Log.Info($"Retrieved value:'{location}'");
                         if (location != null) return Path.Combine(location, ProductInfo.Name).TrimEndPathSeparator();
                     }
