@@ -36,7 +36,7 @@ namespace Lordatec.CloudDrive.Installer.UserInterface
          RefreshLanguage();
       }
 
-      private new void RefreshLanguage(object sender = null, SelectionChangedEventArgs e = null)
+      private void RefreshLanguage(object sender = null, SelectionChangedEventArgs e = null)
       {
          // SelectedItem is a CultureInfo, so ToString yields its culture name, which is turned
          // back into a specific culture here.
