@@ -62,12 +62,12 @@ public class DirectoryField : InputField<string>, ITextFocusTarget
 			__builder2.AddComponentParameter(19, "Id", Id);
 			__builder2.AddComponentParameter(20, "IsEnabled", IsEnabled);
 			__builder2.AddComponentParameter(21, "IsReadOnly", IsReadOnly);
-			__builder2.AddComponentParameter(22, "AutoFocus", (object)base.AutoFocus);
+			__builder2.AddComponentParameter(22, "AutoFocus", base.AutoFocus);
 			__builder2.AddComponentParameter(23, "Placeholder", Placeholder);
-			__builder2.AddComponentParameter(24, "CustomValidation", (object)true);
+			__builder2.AddComponentParameter(24, "CustomValidation", true);
 			__builder2.AddComponentParameter(25, "CustomErrorMessage", ErrorMessage);
-			__builder2.AddComponentParameter(26, "CustomIsModified", (object)IsModified);
-			__builder2.AddComponentParameter(27, "CustomIsValid", (object)!IsInvalid);
+			__builder2.AddComponentParameter(26, "CustomIsModified", IsModified);
+			__builder2.AddComponentParameter(27, "CustomIsValid", !IsInvalid);
 			__builder2.AddComponentParameter(28, "class", "dd-large dd-fill " + AdditionalClasses);
 			__builder2.AddAttribute(29, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder3)
 			{

@@ -280,7 +280,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             if (backup.InitializeBackupModel != null)
             {
                content.OpenComponent<RenderView>(5);
-               content.AddComponentParameter(6, "Model", (object)backup.InitializeBackupModel);
+               content.AddComponentParameter(6, "Model", backup.InitializeBackupModel);
                content.CloseComponent();
             }
             else if (backup.IsCorrupted)

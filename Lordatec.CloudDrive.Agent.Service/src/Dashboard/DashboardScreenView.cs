@@ -31,15 +31,15 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
       protected override void BuildRenderTree(RenderTreeBuilder __builder)
       {
          __builder.OpenComponent<UI.UiTitle>(0);
-         __builder.AddComponentParameter(1, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Dashboard"]));
+         __builder.AddComponentParameter(1, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Dashboard"]));
          __builder.CloseComponent();
 
          // The title is emitted before this check, so it is set even when the page only redirects.
          if (this.Model.NavigateHome)
          {
             __builder.OpenComponent<UI.Navigate>(2);
-            __builder.AddComponentParameter(3, "To", (object)"");
-            __builder.AddComponentParameter(4, "Replace", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+            __builder.AddComponentParameter(3, "To", "");
+            __builder.AddComponentParameter(4, "Replace", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
             __builder.CloseComponent();
             // Returning here skips the whole card, so no model state is read or rendered while the
             // page redirects to the root. Replace keeps the dashboard out of the browser history.
@@ -47,13 +47,13 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
          }
 
          __builder.OpenComponent<UI.CardPage>(5);
-         __builder.AddComponentParameter(6, "style", (object)"width: 1100px; min-height: 500px;");
+         __builder.AddComponentParameter(6, "style", "width: 1100px; min-height: 500px;");
          __builder.AddAttribute(7, "ChildContent", (RenderFragment)(__builder2 =>
          {
             __builder2.OpenComponent<VisibilityStateObserver>(8);
             // OnVisible runs each time the observer reports the page as visible, which refreshes
             // the model data when the user comes back to the tab.
-            __builder2.AddComponentParameter(9, "Visible", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.OnVisible))));
+            __builder2.AddComponentParameter(9, "Visible", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.OnVisible))));
             __builder2.CloseComponent();
 
             // The null-conditional check hides the section both when the hint list is null and
@@ -80,7 +80,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                __Blazor.Lordatec.CloudDrive.Agent.Service.Dashboard.DashboardScreenView.TypeInference.CreateMessageList_1<DashboardErrorsModel.ErrorGroup>(__builder2, 23, 24, this.Model.Errors.Groups, 25, (RenderFragment<DashboardErrorsModel.ErrorGroup>)(item => (RenderFragment)(__builder3 =>
                {
                   __builder3.OpenComponent<Toolbar>(26);
-                  __builder3.AddComponentParameter(27, "FullWidth", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                  __builder3.AddComponentParameter(27, "FullWidth", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                   __builder3.AddAttribute(28, "ChildContent", (RenderFragment)(__builder4 =>
                   {
                      __builder4.OpenElement(29, "span");
@@ -94,7 +94,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                      if (item.CanShowDetails)
                      {
                         __builder4.OpenComponent<Badge>(32);
-                        __builder4.AddComponentParameter(33, "style", (object)"position: relative");
+                        __builder4.AddComponentParameter(33, "style", "position: relative");
                         __builder4.AddAttribute(34, "ChildContent", (RenderFragment)(__builder5 =>
                         {
                            __builder5.AddContent(35, item.DisplayCount); }));
@@ -106,8 +106,8 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                         __builder4.OpenComponent<LinkButton>(36);
                         // The lambda captures this loop's item, so each Details link opens its own
                         // group.
-                        __builder4.AddComponentParameter(37, "Click", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, (Func<System.Threading.Tasks.Task>)(() => this.Model.Errors.ShowDetails(item)))));
-                        __builder4.AddComponentParameter(38, "style", (object)"flex-shrink: 0");
+                        __builder4.AddComponentParameter(37, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, (Func<System.Threading.Tasks.Task>)(() => this.Model.Errors.ShowDetails(item)))));
+                        __builder4.AddComponentParameter(38, "style", "flex-shrink: 0");
                         __builder4.AddAttribute(39, "ChildContent", (RenderFragment)(__builder5 =>
                         {
                            __builder5.AddContent(40, this.Nls["Details"]); }));
@@ -116,7 +116,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                      else if (item.IsLoadingSingleMessage)
                      {
                         __builder4.OpenComponent<CircularProgress>(41);
-                        __builder4.AddComponentParameter(42, "density", (object)"-7");
+                        __builder4.AddComponentParameter(42, "density", "-7");
                         __builder4.CloseComponent();
                      }
                   }
@@ -131,14 +131,14 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                if (this.Model.Errors.ShownDetails.HasValue)
                {
                   __builder2.OpenComponent<ErrorDetailsDialog>(43);
-                  __builder2.AddComponentParameter(44, "Errors", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<BackupErrorBase>>(this.Model.Errors.ShownDetails.Value.Errors));
-                  __builder2.AddComponentParameter(45, "IsLoading", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.Errors.IsLoading));
-                  __builder2.AddComponentParameter(46, "Close", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Action(this.Model.Errors.CloseDetails))));
-                  __builder2.AddComponentParameter(47, "Bounds", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Rectangle>(this._errorDetailsBounds));
+                  __builder2.AddComponentParameter(44, "Errors", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<BackupErrorBase>>(this.Model.Errors.ShownDetails.Value.Errors));
+                  __builder2.AddComponentParameter(45, "IsLoading", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.Errors.IsLoading));
+                  __builder2.AddComponentParameter(46, "Close", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Action(this.Model.Errors.CloseDetails))));
+                  __builder2.AddComponentParameter(47, "Bounds", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Rectangle>(this._errorDetailsBounds));
                   // Two-way binding keeps the dialog's moved or resized bounds in this field. When
                   // the dialog is reopened it comes back at the last position for as long as this
                   // view instance lives.
-                  __builder2.AddComponentParameter(48, "BoundsChanged", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Rectangle>>(EventCallback.Factory.Create<Rectangle>((object)this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<Rectangle>((object)this, __value => this._errorDetailsBounds = __value, this._errorDetailsBounds))));
+                  __builder2.AddComponentParameter(48, "BoundsChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Rectangle>>(EventCallback.Factory.Create<Rectangle>((object)this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<Rectangle>((object)this, __value => this._errorDetailsBounds = __value, this._errorDetailsBounds))));
                    __builder2.CloseComponent();
                }
                
@@ -152,32 +152,32 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             __builder2.AddMarkupContent(52, "\r\n      ");
 
             __builder2.OpenComponent<FormLayout>(53);
-            __builder2.AddComponentParameter(54, "FullWidth", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-            __builder2.AddComponentParameter(55, "class", (object)"dd-dense");
+            __builder2.AddComponentParameter(54, "FullWidth", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+            __builder2.AddComponentParameter(55, "class", "dd-dense");
             __builder2.AddAttribute(56, "ChildContent", (RenderFragment)(__builder3 =>
             {
                __builder3.OpenComponent<TextField>(57);
-               __builder3.AddComponentParameter(58, "Label", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Quota:"]));
-               __builder3.AddComponentParameter(59, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)this.Model.QuotaBytes));
-               __builder3.AddComponentParameter(60, "IsReadOnly", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+               __builder3.AddComponentParameter(58, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Quota:"]));
+               __builder3.AddComponentParameter(59, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)this.Model.QuotaBytes));
+               __builder3.AddComponentParameter(60, "IsReadOnly", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                __builder3.CloseComponent();
                __builder3.AddMarkupContent(61, "\r\n         ");
 
                __builder3.OpenComponent<TextField>(62);
-               __builder3.AddComponentParameter(63, "Label", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Total data size:"]));
+               __builder3.AddComponentParameter(63, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Total data size:"]));
                // Uses the clamped view property rather than the model value, so a negative size
                // never appears.
-               __builder3.AddComponentParameter(64, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)this.TotalDataSizeCloud));
-               __builder3.AddComponentParameter(65, "IsReadOnly", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+               __builder3.AddComponentParameter(64, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)this.TotalDataSizeCloud));
+               __builder3.AddComponentParameter(65, "IsReadOnly", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                __builder3.CloseComponent();
                __builder3.AddMarkupContent(66, "\r\n         ");
 
                __builder3.OpenComponent<FormItem>(67);
-               __builder3.AddComponentParameter(68, "Label", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Quota usage:"]));
+               __builder3.AddComponentParameter(68, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Quota usage:"]));
                __builder3.AddAttribute(69, "ChildContent", (RenderFragment)(__builder4 =>
                {
                   __builder4.OpenComponent<RowLayout>(70);
-                  __builder4.AddComponentParameter(71, "style", (object)"gap: var(--dd-row-spacing)");
+                  __builder4.AddComponentParameter(71, "style", "gap: var(--dd-row-spacing)");
                   __builder4.AddAttribute(72, "ChildContent", (RenderFragment)(__builder5 =>
                   {
                      __builder5.OpenElement(73, "div");
@@ -187,18 +187,18 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
 
                      __builder5.OpenElement(76, "div");
                      __builder5.OpenComponent<QuotaUsageView>(77);
-                     __builder5.AddComponentParameter(78, "PercentageUsed", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(this.Model.PercentageUsed));
+                     __builder5.AddComponentParameter(78, "PercentageUsed", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(this.Model.PercentageUsed));
                      // The indicator color comes from the model's QuotaFilledLevel, while the
                      // bar's own thresholds are the fixed 85 and 95 below. The two can disagree if
                      // the model uses different cut-offs.
-                     __builder5.AddComponentParameter(79, "DoseIndicatorColor", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(QuotaFilledStateColor(this.Model.QuotaFilledLevel())));
+                     __builder5.AddComponentParameter(79, "DoseIndicatorColor", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(QuotaFilledStateColor(this.Model.QuotaFilledLevel())));
                      // Percentages at or above these limits are drawn in the warning color (85) or
                      // the error color (95). WarningLimit must stay below ErrorLimit for the bands
                      // to make sense.
-                     __builder5.AddComponentParameter(80, "WarningLimit", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(85));
-                     __builder5.AddComponentParameter(81, "WarningColor", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(WarningColor));
-                     __builder5.AddComponentParameter(82, "ErrorLimit", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(95));
-                     __builder5.AddComponentParameter(83, "ErrorColor", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(ErrorColor));
+                     __builder5.AddComponentParameter(80, "WarningLimit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(85));
+                     __builder5.AddComponentParameter(81, "WarningColor", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(WarningColor));
+                     __builder5.AddComponentParameter(82, "ErrorLimit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(95));
+                     __builder5.AddComponentParameter(83, "ErrorColor", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(ErrorColor));
                      __builder5.CloseComponent();
                      __builder5.CloseElement();
 
@@ -213,11 +213,11 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                   __builder3.AddAttribute(85, "ChildContent", (RenderFragment)(__builder4 =>
                   {
                      __builder4.OpenComponent<RowLayout>(86);
-                     __builder4.AddComponentParameter(87, "style", (object)"gap: var(--dd-row-spacing)");
+                     __builder4.AddComponentParameter(87, "style", "gap: var(--dd-row-spacing)");
                      __builder4.AddAttribute(88, "ChildContent", (RenderFragment)(__builder5 =>
                      {
                         __builder5.OpenComponent<Attention>(89);
-                        __builder5.AddComponentParameter(90, "class", (object)"dd-fill");
+                        __builder5.AddComponentParameter(90, "class", "dd-fill");
                         __builder5.AddAttribute(91, "ChildContent", (RenderFragment)(__builder6 =>
                         {
                            __builder6.AddContent(92, this.Model.QuotaWarningText()); }));
@@ -225,11 +225,11 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                         __builder5.AddMarkupContent(93, "\r\n                  ");
 
                         __builder5.OpenComponent<IconButton>(94);
-                        __builder5.AddComponentParameter(95, "Icon", (object)"refresh");
-                        __builder5.AddComponentParameter(96, "class", (object)"dd-smaller");
+                        __builder5.AddComponentParameter(95, "Icon", "refresh");
+                        __builder5.AddComponentParameter(96, "class", "dd-smaller");
                         // Refresh reuses the same handler as the visibility observer, so it
                         // reloads exactly what returning to the page reloads.
-                        __builder5.AddComponentParameter(97, "Click", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.OnVisible))));
+                        __builder5.AddComponentParameter(97, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.OnVisible))));
                         __builder5.AddAttribute(98, "ChildContent", (RenderFragment)(__builder6 =>
                         {
                            __builder6.OpenComponent<Tooltip>(99);
@@ -272,18 +272,18 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             __builder2.AddMarkupContent(112, "\r\n\r\n      ");
 
             __builder2.OpenComponent<FormLayout>(113);
-            __builder2.AddComponentParameter(114, "FullWidth", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-            __builder2.AddComponentParameter(115, "class", (object)"dd-dense");
+            __builder2.AddComponentParameter(114, "FullWidth", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+            __builder2.AddComponentParameter(115, "class", "dd-dense");
             __builder2.AddAttribute(116, "ChildContent", (RenderFragment)(__builder3 =>
             {
                __builder3.OpenComponent<DirectoryField>(117);
-               __builder3.AddComponentParameter(118, "Label", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Database path:"]));
-               __builder3.AddComponentParameter(119, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Model.BaseDataPath));
-               __builder3.AddComponentParameter(120, "IsReadOnly", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+               __builder3.AddComponentParameter(118, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Database path:"]));
+               __builder3.AddComponentParameter(119, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Model.BaseDataPath));
+               __builder3.AddComponentParameter(120, "IsReadOnly", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                __builder3.AddAttribute(121, "ChildContent", (RenderFragment)(__builder4 =>
                {
                   __builder4.OpenComponent<PopupDetails>(122);
-                  __builder4.AddComponentParameter(123, "style", (object)"margin-left: var(--dd-toolbar-spacing)");
+                  __builder4.AddComponentParameter(123, "style", "margin-left: var(--dd-toolbar-spacing)");
                   __builder4.AddAttribute(124, "ChildContent", (RenderFragment)(__builder5 =>
                   {
                      __builder5.OpenElement(125, "p");
@@ -310,14 +310,14 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                else if (this.Model.BackupUidMismatch)
                {
                   __builder3.OpenComponent<BackupUidMismatchView>(130);
-                  __builder3.AddComponentParameter(131, "Model", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BackupUidMismatchInfo>(this.Model.BackupUidMismatchInfo));
+                  __builder3.AddComponentParameter(131, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BackupUidMismatchInfo>(this.Model.BackupUidMismatchInfo));
                   __builder3.CloseComponent();
 
                }
                else if (this.Model.ShowUploadProgress)
                {
                   __builder3.OpenComponent<FileTransferView>(132);
-                  __builder3.AddComponentParameter(133, "Model", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FileTransferModel>(this.Model.Upload));
+                  __builder3.AddComponentParameter(133, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FileTransferModel>(this.Model.Upload));
                   __builder3.CloseComponent();
 
                }
@@ -348,7 +348,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             __builder2.AddMarkupContent(142, "\r\n\r\n      ");
 
             __builder2.OpenComponent<CustomBackupsView>(143);
-            __builder2.AddComponentParameter(144, "Model", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<CustomBackupsModel>(this.Model.CustomBackups));
+            __builder2.AddComponentParameter(144, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<CustomBackupsModel>(this.Model.CustomBackups));
             __builder2.CloseComponent();
 
             __builder2.CloseElement();
@@ -363,8 +363,8 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
 
             __builder2.OpenElement(150, "p");
             __builder2.OpenComponent<FormLayout>(151);
-            __builder2.AddComponentParameter(152, "FullWidth", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-            __builder2.AddComponentParameter(153, "class", (object)"dd-dense");
+            __builder2.AddComponentParameter(152, "FullWidth", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+            __builder2.AddComponentParameter(153, "class", "dd-dense");
             __builder2.AddAttribute(154, "ChildContent", (RenderFragment)(__builder3 =>
             {
                // While a check runs, the last-check result is hidden and a spinner is shown in its
@@ -372,7 +372,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                if (this.Model.IsCurrentCheckRunning)
                {
                   __builder3.OpenComponent<FormItem>(155);
-                  __builder3.AddComponentParameter(156, "Label", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Current check:"]));
+                  __builder3.AddComponentParameter(156, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Current check:"]));
                   __builder3.AddAttribute(157, "ChildContent", (RenderFragment)(__builder4 =>
                   {
                      __builder4.OpenComponent<Toolbar>(158);
@@ -384,7 +384,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                         __builder5.AddMarkupContent(162, "\r\n                     ");
 
                         __builder5.OpenComponent<CircularProgress>(163);
-                        __builder5.AddComponentParameter(164, "style", (object)"--dd-circular-progress-size: 20px");
+                        __builder5.AddComponentParameter(164, "style", "--dd-circular-progress-size: 20px");
                         __builder5.CloseComponent();
 
                      }));
@@ -396,7 +396,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                else
                {
                   __builder3.OpenComponent<FormItem>(165);
-                  __builder3.AddComponentParameter(166, "Label", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Last check:"]));
+                  __builder3.AddComponentParameter(166, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Last check:"]));
                   __builder3.AddAttribute(167, "ChildContent", (RenderFragment)(__builder4 =>
                   {
                      __builder4.OpenComponent<Toolbar>(168);
@@ -429,9 +429,9 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                }
 
                __builder3.OpenComponent<TextField>(176);
-               __builder3.AddComponentParameter(177, "Label", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Next check:"]));
-               __builder3.AddComponentParameter(178, "Value", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Model.GetNextIntegrityCheckTime()));
-               __builder3.AddComponentParameter(179, "IsReadOnly", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+               __builder3.AddComponentParameter(177, "Label", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Nls["Next check:"]));
+               __builder3.AddComponentParameter(178, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.Model.GetNextIntegrityCheckTime()));
+               __builder3.AddComponentParameter(179, "IsReadOnly", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                __builder3.CloseComponent();
 
             }));
@@ -446,10 +446,10 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             __builder2.AddMarkupContent(183, "\r\n\r\n      ");
 
             __builder2.OpenComponent<Button>(184);
-            __builder2.AddComponentParameter(185, "Click", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.StartIntegrityCheck))));
+            __builder2.AddComponentParameter(185, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.StartIntegrityCheck))));
             // Enabling is decided by the model. The button only forwards the click to
             // StartIntegrityCheck.
-            __builder2.AddComponentParameter(186, "IsEnabled", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.CanStartIntegrityCheck));
+            __builder2.AddComponentParameter(186, "IsEnabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.CanStartIntegrityCheck));
             __builder2.AddAttribute(187, "ChildContent", (RenderFragment)(__builder3 =>
             {
                __builder3.AddContent(188, this.Nls["Start integrity check"]);
@@ -473,9 +473,9 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             __builder2.OpenComponent<Button>(197);
             // RestoreData is synchronous. It is expected to set RestoreWizard, which makes the
             // wizard render below on the next render.
-            __builder2.AddComponentParameter(198, "Click", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Action(this.Model.RestoreData))));
-            __builder2.AddComponentParameter(199, "IsEnabled", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.CanRestoreData));
-            __builder2.AddComponentParameter(200, "class", (object)"dd-ellipsis");
+            __builder2.AddComponentParameter(198, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Action(this.Model.RestoreData))));
+            __builder2.AddComponentParameter(199, "IsEnabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.CanRestoreData));
+            __builder2.AddComponentParameter(200, "class", "dd-ellipsis");
             __builder2.AddAttribute(201, "ChildContent", (RenderFragment)(__builder3 =>
             {
                __builder3.AddContent(202, this.Nls["Restore"]);
@@ -487,7 +487,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             if (this.Model.RestoreWizard != null)
             {
                __builder2.OpenComponent<Restore.Wizard.RestoreWizardView>(203);
-               __builder2.AddComponentParameter(204, "Model", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<RestoreWizardModel>(this.Model.RestoreWizard));
+               __builder2.AddComponentParameter(204, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<RestoreWizardModel>(this.Model.RestoreWizard));
                __builder2.CloseComponent();
             }
             __builder2.CloseElement();

@@ -21,7 +21,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
       if (!this.Model.IsLoggedIn)
         return;
       __builder.OpenComponent<PopupMenu>(0);
-      __builder.AddComponentParameter(1, "Icon", (object) "user");
+      __builder.AddComponentParameter(1, "Icon", "user");
       __builder.AddAttribute(2, "Tooltip", (RenderFragment) (__builder2 =>
       {
         // The tooltip shows the account email through the translated format string.
@@ -38,13 +38,13 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
         __builder2.CloseElement();
         __builder2.AddMarkupContent(10, "\r\n\r\n      ");
         __builder2.OpenComponent<UnlinkView>(11);
-        __builder2.AddComponentParameter(12, "Model", (object) RuntimeHelpers.TypeCheck<UnlinkModel>(this.Model.UnlinkModel));
+        __builder2.AddComponentParameter(12, "Model", RuntimeHelpers.TypeCheck<UnlinkModel>(this.Model.UnlinkModel));
         __builder2.CloseComponent();
         // The delete-all-data entry is offered only when there is cloud data to delete.
         if (this.Model.HasCloudData)
         {
           __builder2.OpenComponent<DeleteAllDataView>(13);
-          __builder2.AddComponentParameter(14, "Model", (object) RuntimeHelpers.TypeCheck<DeleteAllDataModel>(this.Model.DeleteAllDataModel));
+          __builder2.AddComponentParameter(14, "Model", RuntimeHelpers.TypeCheck<DeleteAllDataModel>(this.Model.DeleteAllDataModel));
           __builder2.CloseComponent();
         }
       }));

@@ -28,11 +28,11 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
     {
       __builder.OpenComponent<ScreenHost<DeletionConfirmedScreen>>(0);
       // The full current URI, query included, is passed on to the delete request.
-      __builder.AddComponentParameter(1, "FullUrl", (object) this.Nav.Uri);
-      __builder.AddComponentParameter(2, "State", (object) this.State);
+      __builder.AddComponentParameter(1, "FullUrl", this.Nav.Uri);
+      __builder.AddComponentParameter(2, "State", this.State);
       // After deletion the user is directed to setup.
-      __builder.AddComponentParameter(3, "RedirectUri", (object) (this.Nav.BaseUri + "setup"));
-      __builder.AddComponentParameter(4, "DeletionUid", (object) this.DeletionUid);
+      __builder.AddComponentParameter(3, "RedirectUri", this.Nav.BaseUri + "setup");
+      __builder.AddComponentParameter(4, "DeletionUid", this.DeletionUid);
       __builder.CloseComponent();
     }
   }

@@ -24,13 +24,13 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
       __builder.OpenComponent<UiTitle>(0);
-      __builder.AddComponentParameter(1, "Value", (object) RuntimeHelpers.TypeCheck<string>(this.Nls["Deleting data"]));
+      __builder.AddComponentParameter(1, "Value", RuntimeHelpers.TypeCheck<string>(this.Nls["Deleting data"]));
       __builder.CloseComponent();
       __builder.AddMarkupContent(2, "\r\n\r\n");
       __builder.OpenComponent<BusyIndicator>(3);
-      __builder.AddComponentParameter(4, "IsOpen", (object) RuntimeHelpers.TypeCheck<bool>(this.Model.IsDeleting));
-      __builder.AddComponentParameter(5, "Description", (object) RuntimeHelpers.TypeCheck<string>(this.Nls["Deleting data..."]));
-      __builder.AddComponentParameter(6, "FullHeight", (object) true);
+      __builder.AddComponentParameter(4, "IsOpen", RuntimeHelpers.TypeCheck<bool>(this.Model.IsDeleting));
+      __builder.AddComponentParameter(5, "Description", RuntimeHelpers.TypeCheck<string>(this.Nls["Deleting data..."]));
+      __builder.AddComponentParameter(6, "FullHeight", true);
       __builder.CloseComponent();
     }
 

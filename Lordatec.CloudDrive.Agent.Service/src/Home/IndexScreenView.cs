@@ -18,20 +18,20 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
       if (this.Model.InitializationError != null)
       {
         __builder.OpenComponent<RenderView>(0);
-        __builder.AddComponentParameter(1, "Model", (object) RuntimeHelpers.TypeCheck<object>((object) this.Model.InitializationError));
+        __builder.AddComponentParameter(1, "Model", RuntimeHelpers.TypeCheck<object>((object) this.Model.InitializationError));
         __builder.CloseComponent();
       }
       else
       {
         __builder.OpenComponent<UiTitle>(2);
-        __builder.AddComponentParameter(3, "Value", (object) RuntimeHelpers.TypeCheck<string>(this.Nls["Welcome"]));
+        __builder.AddComponentParameter(3, "Value", RuntimeHelpers.TypeCheck<string>(this.Nls["Welcome"]));
         __builder.CloseComponent();
         __builder.AddMarkupContent(4, "\r\n\r\n");
         __builder.OpenComponent<Navigate>(5);
-        __builder.AddComponentParameter(6, "To", (object) RuntimeHelpers.TypeCheck<string>(IndexScreenView.GetRedirectPage(this.Model.Target)));
+        __builder.AddComponentParameter(6, "To", RuntimeHelpers.TypeCheck<string>(IndexScreenView.GetRedirectPage(this.Model.Target)));
         // Replace keeps the index page out of the history, so Back does not bounce back into the
         // redirect.
-        __builder.AddComponentParameter(7, "Replace", (object) true);
+        __builder.AddComponentParameter(7, "Replace", true);
         __builder.CloseComponent();
       }
     }

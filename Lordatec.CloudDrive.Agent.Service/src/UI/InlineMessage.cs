@@ -38,7 +38,7 @@ public class InlineMessage : RazorComponent
       __builder.AddMultipleAttributes(2, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IEnumerable<KeyValuePair<string, object>>>(AdditionalAttributes));
       // "inline-message" always comes first. AdditionalClasses follow after a space, even when
       // they are empty.
-      __builder.AddComponentParameter(3, "class", (object) ("inline-message " + AdditionalClasses));
+      __builder.AddComponentParameter(3, "class", "inline-message " + AdditionalClasses);
       __builder.AddComponentParameter(4, "style", AdditionalStyles);
       __builder.AddAttribute(5, "ChildContent", (RenderFragment)((__builder2) =>
       {

@@ -56,7 +56,7 @@ public class MainLayout : LayoutComponentBase, UiTitle.IDisplay
       __builder.AddAttribute(6, "ChildContent", (RenderFragment)((__builder2) =>
       {
          __builder2.OpenComponent<RowLayout>(7);
-         __builder2.AddComponentParameter(8, "class", (object) "main-layout-header");
+         __builder2.AddComponentParameter(8, "class", "main-layout-header");
          __builder2.AddAttribute(9, "ChildContent", (RenderFragment)((__builder3) =>
          {
             // Fill on both sides centres the title between the header start and the toolbar.
@@ -125,7 +125,7 @@ public class MainLayout : LayoutComponentBase, UiTitle.IDisplay
          __builder2.CloseElement();
          __builder2.AddMarkupContent(42, "\r\n\r\n   ");
          __builder2.OpenComponent<Toolbar>(43);
-         __builder2.AddComponentParameter(44, "class", (object) "main-layout-footer");
+         __builder2.AddComponentParameter(44, "class", "main-layout-footer");
          __builder2.AddAttribute(45, "ChildContent", (RenderFragment)((__builder3) =>
          {
             __builder3.OpenComponent<Fill>(46);
