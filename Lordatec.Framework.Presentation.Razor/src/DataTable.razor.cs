@@ -88,7 +88,7 @@ namespace Lordatec.Framework.Presentation.Razor
 
             __builder.OpenElement(0, "dd-data-table");
             __builder.AddMultipleAttributes(1, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.KeyValuePair<global::System.String, global::System.Object>>>((System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<global::System.String, object>>)(AdditionalAttributes)));
-            __builder.AddAttribute<global::Microsoft.AspNetCore.Components.ChangeEventArgs>(2, "onchange", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.ChangeEventArgs>((object)(this), new global::System.Func<global::Microsoft.AspNetCore.Components.ChangeEventArgs, global::System.Threading.Tasks.Task>(HandleChange)));
+            __builder.AddAttribute<global::Microsoft.AspNetCore.Components.ChangeEventArgs>(2, "onchange", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.ChangeEventArgs>(this, new global::System.Func<global::Microsoft.AspNetCore.Components.ChangeEventArgs, global::System.Threading.Tasks.Task>(HandleChange)));
             __builder.AddAttribute(3, IdProperty, Id);
             __builder.AddAttribute(4, "class", AdditionalClasses);
             __builder.AddAttribute(5, "item-id-path", IdProperty);

@@ -53,7 +53,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             __builder2.OpenComponent<VisibilityStateObserver>(8);
             // OnVisible runs each time the observer reports the page as visible, which refreshes
             // the model data when the user comes back to the tab.
-            __builder2.AddComponentParameter(9, "Visible", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.OnVisible))));
+            __builder2.AddComponentParameter(9, "Visible", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.Model.OnVisible))));
             __builder2.CloseComponent();
 
             // The null-conditional check hides the section both when the hint list is null and
@@ -106,7 +106,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                         __builder4.OpenComponent<LinkButton>(36);
                         // The lambda captures this loop's item, so each Details link opens its own
                         // group.
-                        __builder4.AddComponentParameter(37, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, (Func<System.Threading.Tasks.Task>)(() => this.Model.Errors.ShowDetails(item)))));
+                        __builder4.AddComponentParameter(37, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, (Func<System.Threading.Tasks.Task>)(() => this.Model.Errors.ShowDetails(item)))));
                         __builder4.AddComponentParameter(38, "style", "flex-shrink: 0");
                         __builder4.AddAttribute(39, "ChildContent", (RenderFragment)(__builder5 =>
                         {
@@ -133,12 +133,12 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                   __builder2.OpenComponent<ErrorDetailsDialog>(43);
                   __builder2.AddComponentParameter(44, "Errors", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.IEnumerable<BackupErrorBase>>(this.Model.Errors.ShownDetails.Value.Errors));
                   __builder2.AddComponentParameter(45, "IsLoading", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.Errors.IsLoading));
-                  __builder2.AddComponentParameter(46, "Close", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Action(this.Model.Errors.CloseDetails))));
+                  __builder2.AddComponentParameter(46, "Close", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Action(this.Model.Errors.CloseDetails))));
                   __builder2.AddComponentParameter(47, "Bounds", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Rectangle>(this._errorDetailsBounds));
                   // Two-way binding keeps the dialog's moved or resized bounds in this field. When
                   // the dialog is reopened it comes back at the last position for as long as this
                   // view instance lives.
-                  __builder2.AddComponentParameter(48, "BoundsChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Rectangle>>(EventCallback.Factory.Create<Rectangle>((object)this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<Rectangle>((object)this, __value => this._errorDetailsBounds = __value, this._errorDetailsBounds))));
+                  __builder2.AddComponentParameter(48, "BoundsChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Rectangle>>(EventCallback.Factory.Create<Rectangle>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<Rectangle>(this, __value => this._errorDetailsBounds = __value, this._errorDetailsBounds))));
                    __builder2.CloseComponent();
                }
                
@@ -229,7 +229,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
                         __builder5.AddComponentParameter(96, "class", "dd-smaller");
                         // Refresh reuses the same handler as the visibility observer, so it
                         // reloads exactly what returning to the page reloads.
-                        __builder5.AddComponentParameter(97, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.OnVisible))));
+                        __builder5.AddComponentParameter(97, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.Model.OnVisible))));
                         __builder5.AddAttribute(98, "ChildContent", (RenderFragment)(__builder6 =>
                         {
                            __builder6.OpenComponent<Tooltip>(99);
@@ -446,7 +446,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             __builder2.AddMarkupContent(183, "\r\n\r\n      ");
 
             __builder2.OpenComponent<Button>(184);
-            __builder2.AddComponentParameter(185, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Func<System.Threading.Tasks.Task>(this.Model.StartIntegrityCheck))));
+            __builder2.AddComponentParameter(185, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Func<System.Threading.Tasks.Task>(this.Model.StartIntegrityCheck))));
             // Enabling is decided by the model. The button only forwards the click to
             // StartIntegrityCheck.
             __builder2.AddComponentParameter(186, "IsEnabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.CanStartIntegrityCheck));
@@ -473,7 +473,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Dashboard
             __builder2.OpenComponent<Button>(197);
             // RestoreData is synchronous. It is expected to set RestoreWizard, which makes the
             // wizard render below on the next render.
-            __builder2.AddComponentParameter(198, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object)this, new System.Action(this.Model.RestoreData))));
+            __builder2.AddComponentParameter(198, "Click", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Action(this.Model.RestoreData))));
             __builder2.AddComponentParameter(199, "IsEnabled", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(this.Model.CanRestoreData));
             __builder2.AddComponentParameter(200, "class", "dd-ellipsis");
             __builder2.AddAttribute(201, "ChildContent", (RenderFragment)(__builder3 =>

@@ -27,7 +27,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
       __builder.OpenComponent<MenuItem>(0);
       // The deletion-confirmed page is given as the return address, where DeletionConfirmedScreen
       // performs the actual deletion.
-      __builder.AddComponentParameter(1, "Click", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object) this, (Func<Task>) (() => this.Model.DeleteAllData(this.Nav.BaseUri + "deletion-confirmed", (Action<string>) (redirectUri =>
+      __builder.AddComponentParameter(1, "Click", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, (Func<Task>) (() => this.Model.DeleteAllData(this.Nav.BaseUri + "deletion-confirmed", (Action<string>) (redirectUri =>
       {
         // Forces a full page load and replaces the history entry, so Back does not return to the
         // menu.

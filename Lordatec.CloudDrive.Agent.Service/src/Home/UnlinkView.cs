@@ -25,7 +25,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
     {
       __builder.OpenComponent<MenuItem>(0);
       // BaseUri is passed to the unlink delegate as the redirect URI.
-      __builder.AddComponentParameter(1, "Click", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object) this, (Func<Task>) (() => this.Model.Unlink(this.Nav.BaseUri, (Action<string>) (redirectUri =>
+      __builder.AddComponentParameter(1, "Click", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, (Func<Task>) (() => this.Model.Unlink(this.Nav.BaseUri, (Action<string>) (redirectUri =>
       {
         this.Nav.NavigateTo(redirectUri, true, true);
       }))))));
