@@ -25,7 +25,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
       __builder.AddAttribute(2, "Tooltip", (RenderFragment) (__builder2 =>
       {
         // The tooltip shows the account email through the translated format string.
-        __builder2.AddContent(3, (object) this.Nls["Account manager for {0}", (object) this.Model.Email]);
+        __builder2.AddContent(3, (object) this.Nls["Account manager for {0}", this.Model.Email]);
       }));
       __builder.AddAttribute(4, "ChildContent", (RenderFragment) (__builder2 =>
       {

@@ -18,7 +18,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
       if (this.Model.InitializationError != null)
       {
         __builder.OpenComponent<RenderView>(0);
-        __builder.AddComponentParameter(1, "Model", RuntimeHelpers.TypeCheck<object>((object) this.Model.InitializationError));
+        __builder.AddComponentParameter(1, "Model", RuntimeHelpers.TypeCheck<object>(this.Model.InitializationError));
         __builder.CloseComponent();
       }
       else
@@ -54,7 +54,7 @@ namespace Lordatec.CloudDrive.Agent.Service.Home
           redirectPage = "restore";
           break;
         default:
-          throw new ArgumentOutOfRangeException(nameof (target), (object) target, (string) null);
+          throw new ArgumentOutOfRangeException(nameof (target), target, null);
       }
       return redirectPage;
     }
