@@ -70,10 +70,10 @@ public class Draggable : RazorComponent
         __builder.AddMultipleAttributes(1, AdditionalAttributes);
         __builder.AddAttribute(2, "id", Id);
         __builder.AddAttribute(3, "class", AdditionalClasses);
-        __builder.AddAttribute(4, "threshold", (object)Threshold);
+        __builder.AddAttribute(4, "threshold", Threshold);
         __builder.AddAttribute(5, "use-relative-ghost-position", UseRelativeGhostPosition);
-        __builder.AddAttribute(6, "ghost-x", (object)GhostX);
-        __builder.AddAttribute(7, "ghost-y", (object)GhostY);
+        __builder.AddAttribute(6, "ghost-x", GhostX);
+        __builder.AddAttribute(7, "ghost-y", GhostY);
         // Dragging is disabled when no ItemFactory exists, as there would be no item to drag.
         __builder.AddAttribute(8, "drag-disabled", ItemFactory == null || !CanDrag);
         __builder.AddAttribute(9, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleChangeEvent));
