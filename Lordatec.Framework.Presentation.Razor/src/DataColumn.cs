@@ -394,7 +394,7 @@ namespace Lordatec.Framework.Presentation.Razor
                 if (Header != null)
                 {
                     __builder.OpenElement(18, "dd-template");
-                    __builder.AddAttribute(19, "id", "DD-HEADER-TEMPLATE");
+                    __builder.AddAttribute(19, "id", HeaderTemplateId);
                     __builder.AddContent(20, Header);
                     __builder.CloseElement();
                 }
@@ -440,7 +440,7 @@ namespace Lordatec.Framework.Presentation.Razor
                 if (Header != null)
                 {
                     __builder.OpenElement(43, "dd-template");
-                    __builder.AddAttribute(44, "id", "DD-HEADER-TEMPLATE");
+                    __builder.AddAttribute(44, "id", HeaderTemplateId);
                     __builder.AddContent(45, Header);
                     __builder.CloseElement();
                 }
@@ -480,7 +480,7 @@ namespace Lordatec.Framework.Presentation.Razor
             if (Header != null)
             {
                 __builder.OpenElement(67, "dd-template");
-                __builder.AddAttribute(68, "id", "DD-HEADER-TEMPLATE");
+                __builder.AddAttribute(68, "id", HeaderTemplateId);
                 __builder.AddContent(69, Header);
                 __builder.CloseElement();
             }
