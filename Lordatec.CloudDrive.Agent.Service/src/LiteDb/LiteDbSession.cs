@@ -74,7 +74,7 @@ public sealed class LiteDbSession : IResource, IDisposable
 		return await @lock.WithDb(op);
 	}
 
-	public bool IsCommited { get; private set; }
+	public bool IsCommitted { get; private set; }
 
 	public Task<TDocument?> GetAsync<TDocument>(string id)
 		where TDocument : class, IDocument
@@ -243,7 +243,7 @@ public sealed class LiteDbSession : IResource, IDisposable
 
 				// From here on the session takes no more reads or writes. The transaction stays
 				// open until the returned callback commits or rolls it back.
-				IsCommited = true;
+				IsCommitted = true;
 				return new CommitOrRollback(CompleteTransaction);
 			}
 			catch (Exception ex)
@@ -270,8 +270,8 @@ public sealed class LiteDbSession : IResource, IDisposable
 			{
 				if (doCommit)
 				{
-					var commited = db.Commit();
-					Check.State(commited, "Failed to commit transaction!");
+					var committed = db.Commit();
+					Check.State(committed, "Failed to commit transaction!");
 				}
 				else
 				{
@@ -298,7 +298,7 @@ public sealed class LiteDbSession : IResource, IDisposable
 
 	private void CheckNotCommitted()
 	{
-		Check.State(!IsCommited, "Session already committed!");
+		Check.State(!IsCommitted, "Session already committed!");
 	}
 
 	public static ILiteCollection<TDocument> GetCollection<TDocument>(LiteDatabase db)

@@ -130,8 +130,8 @@ public sealed class BackupClient(
     /// <inheritdoc />
     public async Task DeleteAsync(string pathName, CancellationToken cancellationToken)
     {
-        var reponse = await _httpClient.DeleteAsync(FileRoutes.File(pathName), cancellationToken);
-        reponse.EnsureSuccessStatusCode();
+        var response = await _httpClient.DeleteAsync(FileRoutes.File(pathName), cancellationToken);
+        response.EnsureSuccessStatusCode();
     }
 
     /// <inheritdoc />

@@ -41,8 +41,8 @@ public sealed class UpdateProvisioningClient : IUpdateProvisionData
         // A 400 whose body is not a version still throws here.
         response.EnsureSuccessStatusCode();
 
-        string updatedVistreSoftVersionString = await response.Content.ReadAsStringAsync(cancellationToken);
-        Check.State(Version.TryParse(updatedVistreSoftVersionString, out Version? updatedVistaSoftVersion),
+        string updatedVistaSoftVersionString = await response.Content.ReadAsStringAsync(cancellationToken);
+        Check.State(Version.TryParse(updatedVistaSoftVersionString, out Version? updatedVistaSoftVersion),
                     "HTTP context doesn't contain a VistaSoft version");
 
         return updatedVistaSoftVersion;
