@@ -35,8 +35,7 @@ public abstract class Screen : DataModel, IScreen
     {
         // For value types default is not null, so a missing int parameter returns 0 instead of
         // throwing.
-        var v = GetOptionalParameter<T>(name) ?? throw new InvalidOperationException($"Missing screen parameter '{name}'");
-        return v;
+        return GetOptionalParameter<T>(name) ?? throw new InvalidOperationException($"Missing screen parameter '{name}'");
     }
 
     /// <summary>

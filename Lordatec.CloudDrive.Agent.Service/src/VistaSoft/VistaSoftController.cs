@@ -65,9 +65,7 @@ public sealed class VistaSoftController : IShutdownVistaSoft,
         }
         // The predicate compares paths with IsSamePath, so a different spelling of the same
         // directory still counts as a match.
-        var error1 = await WaitRestoreActiveStateChangedInVistaSoft(active => active.IsSamePath(targetPath), null, cancellationToken);
-
-        return error1;
+        return await WaitRestoreActiveStateChangedInVistaSoft(active => active.IsSamePath(targetPath), null, cancellationToken);
     }
 
     /// <summary>
