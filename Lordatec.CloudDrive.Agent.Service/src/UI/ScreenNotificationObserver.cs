@@ -17,7 +17,7 @@ public sealed class ScreenNotificationObserver<TNotification>
         _notificationQueue = notificationQueue;
     }
 
-    public Task Handle(TNotification notification, CancellationToken a)
+    public Task Handle(TNotification notification, CancellationToken cancellationToken)
     {
         _notificationQueue.Add(notification);
         return Task.CompletedTask;
