@@ -32,10 +32,10 @@ public sealed class CustomBackupCheckStartedNotification : INotification
 /// </summary>
 public sealed class CustomBackupReinitializedNotification : INotification
 {
-   public CustomBackupReinitializedNotification(CustomBackupInfo newBackup, Guid oldBackupUId)
+   public CustomBackupReinitializedNotification(CustomBackupInfo newBackup, Guid oldBackupUid)
    {
       NewBackup = newBackup;
-      OldBackupUid = oldBackupUId;
+      OldBackupUid = oldBackupUid;
    }
 
    public CustomBackupInfo NewBackup { get; }

@@ -60,7 +60,7 @@ public sealed class ReinitializeBackup
 			await _storage.InitializeAsync(newBackupUid, newPassword, storageUrl, ct);
 
 			await _scopes.PublishAsync(
-				new CustomBackupReinitializedNotification(newBackup, oldBackupUId: oldBackupUid), 
+				new CustomBackupReinitializedNotification(newBackup, oldBackupUid: oldBackupUid), 
 				ct);
 		}
 		finally
