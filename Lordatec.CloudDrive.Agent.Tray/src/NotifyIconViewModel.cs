@@ -212,11 +212,11 @@ public class NotifyIconViewModel : System.ComponentModel.INotifyPropertyChanged,
     {
         try
         {
-            using var fileHandle = SharedMemory.OpenExistingWithRetry("AgentIpc");
+            using var fileHandle = SharedMemory.OpenExistingWithRetry(AgentData.SharedMemoryName);
             using var handle = fileHandle.Lock();
             // Assumes the shared region is at least 4096 bytes long.
-            var sharedData = new byte[4096];
-            Marshal.Copy(handle.IntPtr, sharedData, 0, 4096);
+            var sharedData = new byte[AgentData.SharedMemorySize];
+            Marshal.Copy(handle.IntPtr, sharedData, 0, AgentData.SharedMemorySize);
             var result = AgentData.Read(sharedData);
             _hasReadError = false;
 
