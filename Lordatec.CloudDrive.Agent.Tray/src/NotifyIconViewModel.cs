@@ -2,6 +2,7 @@ using Lordatec.CloudDrive.Agent.Common.Ipc;
 using Lordatec.CloudDrive.Agent.Common.Logging;
 using Lordatec.CloudDrive.Agent.Common.NativeLanguageSupport;
 using Lordatec.CloudDrive.Agent.Common.OS;
+using Lordatec.CloudDrive.Agent.Common.VistaSoft;
 using JetBrains.Annotations;
 using System;
 using System.Diagnostics;
@@ -139,7 +140,7 @@ public class NotifyIconViewModel : System.ComponentModel.INotifyPropertyChanged,
             return CheckTooltipLength(State.ServiceState switch
             {
                 AgentData.State.Running => Nls["VistaSoft Cloud Drive Agent is running"],
-                AgentData.State.VistaSoftMissing => Nls["VistaSoft Cloud Drive Agent is running, but VistaSoft version {0} or higher is missing", "4.0.11"],
+                AgentData.State.VistaSoftMissing => Nls["VistaSoft Cloud Drive Agent is running, but VistaSoft version {0} or higher is missing", VistaSoftVersionHelper.MinSupportedVersion],
                 AgentData.State.NotLinkedWithLordatecId => Nls["VistaSoft Cloud Drive Agent is not linked with Lordatec-ID"],
                 AgentData.State.NoActiveSubscription => Nls["VistaSoft Cloud Drive Agent has no active subscription within Lordatec-ID"],
                 AgentData.State.UploadFailure => Nls["VistaSoft Cloud Drive Agent has severe upload errors, possibly due to missing paths."],
