@@ -204,8 +204,7 @@ public class NotifyIconViewModel : System.ComponentModel.INotifyPropertyChanged,
 
     private bool IsServiceRunning()
     {
-        var result = _checkIsProcessRunning("Lordatec.CloudDrive.Agent");
-        return result;
+        return _checkIsProcessRunning("Lordatec.CloudDrive.Agent");
     }
 
     [NotNull]
