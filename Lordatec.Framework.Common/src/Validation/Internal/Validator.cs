@@ -455,13 +455,13 @@ public class Validator : IValidate
     if (rules == null) { return true; }
 
     // A name missing from the context validates a null value rather than failing the lookup.
-    context.TryGetValue(propertyName, out var perpValue);
+    context.TryGetValue(propertyName, out var propertyValue);
 
     var isValid = true;
 
     foreach (var rule in rules)
     {
-      var error = ValidateRule(rule, perpValue, context, propertyName);
+      var error = ValidateRule(rule, propertyValue, context, propertyName);
 
       if (error != null)
       {
