@@ -22,7 +22,7 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         {
             // Comes first so that an immutable value that already fits the target is passed
             // through as is, before any numeric or text conversion can claim the pair.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => source), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => source, ExactTypesUsed.None);
         }
 
         // 3. Integrales
@@ -32,7 +32,7 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
             // either direction. Convert.ChangeType throws OverflowException when the value does
             // not fit, e.g. 300 into byte. Floating to integral rounds to even, so 2.5 becomes 2
             // and 3.5 becomes 4.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ChangeType(source, targetType, null)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ChangeType(source, targetType, null), ExactTypesUsed.None);
         }
 
         // 5. Enum parse - string?
@@ -41,14 +41,14 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
             // Sits ahead of the general enum block, so string to enum always goes through
             // Enum.Parse with ignoreCase. "red" and "RED" both match a member named Red. An
             // unknown name throws.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => ConvertStringToEnum(source, targetType)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => ConvertStringToEnum(source, targetType), ExactTypesUsed.None);
         }
 
         // 7. arrays of immutables to ...
         if (IsArrayOfImmutablesToObjectMapping(sourceType, targetType))
         {
             // Only taken when the target is exactly object.
-            return new Selection<ConvertOperation>((ConvertOperation)ImmutableMapping, ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(ImmutableMapping, ExactTypesUsed.None);
         }
 
         // Uri
@@ -56,7 +56,7 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         {
             // Sits ahead of the string and number checks, so Uri to string is handled here and not
             // by a TypeConverter.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => UriMapping(targetType, source)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => UriMapping(targetType, source), ExactTypesUsed.None);
         }
 
         // Strings und Zahlen
@@ -76,13 +76,13 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         // takes this branch.
         if (sourceType.IsNullableType())
         {
-            return new Selection<ConvertOperation>((ConvertOperation)ConvertFromNullable, ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(ConvertFromNullable, ExactTypesUsed.None);
 
         }
 
         if (targetType.IsNullableType())
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => ConvertToNullable(source, targetType)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => ConvertToNullable(source, targetType), ExactTypesUsed.None);
 
         }
 
@@ -92,7 +92,7 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
             // Wraps a single value into a one-element array when the value converts to the element
             // type. Placed before the array-to-array check, so it claims any pair whose whole
             // source converts to the target element type.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => ConvertElementToArray(source, targetType)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => ConvertElementToArray(source, targetType), ExactTypesUsed.None);
         }
 
         // Arrays umwandeln
@@ -100,7 +100,7 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         {
             // Only reached when the value itself has no conversion to the element type, so arrays
             // are mapped element by element.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => ConvertArray(source, targetType)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => ConvertArray(source, targetType), ExactTypesUsed.None);
         }
 
 
@@ -114,8 +114,8 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
             {
                 // These date, time span and GUID branches run after the generic ones above, so
                 // they only see pairs that nothing earlier matched.
-                return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                    DateTimeConversion.ConvertToString((System.DateTime)o, MappingOptions.Current)),
+                return new Selection<ConvertOperation>(o =>
+                    DateTimeConversion.ConvertToString((System.DateTime)o, MappingOptions.Current),
                     ExactTypesUsed.SourceAndTarget);
             }
 
@@ -123,8 +123,8 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
             {
                 // Ticks are 100 ns units counted from 0001-01-01, so one second is 10,000,000
                 // ticks.
-                return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                    ((System.DateTime)o).Ticks),
+                return new Selection<ConvertOperation>(o =>
+                    ((System.DateTime)o).Ticks,
                     ExactTypesUsed.SourceAndTarget);
             }
         }
@@ -133,8 +133,8 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         {
             if (sourceType == typeof(string))
             {
-                return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                    DateTimeConversion.ConvertToDateTime((string)o, MappingOptions.Current)),
+                return new Selection<ConvertOperation>(o =>
+                    DateTimeConversion.ConvertToDateTime((string)o, MappingOptions.Current),
                     ExactTypesUsed.SourceAndTarget);
             }
 
@@ -142,8 +142,8 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
             {
                 // A DateTime built from ticks has DateTimeKind.Unspecified whatever kind it had
                 // before. Tick counts outside the DateTime range throw.
-                return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                    new System.DateTime((long)o)),
+                return new Selection<ConvertOperation>(o =>
+                    new System.DateTime((long)o),
                     ExactTypesUsed.SourceAndTarget);
             }
         }
@@ -155,15 +155,15 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         {
             if (targetType == typeof(string))
             {
-                return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                    TimeSpanConversion.ConvertToString((System.TimeSpan)o, MappingOptions.Current)),
+                return new Selection<ConvertOperation>(o =>
+                    TimeSpanConversion.ConvertToString((System.TimeSpan)o, MappingOptions.Current),
                     ExactTypesUsed.SourceAndTarget);
             }
 
             if (targetType == typeof(long))
             {
-                return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                    ((System.TimeSpan)o).Ticks),
+                return new Selection<ConvertOperation>(o =>
+                    ((System.TimeSpan)o).Ticks,
                     ExactTypesUsed.SourceAndTarget);
             }
         }
@@ -173,15 +173,15 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
             if (sourceType == typeof(string))
             {
                 // A null result from the parser becomes TimeSpan.Zero here and does not throw.
-                return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                    TimeSpanConversion.ConvertToTimeSpan((string)o, MappingOptions.Current).GetValueOrDefault()),
+                return new Selection<ConvertOperation>(o =>
+                    TimeSpanConversion.ConvertToTimeSpan((string)o, MappingOptions.Current).GetValueOrDefault(),
                     ExactTypesUsed.SourceAndTarget);
             }
 
             if (sourceType == typeof(long))
             {
-                return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                    new System.TimeSpan((long)o)),
+                return new Selection<ConvertOperation>(o =>
+                    new System.TimeSpan((long)o),
                     ExactTypesUsed.SourceAndTarget);
             }
         }
@@ -192,15 +192,15 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         if (sourceType == typeof(System.Guid) && targetType == typeof(string))
         {
             // The default Guid format gives 36 characters: 32 hex digits with four hyphens.
-            return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                ((System.Guid)o).ToString()),
+            return new Selection<ConvertOperation>(o =>
+                ((System.Guid)o).ToString(),
                 ExactTypesUsed.SourceAndTarget);
         }
 
         if (targetType == typeof(System.Guid) && sourceType == typeof(string))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(o =>
-                System.Guid.Parse((string)o)),
+            return new Selection<ConvertOperation>(o =>
+                System.Guid.Parse((string)o),
                 ExactTypesUsed.SourceAndTarget);
         }
 
@@ -212,7 +212,7 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
             // The converter is looked up once, when the operation is selected, and reused on every
             // call. A null result is replaced by the target type's default value.
             var converter = TypeDescriptor.GetConverter(sourceType);
-            return new Selection<ConvertOperation>((ConvertOperation)(source => converter.ConvertTo(source, targetType) ?? targetType.CreateDefault()), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => converter.ConvertTo(source, targetType) ?? targetType.CreateDefault(), ExactTypesUsed.None);
         }
 
 
@@ -262,11 +262,11 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
                 // bool.ToString gives "True" or "False". bool.Parse below accepts either case,
                 // with surrounding spaces, and throws FormatException on anything else, including
                 // "1".
-                return new Selection<ConvertOperation>((ConvertOperation)(source => source.ToString()), ExactTypesUsed.None);
+                return new Selection<ConvertOperation>(source => source.ToString(), ExactTypesUsed.None);
             }
             if (sourceType == typeof(string) && targetType == typeof(bool))
             {
-                return new Selection<ConvertOperation>((ConvertOperation)(source => System.Boolean.Parse((string)source)), ExactTypesUsed.None);
+                return new Selection<ConvertOperation>(source => System.Boolean.Parse((string)source), ExactTypesUsed.None);
             }
 
             return null;
@@ -283,7 +283,7 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         // Enums
         if (sourceType.IsEnum && targetType == typeof(string))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)ConvertEnumToString, ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(ConvertEnumToString, ExactTypesUsed.None);
         }
 
         // Enum -> underlying
@@ -291,13 +291,13 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         {
             // Any integral type counts as a target, not only the enum's declared underlying type.
             // ChangeType throws when the value does not fit.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => ConvertEnumToUnderlyingType(source, targetType)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => ConvertEnumToUnderlyingType(source, targetType), ExactTypesUsed.None);
         }
 
         // underlying -> Enum
         if (targetType.IsEnum && IsEnumUnderlyingType(sourceType))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => ConvertUnderlyingTypeToEnum(source, targetType)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => ConvertUnderlyingTypeToEnum(source, targetType), ExactTypesUsed.None);
         }
 
         return null;
@@ -312,36 +312,36 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
     {
         if (sourceType == typeof(long))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => (((long)source).ToString(MappingOptions.Current))), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => (((long)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
 
         }
         if (sourceType == typeof(int))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => (((long)(int)source).ToString(MappingOptions.Current))), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => (((long)(int)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
         }
         if (sourceType == typeof(short))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => (((long)(short)source).ToString(MappingOptions.Current))), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => (((long)(short)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
         }
         if (sourceType == typeof(sbyte))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => (((long)(sbyte)source).ToString(MappingOptions.Current))), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => (((long)(sbyte)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
         }
         if (sourceType == typeof(ulong))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => (((ulong)source).ToString(MappingOptions.Current))), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => (((ulong)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
         }
         if (sourceType == typeof(uint))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => (((ulong)(uint)source).ToString(MappingOptions.Current))), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => (((ulong)(uint)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
         }
         if (sourceType == typeof(ushort))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => (((ulong)(ushort)source).ToString(MappingOptions.Current))), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => (((ulong)(ushort)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
         }
         if (sourceType == typeof(byte))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => (((ulong)(byte)source).ToString(MappingOptions.Current))), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => (((ulong)(byte)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
         }
         return null;
     }
@@ -352,36 +352,36 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         {
             // Conversion uses the current options' format provider. A null source returns 0 and
             // does not throw. Text out of range throws OverflowException.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToInt64(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToInt64(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
 
         }
         if (targetType == typeof(int))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToInt32(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToInt32(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
         if (targetType == typeof(short))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToInt16(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToInt16(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
         if (targetType == typeof(sbyte))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToSByte(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToSByte(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
         if (targetType == typeof(ulong))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToUInt64(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToUInt64(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
         if (targetType == typeof(uint))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToUInt32(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToUInt32(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
         if (targetType == typeof(ushort))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToUInt16(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToUInt16(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
         if (targetType == typeof(byte))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToByte(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToByte(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
         return null;
     }
@@ -390,11 +390,11 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
     {
         if (targetType == typeof(double))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToDouble(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToDouble(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
         if (targetType == typeof(float))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => System.Convert.ToSingle(source, MappingOptions.Current.FormatProvider)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => System.Convert.ToSingle(source, MappingOptions.Current.FormatProvider), ExactTypesUsed.None);
         }
 
         return null;
@@ -404,13 +404,13 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
     {
         if (sourceType == typeof(double))
         {
-            return new Selection<ConvertOperation>((ConvertOperation)(source => ((double)source).ToString(MappingOptions.Current)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => ((double)source).ToString(MappingOptions.Current), ExactTypesUsed.None);
         }
         if (sourceType == typeof(float))
         {
             // The float is formatted as a float, so it gives its shortest round-trip text.
             // For example, 0.1f formats as 0.1.
-            return new Selection<ConvertOperation>((ConvertOperation)(source => FloatToString((float)source, MappingOptions.Current)), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => FloatToString((float)source, MappingOptions.Current), ExactTypesUsed.None);
         }
         return null;
     }
@@ -523,10 +523,10 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         if (targetType == UriTargetTypes[1])
         {
 
-            return (object)(source.ToString());
+            return source.ToString();
         }
         // Throws UriFormatException when the text is not an absolute URI.
-        return (object)(new System.Uri(source.ToString()));
+        return new System.Uri(source.ToString());
     }
     private static object ConvertEnumToUnderlyingType(object source, System.Type targetType) => System.Convert.ChangeType(source, targetType);
     private static object ConvertUnderlyingTypeToEnum(object source, System.Type targetType)
