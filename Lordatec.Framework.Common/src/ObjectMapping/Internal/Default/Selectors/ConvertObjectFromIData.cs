@@ -262,11 +262,11 @@ internal static class ConvertObjectFromIData
             new DataDictionary(
                 ((IDataDictionary)source).ToDictionary(
                     kvp => kvp.Key,
-                    kvp => (IData)kvp.Value.ConvertTo<IData>()));
+                    kvp => kvp.Value.ConvertTo<IData>()));
 
         public static object? CopyDataList(object source)
         {
-            return new DataList(((IDataList)source).Select(d => (IData)d.ConvertTo<IData>()));
+            return new DataList(((IDataList)source).Select(d => d.ConvertTo<IData>()));
         }
 
         public static object? CopyDataValue(object source)
