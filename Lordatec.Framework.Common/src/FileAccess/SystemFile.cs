@@ -223,8 +223,7 @@ public static class SystemFile
 			{
 				// The call goes through the swappable OpenStream property instead of File.Open, so
 				// tests can simulate locked files.
-				var fs = OpenStream(fileName, options);
-				return fs;
+				return OpenStream(fileName, options);
 			}
 			catch (FileNotFoundException)
 			{

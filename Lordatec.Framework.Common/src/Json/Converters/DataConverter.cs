@@ -25,8 +25,7 @@ namespace Lordatec.Framework.Common.Json.Converters
         {
             get
             {
-                var serializationOptions = SerializationOptionsScope.Current as DataSerializationOptions;
-                return serializationOptions;
+                return SerializationOptionsScope.Current as DataSerializationOptions;
             }
         }
 

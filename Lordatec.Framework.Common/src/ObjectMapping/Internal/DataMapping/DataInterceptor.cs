@@ -68,8 +68,7 @@ public class DataInterceptor : IInterceptor
 			// dictionary node, matching how GetPropertyValue reads them back.
 			var newData = CreateDataItem();
 			_dataList.Add(newData);
-			var newItem = (T)_interceptor.CreateProxy(newData, typeof(T));
-			return newItem;
+			return (T)_interceptor.CreateProxy(newData, typeof(T));
 		}
 		private static IData CreateDataItem()
 		{
@@ -279,8 +278,7 @@ public class DataInterceptor : IInterceptor
 
 		// The generic ProxySequence is built by reflection because the element type is only known
 		// at run time.
-		var result = Activator.CreateInstance(typeof(ProxySequence<>).MakeGenericType(elementType), dataList, this);
-		return result;
+		return Activator.CreateInstance(typeof(ProxySequence<>).MakeGenericType(elementType), dataList, this);
 	}
 
 	/// <summary>
