@@ -40,7 +40,7 @@ public sealed class SharedMemoryHolder : IDisposable
             _log.WarnFormat("We do not have the rights for globally shared memory!");
         }
 
-        return SharedMemory.CreateOrOpen("AgentIpc", 4096, access,
+        return SharedMemory.CreateOrOpen(AgentData.SharedMemoryName, AgentData.SharedMemorySize, access,
             out _memory);
     }
 

@@ -19,7 +19,7 @@ public sealed class SharedMemoryWriter
     /// <summary>
     /// Must match the 4096 bytes requested in SharedMemoryHolder.
     /// </summary>
-    private const int SharedMemorySizeBytes = 4096;
+    private const int SharedMemorySizeBytes = AgentData.SharedMemorySize;
 
     private readonly IExecuteOnCommit _callbacks;
     private readonly SharedMemoryHolder _sharedMemoryHolder;
