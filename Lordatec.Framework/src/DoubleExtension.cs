@@ -12,11 +12,24 @@ public static class DoubleExtension
     /// <returns>Formatierter Wert.</returns>
     public static string ToString(this double value, IProvideStringFormat formatProvider)
     {
+        return Format(value, formatProvider);
+    }
+
+    /// <summary>
+    /// Formats the float itself, by the same rules as a double, so it keeps its shortest text.
+    /// </summary>
+    public static string ToString(this float value, IProvideStringFormat formatProvider)
+    {
+        return Format(value, formatProvider);
+    }
+
+    private static string Format(IFormattable value, IProvideStringFormat formatProvider)
+    {
         // With no format set, a null provider falls back to the invariant culture; with a format
         // set, a null provider uses the current culture.
         return string.IsNullOrEmpty(formatProvider.FloatingFormat) ?
-                (formatProvider.FormatProvider == null ? Convert.ToString(value, CultureInfo.InvariantCulture) : Convert.ToString(value, formatProvider.FormatProvider)) :
-                (formatProvider.FormatProvider == null ? value.ToString(formatProvider.FloatingFormat) : value.ToString(formatProvider.FloatingFormat, formatProvider.FormatProvider));
+                value.ToString(null, formatProvider.FormatProvider ?? CultureInfo.InvariantCulture) :
+                value.ToString(formatProvider.FloatingFormat, formatProvider.FormatProvider);
     }
 
     public static string ToInvariantString(this float value)

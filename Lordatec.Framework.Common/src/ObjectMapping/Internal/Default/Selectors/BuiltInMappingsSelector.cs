@@ -410,18 +410,10 @@ public partial class BuiltInMappingsSelector : ISelectConvertOperation, ISelectM
         {
             // The float is formatted as a float, so it gives its shortest round-trip text.
             // For example, 0.1f formats as 0.1.
-            return new Selection<ConvertOperation>(source => FloatToString((float)source, MappingOptions.Current), ExactTypesUsed.None);
+            return new Selection<ConvertOperation>(source => ((float)source).ToString(MappingOptions.Current), ExactTypesUsed.None);
         }
         return null;
     }
-
-    /// <summary>
-    /// The rules of DoubleExtension.ToString(IProvideStringFormat), applied to the float itself.
-    /// </summary>
-    private static string FloatToString(float value, IProvideStringFormat formats) =>
-        string.IsNullOrEmpty(formats.FloatingFormat)
-            ? value.ToString(formats.FormatProvider ?? System.Globalization.CultureInfo.InvariantCulture)
-            : value.ToString(formats.FloatingFormat, formats.FormatProvider);
 
     private static bool AreIntegralTypes(System.Type sourceType, System.Type targetType) => sourceType.IsIntegralType() && targetType.IsIntegralType();
 
