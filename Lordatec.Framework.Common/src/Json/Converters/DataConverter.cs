@@ -371,7 +371,7 @@ namespace Lordatec.Framework.Common.Json.Converters
             }
 
             var type                    = Type.GetType(typeName, false);
-            if (type != null)
+            if (type != null && IsKnownType(type))
                 return type;
 
             if (typeName == "Lordatec.DigitalDiagnostics.Size2D, Lordatec.DigitalDiagnostics")
@@ -379,6 +379,24 @@ namespace Lordatec.Framework.Common.Json.Converters
 
             Log.ErrorFormat("Failed to bind type {0}.", typeName);
             return null;
+        }
+
+        /// <summary>
+        /// Only the product's own types, the JSON primitive types and the framework's value types
+        /// are bound (an array or a generic type only with known element or argument types), so
+        /// the JSON can't choose any other type to be created.
+        /// </summary>
+        private static bool IsKnownType(Type type)
+        {
+            if (type.HasElementType)
+                return IsKnownType(type.GetElementType());
+
+            if (type.IsGenericType && !Array.TrueForAll(type.GetGenericArguments(), IsKnownType))
+                return false;
+
+            return type.Assembly.GetName().Name.StartsWith("Lordatec.", StringComparison.Ordinal)
+                || IsJsonPrimitiveType(type)
+                || type.IsValueType && type.Assembly == typeof(object).Assembly;
         }
 
         private Type ReadValueType(JsonReader reader)
