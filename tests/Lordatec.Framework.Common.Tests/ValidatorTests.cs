@@ -16,6 +16,12 @@ public class ValidatorTests
         public int Hour { get; set; }
     }
 
+    public class Exposure
+    {
+        [IsOdd(true)]
+        public double Steps { get; set; }
+    }
+
     private static IValidate NewValidator()
         => new Validator(new ValidationConfiguration(null, new IValidateRules[] { new MatchesSchemaValidator(), new ValidationAttributeValidator() }));
 
@@ -42,5 +48,16 @@ public class ValidatorTests
 
         Assert.False(validator.ValidateProperty(new BackupName { Name = null, Hour = 99 }, nameof(BackupName.Name), errors));
         Assert.Equal(["Name"], errors.Single().MemberNames);
+    }
+
+    [Fact]
+    public void A_double_is_odd_only_as_an_odd_whole_number()
+    {
+        var validator = NewValidator();
+        var errors = new List<ValidationError>();
+
+        Assert.True(validator.ValidateObject(new Exposure { Steps = 3 }, errors));
+        Assert.False(validator.ValidateObject(new Exposure { Steps = 4 }, errors));
+        Assert.False(validator.ValidateObject(new Exposure { Steps = 3.5 }, errors));
     }
 }

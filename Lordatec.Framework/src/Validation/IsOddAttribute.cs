@@ -81,12 +81,25 @@ namespace Lordatec.Framework.Validation
                 }
             }
 
-            // Only integral types and strings are checked. float, double, decimal and other types
-            // pass or fail on Required alone, not on their value.
-            if (value is not (sbyte or byte or char or short or ushort or int or uint or long or ulong or string))
+            // Only numbers and strings are checked. Other types pass or fail on Required alone, not
+            // on their value.
+            if (value is not (sbyte or byte or char or short or ushort or int or uint or long or ulong or float or double or decimal or string))
 
             {
                 if (!Required)
+                {
+                    return ValidationResult.Success!;
+                }
+
+                return new ValidationResult(validationContext.TranslateValidationMessage(oddError),
+                    validationContext.MemberName.AsIEnumerable());
+            }
+
+            // A float, double or decimal is odd only as a whole number: 3.0 passes, 3.5 and 4.0 fail.
+            if (value is float or double or decimal)
+            {
+                var number = Convert.ToDouble(value);
+                if (number % 1 == 0 && number % 2 != 0)
                 {
                     return ValidationResult.Success!;
                 }
