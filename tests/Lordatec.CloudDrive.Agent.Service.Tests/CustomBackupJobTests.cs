@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using Bunit;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Configuration;
 using Lordatec.CloudDrive.Agent.Service.CustomBackups.Initialization;
@@ -12,8 +13,10 @@ using Lordatec.CloudDrive.Agent.Service.WebClient;
 using Lordatec.CloudDrive.Common.UnitOfWork;
 using Lordatec.CloudDrive.WebContracts.CustomBackups;
 using Lordatec.Framework.Presentation.Dialogs;
+using Lordatec.Framework.Presentation.Razor;
 using MediatR;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -425,5 +428,33 @@ public sealed class CustomBackupJobTests : IAsyncLifetime
             lock (Backups)
                 return answer();
         }
+    }
+}
+
+/// <summary>
+/// The wizard's file filter page as the browser renders it.
+/// </summary>
+public sealed class FileFiltersViewTests : BunitContext
+{
+    [Fact]
+    public async Task TurningTheExcludeFiltersOnFocusesTheirTextArea()
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        // The service's start sets up validation, which every edit model checks.
+        using var service = new ServiceHarness(null);
+        var filters = new FileFiltersModel(string.Empty);
+        // The wizard's path page hands its path on.
+        filters.InitializeSourcePath(Path.GetTempPath());
+        var view = Render<FileFiltersView>(p => p.Add(v => v.Model, filters));
+
+        await view.InvokeAsync(() => filters.UseExcludeFilters = true);
+
+        for (var i = 0; i < 50 && JSInterop.Invocations["lordatecFocusElement"].Count == 0; i++)
+            await Task.Delay(100);
+        // The text area's own focus call names its element, as the first call must have.
+        await view.InvokeAsync(() => ((IFocusTarget)view.FindComponent<TextAreaField>().Instance).FocusAsync(JSInterop.JSRuntime));
+        var focused = JSInterop.Invocations["lordatecFocusElement"].Select(i => ((ElementReference)i.Arguments[0]!).Id).ToList();
+        Assert.Equal(2, focused.Count);
+        Assert.Equal(focused[1], focused[0]);
     }
 }

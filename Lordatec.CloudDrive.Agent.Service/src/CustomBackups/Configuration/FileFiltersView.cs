@@ -58,7 +58,7 @@ public class FileFiltersView : View<FileFiltersModel>
             item.AddComponentParameter(27, "ValueExpression", (Expression<Func<string>>)(() => Model.ExcludeFilterText));
             item.AddAttribute(28, "ChildContent", (RenderFragment)(field =>
             {
-               // Both Focus children take the same flag, and each moves focus to the control that
+               // Each Focus child takes its own view action and moves focus to the control that
                // contains it.
                field.OpenComponent<Focus>(29);
                field.AddComponentParameter(30, "On", Model.FocusExcludeFilterText);
@@ -78,7 +78,7 @@ public class FileFiltersView : View<FileFiltersModel>
                button.AddContent(38, Nls["Test selection"]);
                button.AddMarkupContent(39, "\r\n         ");
                button.OpenComponent<Focus>(40);
-               button.AddComponentParameter(41, "On", Model.FocusExcludeFilterText);
+               button.AddComponentParameter(41, "On", Model.FocusStartTest);
                button.CloseComponent();
             }));
             item.CloseComponent();
