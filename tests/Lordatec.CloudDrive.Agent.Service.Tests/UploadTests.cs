@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Lordatec.CloudDrive.Agent.Service.Cryptography;
+using Lordatec.CloudDrive.Agent.Service.FileTransfer;
 using Lordatec.CloudDrive.Agent.Service.Upload;
 using Lordatec.CloudDrive.Agent.Service.VistaSoft;
 using Lordatec.CloudDrive.Common;
@@ -143,6 +144,23 @@ public sealed class UploadTests : IDisposable
 
         service.Get<UploadLoopPause>().Resume(CancellationToken.None);
         await _begun.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    [Fact]
+    public async Task RemainingTimeUnderAnHourIsShownInMinutes()
+    {
+        var transfer = new FileTransferModel();
+        FileTransferState State(long bytesTransferred) => new()
+        {
+            CurrentPathName = "a.dcm", CurrentFileSize = 1000, RemainingFileCount = 1, RemainingDataSize = 150_000_000, BytesTransferred = bytesTransferred
+        };
+
+        // About 1 MB/s, taken at a tenth at first: about 90 KB/s, so 150 MB take about half an hour.
+        transfer.UpdateFromState(State(0));
+        await Task.Delay(1100);
+        transfer.UpdateFromState(State(1_000_000));
+
+        Assert.EndsWith("minutes", transfer.RemainingTime);
     }
 
     /// <summary>

@@ -177,12 +177,13 @@ public sealed class FileTransferModel : DataModel
       {
          remainingTime = Math.Round(remainingTime / 60);
          unit = remainingTime > 1 ? MarkForNls.Nls["hours"] : MarkForNls.Nls["hour"];
-      }
 
-      if (remainingTime >= 24)
-      {
-         remainingTime = Math.Round(remainingTime / 24);
-         unit = remainingTime > 1 ? MarkForNls.Nls["days"] : MarkForNls.Nls["day"];
+         // Only a count of hours goes on to days.
+         if (remainingTime >= 24)
+         {
+            remainingTime = Math.Round(remainingTime / 24);
+            unit = remainingTime > 1 ? MarkForNls.Nls["days"] : MarkForNls.Nls["day"];
+         }
       }
 
       return $"{remainingTime:F0} {Tr<FileTransferModel>.Nls[unit]}";
