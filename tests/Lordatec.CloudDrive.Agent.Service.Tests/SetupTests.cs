@@ -1,4 +1,8 @@
+using System.Security.Claims;
 using System.Security.Cryptography;
+using Duende.IdentityModel.Client;
+using Duende.IdentityModel.OidcClient;
+using Duende.IdentityModel.OidcClient.Results;
 using System.Text;
 using Lordatec.CloudDrive.Agent.Service.Home;
 using Lordatec.CloudDrive.Agent.Service.LordatecId;
@@ -85,6 +89,38 @@ public sealed class SetupTests(StandIns standIns)
         var index = await Screen<IndexScreen>(agent);
 
         Assert.Equal(view, agent.Get<ViewLocator>().FindViewType(index.InitializationError!.GetType()));
+    }
+
+    [Fact]
+    public async Task SignInWithoutAnEmailAddressGetsTheEmailResult()
+    {
+        using var agent = new ServiceHarness(null, configure: services => services.AddSingleton<ILordatecIdClient>(new SignedInWithoutEmail()));
+
+        var response = await agent.Send(new CompleteLoginRequest("state", IndexUri + "sso-complete", IndexUri + "setup"));
+
+        Assert.Equal(CompleteLoginResult.EmailAddressUndefinedOrNotVerified, response.Result);
+    }
+
+    /// <summary>
+    /// An ID that signs the user in with a subject and no email address.
+    /// </summary>
+    private sealed class SignedInWithoutEmail : ILordatecIdClient
+    {
+        public Task<LoginResult> ProcessResponseAsync(string fullUrl, string state, CancellationToken cancellationToken = default) =>
+            Task.FromResult<LoginResult>(new WithoutEmail());
+
+        public Task<string> PrepareLoginAsync(string redirectUri, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<string> PrepareLoginAsync(Parameters parameters, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<RefreshTokenResult> RefreshTokenAsync(string refreshToken, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<string> PrepareLogoutAsync(string redirectUri, string idToken, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        private sealed class WithoutEmail : LoginResult
+        {
+            public override ClaimsPrincipal User => new(new ClaimsIdentity([new Claim("sub", "user-1")]));
+        }
     }
 
     internal static async Task<T> Screen<T>(ServiceHarness agent, Dictionary<string, object>? parameters = null) where T : IScreen

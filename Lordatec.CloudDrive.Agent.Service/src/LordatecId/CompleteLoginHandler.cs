@@ -38,7 +38,6 @@ public sealed class CompleteLoginHandler(
         Lordatec.Framework.Check.State(!string.IsNullOrEmpty(sub?.Value), "Received empty Lordatec Identity");
 
         var email = claims?.FirstOrDefault(c => c.Type == "email")?.Value;
-        Lordatec.Framework.Check.State(email is not null, "email != null");
 
         var emailVerified = claims?.FirstOrDefault(c => c.Type == "email_verified");
 
@@ -47,6 +46,8 @@ public sealed class CompleteLoginHandler(
         if (string.IsNullOrEmpty(emailVerified?.Value) || emailVerified.Value.Equals("False") ||
             string.IsNullOrEmpty(email))
             return new CompleteLoginResponse { Result = CompleteLoginResult.EmailAddressUndefinedOrNotVerified };
+
+        Lordatec.Framework.Check.State(email is not null, "email != null");
 
         // The first sign-in has no stored status, so a new one is created.
         var linkStatus = await _linkStatus.GetAsync("1") ?? new LinkStatus();
