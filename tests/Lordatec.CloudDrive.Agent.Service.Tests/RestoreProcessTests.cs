@@ -56,6 +56,33 @@ public sealed class RestoreProcessTests
     }
 
     [Fact]
+    public async Task CancelAfterTheFileListFailedFinalizesTheRestoreInTheCloud()
+    {
+        using var vistaSoft = new VistaSoftLayout();
+        var finalized = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        await using var cloud = new FakeCloud(app =>
+        {
+            app.MapPost(RestoreRoutes.Restores, () => Results.Json(new RestoreInfo { Id = "restore-1", VistaSoftDataUid = Guid.NewGuid() }));
+            app.MapGet("restore/{restoreId}/files", () => Results.BadRequest());
+            app.MapDelete("restore/{restoreId}", (string restoreId) => finalized.TrySetResult(restoreId));
+        });
+        using var service = new ServiceHarness(cloud, vistaSoft);
+
+        await service.Send(new StartRestoreRequest { TargetPath = vistaSoft.Root });
+        ActiveRestore? restore = null;
+        for (var i = 0; i < 100 && restore?.Stages[1].Error == null; i++)
+        {
+            await Task.Delay(100);
+            using var scope = service.Scopes.CreateScope();
+            restore = await scope.ServiceProvider.GetRequiredService<IRepository<ActiveRestore>>().GetAsync(ActiveRestore.DefaultId);
+        }
+        Assert.IsType<HttpError>(restore!.Stages[1].Error);
+        await service.Send(new CancelRestoreRequest());
+
+        Assert.Equal("restore-1", await finalized.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+    }
+
+    [Fact]
     public async Task ShutdownEndsWhenVistaSoftHasAlreadyReleasedTheTarget()
     {
         using var vistaSoft = new VistaSoftLayout();

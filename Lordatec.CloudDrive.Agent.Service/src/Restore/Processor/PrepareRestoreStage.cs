@@ -63,26 +63,32 @@ namespace Lordatec.CloudDrive.Agent.Service.Restore.Processor
 
                 // A null continuation token on entry requests the first page of the file list.
                 string? restoreContinuationToken = null;
-                do
+                try
                 {
-                    // Receive a list of files that should be restored
-                    var restoreFilesInfo = await _startRestore.GetRestoreFiles(restoreInfo.Id, restoreContinuationToken, cancellationToken);
-                    var restoreFiles = restoreFilesInfo.RestoreFiles;
+                    do
+                    {
+                        // Receive a list of files that should be restored
+                        var restoreFilesInfo = await _startRestore.GetRestoreFiles(restoreInfo.Id, restoreContinuationToken, cancellationToken);
+                        var restoreFiles = restoreFilesInfo.RestoreFiles;
 
-                    // Save list in database for further processing
-                    await _scopes.RunInNewScopeAsync<IRepository<FileDownload>>(fileDownloads =>
-                        StoreFilesToDownload(fileDownloads, restoreFiles));
+                        // Save list in database for further processing
+                        await _scopes.RunInNewScopeAsync<IRepository<FileDownload>>(fileDownloads =>
+                            StoreFilesToDownload(fileDownloads, restoreFiles));
 
-                    restoreContinuationToken = restoreFilesInfo.ContinuationToken;
-                    
-                } while /* Until whole file list is downloaded */ (restoreContinuationToken != null);
-
-                // Update state about the restore
-                var activeRestore = await LoadActiveRestore();
-                // The ID is set only after the whole file list is stored. Until then the stage has
-                // no finalize rollback, even though StartRestoreAsync already succeeded.
-                activeRestore.CloudRestoreId = restoreInfo.Id;
-                activeRestore.VistaSoftDataUid = restoreInfo.VistaSoftDataUid;
+                        restoreContinuationToken = restoreFilesInfo.ContinuationToken;
+                        
+                    } while /* Until whole file list is downloaded */ (restoreContinuationToken != null);
+                }
+                finally
+                {
+                    // Update state about the restore
+                    var activeRestore = await LoadActiveRestore();
+                    // The ID is set after the file list is stored (this session's database lock
+                    // would block the scopes that store it), and also when storing it fails, so
+                    // the stage then still gets the finalize rollback.
+                    activeRestore.CloudRestoreId = restoreInfo.Id;
+                    activeRestore.VistaSoftDataUid = restoreInfo.VistaSoftDataUid;
+                }
 
                 return null;
             }
