@@ -182,6 +182,13 @@ internal sealed class ServiceHarness : IDisposable
 
     public void Dispose()
     {
+        // The VistaSoft watchers stop, and a reload that a change started ends, before the
+        // database closes under it.
+        var vistaSoft = Get<VistaSoftSourceFileProvider>();
+        ((IDisposable)vistaSoft).Dispose();
+        var reload = (Lordatec.Framework.Common.AsyncLock)typeof(VistaSoftSourceFileProvider)
+            .GetField("_reloadLock", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(vistaSoft)!;
+        reload.EnterAsync().Result.Dispose();
         _host.Dispose();
         Directory.Delete(_dataPath, true);
     }
